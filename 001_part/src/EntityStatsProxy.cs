@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class EntityStatsProxy : MonoBehaviour
+{
+	public EntityStats entityStats;
+
+	public EntityStatsProxy()
+	{
+	}
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ExitMissionModalManagement : MonoBehaviour
+{
+
+    public ExitMissionModalManagement()
+    {
+    }
+
+    public void OnExitMission()
+    {
+        SceneManagement.GetInstance().ExitMission(null);
+    }
+}

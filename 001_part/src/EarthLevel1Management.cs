@@ -15,7 +15,7 @@ public class EarthLevel1Management : NetworkBehaviour {
 	void Start () {
 		SceneManagement.GetInstance().ShowCamera (SceneManagement.GetInstance().GetMainCamera());
 
-		SceneManagement.GetInstance ().localPlayer.CallCmdShowSpawnParticles ();
+		SceneManagement.GetInstance ().localPlayer.CmdShowSpawnParticles ();
 
 		DialogManager.GetInstance ().PlayFromBeginning ("initialConversation");
 	}

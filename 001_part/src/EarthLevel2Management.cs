@@ -14,7 +14,7 @@ public class EarthLevel2Management : NetworkBehaviour {
 	void Start () {
 		SceneManagement.GetInstance().ShowCamera (SceneManagement.GetInstance().GetMainCamera());
 
-		SceneManagement.GetInstance ().localPlayer.CallCmdShowSpawnParticles ();
+		SceneManagement.GetInstance ().localPlayer.CmdShowSpawnParticles ();
 
 		DialogManager.GetInstance ().PlayFromBeginning ("initialConversation");
 	}

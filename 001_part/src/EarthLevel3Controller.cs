@@ -190,8 +190,8 @@ public class EarthLevel3Controller : NetworkBehaviour {
         npch.timeBetweenShots = enemyHeliTimeBetweenShots;
 
         EntityStats theirHeliStats = EntityStats.Get(enemyHeli.gameObject);
-        // Networkhp and maxHP both get enemyHeliHP, so the enemy helicopter starts at full health.
-        theirHeliStats.Networkhp = theirHeliStats.maxHP = enemyHeliHP;
+        // hp and maxHP both get enemyHeliHP, so the enemy helicopter starts at full health.
+        theirHeliStats.hp = theirHeliStats.maxHP = enemyHeliHP;
         myBaseControl.isPlaying = true;
         theirBaseControl.isPlaying = true;
 
@@ -353,7 +353,7 @@ public class EarthLevel3Controller : NetworkBehaviour {
             // are strictly greater than its cost.
             if (theirBaseControl.credits > BaseControl.UnitsCost[BaseControl.Units.Helicopter])
             {
-                theirBaseControl.CallCmdOrderObject(BaseControl.Units.Helicopter);
+                theirBaseControl.CmdOrderObject(BaseControl.Units.Helicopter);
             }
         }
 
@@ -361,7 +361,7 @@ public class EarthLevel3Controller : NetworkBehaviour {
 		if( theirBaseControl.credits > totalPrefabsCost)
 		{
 			foreach(BaseControl.Units unit in units){
-				theirBaseControl.CallCmdOrderObject(unit);
+				theirBaseControl.CmdOrderObject(unit);
 			}
 		}
 

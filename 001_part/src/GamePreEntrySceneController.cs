@@ -71,7 +71,7 @@ public class GamePreEntrySceneController : MonoBehaviour
 		// keeps its existing values.
 		if (Msf.Args.IsProvided(Msf.Args.Names.MachineIp))
 		{
-			MultiplayerManagement.GetInstance().networkAddress = Msf.Args.MasterIp;
+			MultiplayerManagement.GetInstance().networkAddress = Msf.Args.MachineIp;
 		}
 		if (Msf.Args.IsProvided(Msf.Args.Names.AssignedPort))
 		{

@@ -32,6 +32,7 @@ public class HostListController : MonoBehaviour
 		public int maxPlayers;
 
 		public float lastTimeUpdated;
+		public MatchInfoSnapshot matchInfoSnapshot;
 
 	}
 
@@ -108,7 +109,7 @@ public class HostListController : MonoBehaviour
 		GameObject hostListItem = GameObject.Instantiate (hostListItemPrefab) as GameObject;
 		HostListItem item = hostListItem.GetComponent<HostListItem>();
 		SceneInfo sceneInfo = GameManagement.GetInstance ().SceneNameToSceneInfo (host.sceneName);
-		item.Init (HostListItem.HostType.Internet, host.hostName, host.sceneName, host.sceneVersion, host.hostAddress, host.hostPort, host.numPlayers, host.maxPlayers);
+		item.Init (HostListItem.HostType.Internet, host.hostName, host.sceneName, host.sceneVersion, host.hostAddress, host.hostPort, host.numPlayers, host.maxPlayers, host.matchInfoSnapshot);
 		hostListItem.transform.SetParent (contentPanel.transform, false);
 
 		hostListItem.transform.localScale = Vector3.one;
@@ -210,9 +211,11 @@ public class HostListController : MonoBehaviour
 	                                    string sceneName,
 	                                    int sceneVersion,
 	                                    int numPlayers,
-	                                    int maxPlayers) {
+	                                    int maxPlayers,
+	                                    MatchInfoSnapshot matchInfoSnapshot = null) {
 
 		InternetHost newInternetHost = new InternetHost ();
+		newInternetHost.matchInfoSnapshot = matchInfoSnapshot;
 		newInternetHost.hostName = hostName;
 		newInternetHost.sceneName = sceneName;
 		newInternetHost.sceneVersion = sceneVersion;

@@ -33,7 +33,7 @@ public class HostListItem : MonoBehaviour
 
 
 	public void Init(HostType hostType, string hostName, string sceneName, int sceneVersion,
-	                 string hostAddress, int hostPort, int numPlayers, int maxPlayers) {
+	                 string hostAddress, int hostPort, int numPlayers, int maxPlayers, MatchInfoSnapshot matchInfoSnapshot = null) {
 
 
 		Sprite sceneImage = Resources.Load("Scene Thumbnails/" + sceneName, typeof(Sprite)) as Sprite;

@@ -109,7 +109,7 @@ public class LV427Level2Management : NetworkBehaviour
         // Controls are suspended and the player braked for half a second before the title card,
         // music change and dialogue begin.
         SceneManagement.GetInstance().SuspendControls();
-        SceneManagement.GetInstance().localPlayer.CallCmdBrake();
+        SceneManagement.GetInstance().localPlayer.CmdBrake();
         yield return new WaitForSeconds(0.5f);
 
         MasterAudio.TriggerPlaylistClip("PlaylistController - Level Music", "Music/Vulcant Level 4 - Phase 0 Loop");

@@ -27,7 +27,7 @@ public class LV427Level4Management : NetworkBehaviour
     // Use this for initialization
     void Start()
     {        
-        SceneManagement.GetInstance().localPlayer.CallCmdShowSpawnParticles();
+        SceneManagement.GetInstance().localPlayer.CmdShowSpawnParticles();
         SceneManagement.GetInstance().ShowCamera(SceneManagement.GetInstance().GetMainCamera());
         DialogManager.GetInstance().PlayFromBeginning("initialConversation");
         // The stone stays hidden until the win cutscene.

@@ -258,7 +258,7 @@ public class RainbowLevel2Controller : NetworkBehaviour
             // credits strictly exceed the helicopter's cost.
             if (theirBaseControl.credits > BaseControl.UnitsCost[BaseControl.Units.Helicopter])
             {
-                theirBaseControl.CallCmdOrderObject(BaseControl.Units.Helicopter);
+                theirBaseControl.CmdOrderObject(BaseControl.Units.Helicopter);
             }
         }
 
@@ -269,7 +269,7 @@ public class RainbowLevel2Controller : NetworkBehaviour
             timeSinceLastParade = Time.time;
             foreach(BaseControl.Units u in units)
             {
-                theirBaseControl.CallCmdOrderObject(u);
+                theirBaseControl.CmdOrderObject(u);
             }
         }
     }

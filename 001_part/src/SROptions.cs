@@ -114,14 +114,14 @@ public class SROptions
     {
         Debug.Log("Instant Win Level");
         // Second argument true, as in InstantLoseLevel.
-        GamePlayManagement.GetInstance().OnGameOver((int) GamePlayManagement.GameResult.GameOver_Win, true);
+        GamePlayManagement.GetInstance().OnGameOver(1, true);
     }
 
     [Category("Game Control")]
     public void InstantLoseLevel()
     {
         Debug.Log("Instant Lose Level");
-        GamePlayManagement.GetInstance().OnGameOver((int) GamePlayManagement.GameResult.GameOver_Lose, true);
+        GamePlayManagement.GetInstance().OnGameOver(2, true);
     }
 
     [Category("Optimization")]

@@ -448,7 +448,7 @@ public float ShowLaser(Vector2 direction)
                     }
                     else
                     {
-                        otherEntityStats.CallCmdApplyDamage(originEntityStats.gameObject, hitPosition, damage);
+                        otherEntityStats.CmdApplyDamage(originEntityStats.gameObject, hitPosition, damage);
                     }
 
                     if (MultiplayerManagement.GetInstance().IsSinglePlayerMode() &&
@@ -471,7 +471,7 @@ public float ShowLaser(Vector2 direction)
                 }
                 else
                 {
-                    otherEntityStats.CallCmdAdjustHealth((int)-damage);
+                    otherEntityStats.CmdAdjustHealth((int)-damage);
                 }
 
             }
@@ -500,7 +500,7 @@ public float ShowLaser(Vector2 direction)
             }
             else
             {
-                pushableWithWeapon.CallCmdApplyImpact(hitPosition, hitDirection, 0, pushImpact);
+                pushableWithWeapon.CmdApplyImpact(hitPosition, hitDirection, 0, pushImpact);
             }
         }
 

@@ -56,7 +56,7 @@ public class TwoWayNukeTruckMultiplayerSceneManagement : NetworkBehaviour
 	public void OnBombDeliveredAgainstTeam(BaseControl baseControl) {
 		if (gameOver) return;
 
-		CallRpcOnBombDeliveredAgainstTeam();
+		RpcOnBombDeliveredAgainstTeam();
 
 		// Only exactly zero ends the match; a count that skips past zero would not.
 		if (baseControl.baseLives == 0) {
@@ -77,10 +77,10 @@ public class TwoWayNukeTruckMultiplayerSceneManagement : NetworkBehaviour
 	IEnumerator _OnBombDeliveredAgainstTeam(BaseControl baseControl) {
 		GamePlayManagement.GetInstance().OnGameOver(baseControl.team != 1 ? 1 : 2, false);
 		RpcImmediatelyOnGameOver(baseControl.team != 1 ? 1 : 2);
-		GamePlayManagement.GetInstance().CallRpcImmediatelyOnGameOver(baseControl.team != 1 ? 1 : 2);
+		GamePlayManagement.GetInstance().RpcImmediatelyOnGameOver(baseControl.team != 1 ? 1 : 2);
 		
 		yield return new WaitForSeconds(5);
-		GamePlayManagement.GetInstance().CallRpcOnGameOver(baseControl.team != 1 ? 1 : 2);
+		GamePlayManagement.GetInstance().RpcOnGameOver(baseControl.team != 1 ? 1 : 2);
 
 		if (automaticallyJumpToNextLevel) {
 			yield return new WaitForSeconds(12);
@@ -115,10 +115,10 @@ public class TwoWayNukeTruckMultiplayerSceneManagement : NetworkBehaviour
     IEnumerator _OnEnemyNukeTruckArrived(BaseControl baseControl) {
 		GamePlayManagement.GetInstance().OnGameOver(baseControl.team != 1 ? 1 : 2, false);
 		RpcImmediatelyOnGameOver(baseControl.team != 1 ? 1 : 2);
-		GamePlayManagement.GetInstance().CallRpcImmediatelyOnGameOver(baseControl.team != 1 ? 1 : 2);
+		GamePlayManagement.GetInstance().RpcImmediatelyOnGameOver(baseControl.team != 1 ? 1 : 2);
 		
 		yield return new WaitForSeconds(5);
-		GamePlayManagement.GetInstance().CallRpcOnGameOver(baseControl.team != 1 ? 1 : 2);
+		GamePlayManagement.GetInstance().RpcOnGameOver(baseControl.team != 1 ? 1 : 2);
 
 		if (automaticallyJumpToNextLevel) {
 			yield return new WaitForSeconds(12);

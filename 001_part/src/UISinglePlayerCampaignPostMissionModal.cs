@@ -74,7 +74,7 @@ public class UISinglePlayerCampaignPostMissionModal : MonoBehaviour
 			successQuitButton.gameObject.SetActive(true);
 			successQuitButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text = successQuitText;
 
-			if (GameManagement.GetInstance().savedData.gameDifficulty == GameDifficulty.Casual) {
+			if (GameManagement.GetInstance().savedData.gameDifficulty == SavedData.GameDifficulty.Casual) {
 				casualDifficultyNoteTextUI.gameObject.SetActive(true);
 			}
 

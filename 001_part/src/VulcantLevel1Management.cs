@@ -91,7 +91,7 @@ public class VulcantLevel1Management : NetworkBehaviour
 		// the game ends.
 		yield return new WaitForSeconds(3.0f);
         SceneManagement.GetInstance().SuspendControls();
-        SceneManagement.GetInstance().localPlayer.CallCmdBrake();
+        SceneManagement.GetInstance().localPlayer.CmdBrake();
 		// Game over code 1 is the win path and 2 the loss path in these level scripts.
 		GamePlayManagement.GetInstance().OnGameOver(1,true);
 		DialogManager.GetInstance().PlayFromBeginning("onWin",false);

@@ -116,7 +116,7 @@ public class VulcantLevel2Management : NetworkBehaviour
 	{
 		yield return new WaitForSeconds(3.0f);
         SceneManagement.GetInstance().SuspendControls();
-        SceneManagement.GetInstance().localPlayer.CallCmdBrake();
+        SceneManagement.GetInstance().localPlayer.CmdBrake();
 		GamePlayManagement.GetInstance().OnGameOver(1,true);
 		DialogManager.GetInstance().PlayFromBeginning("onWin",false);
 	}

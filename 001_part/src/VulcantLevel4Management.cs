@@ -114,7 +114,7 @@ public class VulcantLevel4Management : NetworkBehaviour
         SpaceShipController.GetInstance().ShowSpawnParticles();
         yield return new WaitForSeconds(0.1f);
         // The short wait lets the local particles start before the networked command is sent.
-        SceneManagement.GetInstance().localPlayer.CallCmdShowSpawnParticles();
+        SceneManagement.GetInstance().localPlayer.CmdShowSpawnParticles();
 
         SceneManagement.GetInstance().ShowCamera(smallEngyCloseupCamera);
 
@@ -265,7 +265,7 @@ public class VulcantLevel4Management : NetworkBehaviour
             {
                 continue;
             }
-            es.CallCmdInstantKill();
+            es.CmdInstantKill();
             yield return new WaitForSeconds(0.1f);
         }
 
@@ -411,7 +411,7 @@ public class VulcantLevel4Management : NetworkBehaviour
         SceneManagement.GetInstance().ShowCamera(SceneManagement.GetInstance().GetMainCamera());
 
         SceneManagement.GetInstance().localPlayer.transform.position = playerLocationAfterDrGortGrows.position;
-        SceneManagement.GetInstance().localPlayer.CallCmdSetTargetYRotation(90f);
+        SceneManagement.GetInstance().localPlayer.CmdSetTargetYRotation(90f);
         behindCameraWall.SetActive(false);
         DialogManager.GetInstance().OnEndDialog();
 
@@ -637,7 +637,7 @@ public class VulcantLevel4Management : NetworkBehaviour
                 // Kill the first one
                 GameObject go = baddies.Dequeue();
                 EntityStats es = EntityStats.Get(go);
-                es.CallCmdInstantKill();
+                es.CmdInstantKill();
             }
         }
 
@@ -652,7 +652,7 @@ public class VulcantLevel4Management : NetworkBehaviour
             }
 
             EntityStats es = EntityStats.Get(go);
-            es.CallCmdInstantKill();
+            es.CmdInstantKill();
         }
 
         SceneManagement.GetInstance().SuspendControls();

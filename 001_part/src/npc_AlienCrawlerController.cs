@@ -169,7 +169,7 @@ public class npc_AlienCrawlerController : NetworkBehaviour
 
     private void _FireRocket()
     {
-        Assert.assert(isServer);
+        Assert.assert(isServer, "isServer");
 
         Vector3 pos = rocketStartTransform1.position;
         // Zeroing z keeps spawned rockets on the play plane. The movement blocks do the same for
@@ -537,7 +537,7 @@ public class npc_AlienCrawlerController : NetworkBehaviour
 
     private void OnHealthExhausted()
     {
-        Assert.assert(isServer);
+        Assert.assert(isServer, "isServer");
 
         // The launchers are stopped before dying so no big rockets spawn during the death
         // sequence.

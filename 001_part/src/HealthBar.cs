@@ -1,0 +1,31 @@
+using UnityEngine;
+
+/// <summary>
+/// Health bar floating over an entity: follows its tracker transform and shows the fill amount as
+/// the x scale of its "Fill" child. Removes itself once the tracked object is gone.
+/// </summary>
+public class HealthBar : MonoBehaviour {
+
+	public Transform tracker;
+	public Transform fill;
+
+	void Awake() {
+		if (this.fill == null) {
+			this.fill = transform.Find("Fill");
+		}
+	}
+
+	public void UpdateFillAmount(float amount) {
+		Vector3 scale = this.fill.localScale;
+		scale.x = Mathf.Clamp01(amount);
+		this.fill.localScale = scale;
+	}
+
+	void LateUpdate() {
+		if (this.tracker == null) {
+			Destroy(gameObject);
+			return;
+		}
+		transform.position = this.tracker.position;
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class LoadingScreen : MonoBehaviour {
+	public Text titleText;
+	public Text tipText;
+
+	/// <summary>
+	/// Shows the name of the scene being loaded and a random tip; without a scene name it is the
+	/// quick version with neither.
+	/// </summary>
+	public void Init(string sceneName = null) {
+		string[] tips = GameManagement.GetInstance().tips;
+		if (this.titleText != null) {
+			this.titleText.text = sceneName == null ? "" : sceneName;
+		}
+		if (this.tipText != null) {
+			this.tipText.text = (sceneName == null || tips == null || tips.Length == 0) ? "" : tips[Random.Range(0, tips.Length)];
+		}
+	}
+}

@@ -1,0 +1,150 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Server-authoritative rocket: flies straight from its launcher, explodes on its first server-side
+/// collision or when its time runs out, damaging and pushing what it hits directly and, with
+/// falloff, what is near. The object hit directly is told through NotifyOfDirectRocketHit.
+/// </summary>
+public class Rocket : NetworkBehaviour {
+
+	public float speed = 15f;
+	public float timeToLive = 4f;
+	public float damage = 50f;
+	public float impact = 30f;
+	public float explosionRadius = 4f;
+	public GameObject explosionParticles;
+
+	[SyncVar]
+	private GameObject shooter;
+
+	[SyncVar]
+	private Vector3 direction = Vector3.zero;
+
+	[SyncVar]
+	private int team;
+
+	private Rigidbody rigidbody;
+	private bool isBlowingUp = false;
+
+	public void init(GameObject shooter, Vector3 direction, int team) {
+		this.shooter = shooter;
+		this.direction = direction;
+		this.team = team;
+	}
+
+	/// <summary>
+	/// Accepts objects whose collider sits on a ColliderProxy instead of on the object itself.
+	/// </summary>
+	public void ignoreCollisionWith(GameObject other, bool ignore) {
+		if (other == null) {
+			return;
+		}
+		Collider otherCollider = other.GetComponent<Collider>();
+		if (otherCollider == null) {
+			ColliderProxy colliderProxy = other.GetComponent<ColliderProxy>();
+			if (colliderProxy != null) {
+				otherCollider = colliderProxy.collider;
+			}
+		}
+		if (otherCollider != null) {
+			Physics.IgnoreCollision(GetComponent<Collider>(), otherCollider, ignore);
+		}
+	}
+
+	void Start() {
+		this.rigidbody = GetComponent<Rigidbody>();
+
+		// Without init the rocket flies along its own forward axis.
+		if (this.direction == Vector3.zero) {
+			this.direction = transform.forward;
+		}
+		transform.rotation = Quaternion.LookRotation(this.direction);
+		this.rigidbody.velocity = this.direction.normalized * this.speed;
+
+		if (isServer) {
+			StartCoroutine(this._BlowUpAfterTimeToLive());
+		}
+		else {
+			// Only the server's copy collides.
+			GetComponent<Collider>().enabled = false;
+		}
+	}
+
+	IEnumerator _BlowUpAfterTimeToLive() {
+		yield return new WaitForSeconds(this.timeToLive);
+		this.BlowUp(null);
+	}
+
+	void OnCollisionEnter(Collision other) {
+		if (!isServer) {
+			return;
+		}
+		this.BlowUp(other.gameObject);
+	}
+
+	// A rocket with EntityStats can be shot down; it explodes where it is.
+	void OnHealthExhausted() {
+		this.BlowUp(null);
+	}
+
+	void BlowUp(GameObject hit) {
+		if (this.isBlowingUp) {
+			return;
+		}
+		this.isBlowingUp = true;
+
+		EntityStats hitEntityStats = hit == null ? null : EntityStats.Get(hit);
+		if (hit != null) {
+			GameObject hitRoot = hitEntityStats != null ? hitEntityStats.gameObject : hit;
+			hitRoot.SendMessage("NotifyOfDirectRocketHit", this, SendMessageOptions.DontRequireReceiver);
+		}
+		if (hitEntityStats != null) {
+			hitEntityStats.ServerApplyDamage(this.shooter, transform.position, this.damage);
+			PushableWithWeaponary pushable = hitEntityStats.GetComponent<PushableWithWeaponary>();
+			if (pushable) {
+				pushable.ServerApplyImpact(hitEntityStats.transform.position, (hitEntityStats.transform.position - transform.position).normalized, 0f, this.impact);
+			}
+		}
+
+		// Linear falloff over the radius for everything else nearby; triggers are left alone.
+		var affected = Physics.OverlapSphere(transform.position, this.explosionRadius, -1, QueryTriggerInteraction.Ignore);
+		foreach (var x in affected) {
+			EntityStats xEntityStats = EntityStats.Get(x.gameObject);
+			if (xEntityStats == null || xEntityStats == hitEntityStats) {
+				continue;
+			}
+			float percentage = 1 - (Vector3.Magnitude(xEntityStats.transform.position - transform.position) / this.explosionRadius);
+			if (percentage <= 0) {
+				continue;
+			}
+			xEntityStats.ServerApplyDamage(this.shooter, transform.position, percentage * this.damage);
+			PushableWithWeaponary xPushable = xEntityStats.GetComponent<PushableWithWeaponary>();
+			if (xPushable) {
+				xPushable.ServerApplyImpact(xEntityStats.transform.position, (xEntityStats.transform.position - transform.position).normalized, 0f, percentage * this.impact);
+			}
+		}
+
+		RpcExplode();
+		NetworkServer.Destroy(gameObject);
+	}
+
+	[ClientRpc]
+	private void RpcExplode() {
+		if (this.explosionParticles != null) {
+			Instantiate(this.explosionParticles, transform.position, Quaternion.identity);
+		}
+	}
+
+	/// <summary>
+	/// Values are sent as ints, in the same order as Bomb.BodyType.
+	/// </summary>
+	public enum BodyType : int {
+		Normal = 0,
+		Mini = 1,
+		Floating,
+		Fire,
+		FastDrop
+	}
+}

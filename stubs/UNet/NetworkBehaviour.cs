@@ -1,0 +1,73 @@
+// Stand-in for UNet's NetworkBehaviour: a MonoBehaviour whose network state reads the one-process host (a host is server and client at once).
+using System;
+
+namespace UnityEngine.Networking {
+	[RequireComponent(typeof(NetworkIdentity))]
+	public class NetworkBehaviour : MonoBehaviour {
+		[NonSerialized] uint m_SyncVarDirtyBits;
+		[NonSerialized] NetworkIdentity m_MyView;
+
+		public bool isServer { get { return NetworkServer.active; } }
+		public bool isClient { get { return NetworkClient.active; } }
+		public bool isLocalPlayer { get { NetworkIdentity id = this.netIdentity; return id != null && id.isLocalPlayer; } }
+		public bool hasAuthority { get { NetworkIdentity id = this.netIdentity; return id != null && id.hasAuthority; } }
+		public bool localPlayerAuthority { get { NetworkIdentity id = this.netIdentity; return id != null && id.localPlayerAuthority; } }
+		public NetworkInstanceId netId { get { NetworkIdentity id = this.netIdentity; return id != null ? id.netId : new NetworkInstanceId(0); } }
+		public NetworkConnection connectionToServer { get { NetworkIdentity id = this.netIdentity; return id != null ? id.connectionToServer : null; } }
+		public NetworkConnection connectionToClient { get { NetworkIdentity id = this.netIdentity; return id != null ? id.connectionToClient : null; } }
+		public short playerControllerId { get { NetworkIdentity id = this.netIdentity; return id != null ? id.playerControllerId : (short)-1; } }
+		protected uint syncVarDirtyBits { get { return this.m_SyncVarDirtyBits; } }
+
+		public NetworkIdentity netIdentity {
+			get {
+				if (this.m_MyView == null || !ReferenceEquals(this.m_MyView.gameObject, this.gameObject)) {
+					this.m_MyView = this.GetComponent<NetworkIdentity>();
+				}
+				return this.m_MyView;
+			}
+		}
+
+		public void SetDirtyBit(uint dirtyBit) {
+			this.m_SyncVarDirtyBits |= dirtyBit;
+		}
+
+		public void ClearAllDirtyBits() {
+			this.m_SyncVarDirtyBits = 0;
+		}
+
+		public virtual bool OnSerialize(NetworkWriter writer, bool initialState) {
+			return false;
+		}
+
+		public virtual void OnDeserialize(NetworkReader reader, bool initialState) {
+		}
+
+		public virtual void OnNetworkDestroy() {
+		}
+
+		public virtual void OnStartServer() {
+		}
+
+		public virtual void OnStartClient() {
+		}
+
+		public virtual void OnStartLocalPlayer() {
+		}
+
+		public virtual void OnStartAuthority() {
+		}
+
+		public virtual void OnStopAuthority() {
+		}
+
+		public virtual int GetNetworkChannel() {
+			NetworkSettingsAttribute settings = (NetworkSettingsAttribute)Attribute.GetCustomAttribute(this.GetType(), typeof(NetworkSettingsAttribute), true);
+			return settings != null ? settings.channel : 0;
+		}
+
+		public virtual float GetNetworkSendInterval() {
+			NetworkSettingsAttribute settings = (NetworkSettingsAttribute)Attribute.GetCustomAttribute(this.GetType(), typeof(NetworkSettingsAttribute), true);
+			return settings != null ? settings.sendInterval : 0.1f;
+		}
+	}
+}

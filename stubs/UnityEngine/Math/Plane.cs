@@ -1,0 +1,38 @@
+// Stand-in for Unity's Plane: normal and distance (dot(normal, p) + distance = 0) with a ray test.
+using System;
+
+namespace UnityEngine {
+	[Serializable]
+	public struct Plane {
+		private Vector3 m_Normal;
+		private float m_Distance;
+
+		public Plane(Vector3 inNormal, Vector3 inPoint) {
+			m_Normal = inNormal.normalized;
+			m_Distance = -Vector3.Dot(m_Normal, inPoint);
+		}
+		public Plane(Vector3 inNormal, float d) {
+			m_Normal = inNormal.normalized;
+			m_Distance = d;
+		}
+
+		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+		public float distance { get { return m_Distance; } set { m_Distance = value; } }
+
+		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
+		public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
+
+		// Like Unity: enter is the distance along the ray (negative when the plane is behind it);
+		// false when the ray is parallel or the plane is behind.
+		public bool Raycast(Ray ray, out float enter) {
+			float vdot = Vector3.Dot(ray.direction, m_Normal);
+			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
+			if (Mathf.Approximately(vdot, 0f)) {
+				enter = 0f;
+				return false;
+			}
+			enter = ndot / vdot;
+			return enter > 0f;
+		}
+	}
+}

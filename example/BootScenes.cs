@@ -221,6 +221,7 @@ public static class BootScenes {
 		GameObject prefab = Make(name, null, false);
 		fill(prefab.AddComponent<T>());
 		EngineHost.MakePrefab(prefab);
+		prefab.SetActive(true);
 		return prefab;
 	}
 }

@@ -73,7 +73,7 @@ public class EntityDetection : MonoBehaviour
     void OnTriggerEnter(Collider other)
     {
         // Ignores the object this detector hangs under.
-        if (transform.parent && (other.gameObject == transform.parent))
+        if (transform.parent && (other.gameObject == transform.parent.gameObject))
         {
             return;
         }
@@ -92,7 +92,7 @@ public class EntityDetection : MonoBehaviour
 
     void OnTriggerExit(Collider other)
     {
-        if (transform.parent && (other.gameObject == transform.parent))
+        if (transform.parent && (other.gameObject == transform.parent.gameObject))
         {
             return;
         }

@@ -108,7 +108,7 @@ public class GameEntrySceneController : MonoBehaviour {
 		Transform hatTransform = null;
 		Transform cigarTransform = null;
 		
-		foreach (Transform t in character.GetComponentsInChildren<Transform>())
+		foreach (Transform t in character.GetComponentsInChildren<Transform>(true))
 		{			
 			if (t.name == "Hat")
 			{

@@ -21,6 +21,9 @@ public class MultiplayerManagement : NetworkManager {
 	private bool isFindingMatches;
 	private string nextLevel;
 	private string hostName;
+	// The scene load the local player was asked for in: a host's client hears both OnClientConnect
+	// and OnClientSceneChanged for its first scene, and must ask only once.
+	private Scene playerRequestedInScene;
 
 	void Awake() {
 		if (instance == null) {
@@ -197,6 +200,10 @@ public class MultiplayerManagement : NetworkManager {
 				return;
 			}
 		}
+		if (SceneManager.GetActiveScene() == this.playerRequestedInScene) {
+			return;
+		}
+		this.playerRequestedInScene = SceneManager.GetActiveScene();
 		ClientScene.AddPlayer(conn, 0, this.BuildJoinMessage());
 	}
 

@@ -41,6 +41,7 @@ public class SceneManagement : MonoBehaviour {
 	// Play statistics of the local player for the generic stars.
 	private int hpLost;
 	private int bulletsShot;
+	private int sniperKills;
 
 	void Awake() {
 		instance = this;
@@ -243,15 +244,11 @@ public class SceneManagement : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Every win earns "win". The other generic stars count only in scenes that list them, so they
-	/// are added without the missing-key error.
+	/// Every win earns "win"; the mission's stats go to the log.
 	/// </summary>
 	public void GiveGenericStarsOnWin() {
-		Debug.Log("Mission stats: hp lost " + this.hpLost + ", shots " + this.bulletsShot);
+		Debug.Log("Mission stats: hp lost " + this.hpLost + ", shots " + this.bulletsShot + ", sniper kills " + this.sniperKills);
 		this.RecordStarAchieved("win");
-		if (this.hpLost == 0) {
-			GameManagement.GetInstance().savedData.AddStarKeyAchieved("noDamage", false);
-		}
 	}
 
 	public void LocalPlayerLostHP(int hp) {
@@ -263,7 +260,7 @@ public class SceneManagement : MonoBehaviour {
 	}
 
 	public void LocalPlayerKilledEnemyWithSniperRifle() {
-		GameManagement.GetInstance().savedData.AddStarKeyAchieved("sniperKill", false);
+		this.sniperKills++;
 	}
 
 	/////////////////

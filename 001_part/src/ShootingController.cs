@@ -161,7 +161,7 @@ public class ShootingController : NetworkBehaviour
 
             bool success = _Shoot(position, rotation);
             if (success) {
-                if (SceneManagement.GetInstance().localPlayer == this) {
+                if (isLocalPlayer) {
                     SceneManagement.GetInstance().LocalPlayerShotBullet(currentBlasterInfo);
                 }
 

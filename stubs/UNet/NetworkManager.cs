@@ -218,11 +218,15 @@ namespace UnityEngine.Networking {
 				s_ClientReadyConnection = null;
 				this.clientLoadedScene = true;
 				this.OnClientConnect(conn);
+				UNetRuntime.Pump();
 			}
 			if (this.IsClientConnected()) {
 				this.clientLoadedScene = true;
 				this.OnClientSceneChanged(this.client.connection);
 			}
+			// The host's own client reaches its server at once in UNet, so the player it adds here
+			// exists before the new scene's objects Start.
+			UNetRuntime.Pump();
 		}
 
 		public void StartMatchMaker() {

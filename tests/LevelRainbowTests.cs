@@ -1,0 +1,9 @@
+using UnityEngine;
+using Xunit;
+
+namespace Tests;
+
+using Assert = Xunit.Assert;
+
+public class LevelRainbowTests : LevelTest {
+}

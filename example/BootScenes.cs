@@ -177,6 +177,7 @@ public static class BootScenes {
 		return new SceneInfo {
 			sceneName = sceneName, scriptResourceName = script, sceneVersion = 1, maxGreenPlayers = 4, maxRedPlayers = 4,
 			stars = new StarInfo[] { new StarInfo { key = "win", description = "Win" }, new StarInfo { key = "speedRun", description = "Be quick" } },
+			unlockShipIDsOnCompletion = new int[0], unlockBlasterIDsOnCompletion = new int[0], unlockRocketIDsOnCompletion = new int[0], unlockBombIDsOnCompletion = new int[0],
 		};
 	}
 

@@ -26,6 +26,15 @@ internal static class LocalHost {
 		return go;
 	}
 
+	// A prefab as the editor keeps it: active, out of every scene.
+	internal static GameObject Prefab(string name, System.Action<GameObject> fill) {
+		GameObject go = BootScenes.Make(name, null, false);
+		fill(go);
+		EngineHost.MakePrefab(go);
+		go.SetActive(true);
+		return go;
+	}
+
 	internal static EntityStats Entity(string name, Vector3 at, int team, float hp, System.Action<GameObject> fill = null) {
 		return Spawn(name, at, go => {
 			go.AddComponent<BoxCollider>();
@@ -40,12 +49,15 @@ internal static class LocalHost {
 	}
 }
 
-/// <summary>Records the messages the game sends to an entity.</summary>
+/// <summary>Records the messages the game sends to an entity or to the level.</summary>
 public class MessageLog : MonoBehaviour {
 	public GameObject damagedBy;
-	public int exhausted;
+	public System.Collections.Generic.List<string> got = new System.Collections.Generic.List<string>();
 	void OnReceivedDamage(GameObject shooter) { this.damagedBy = shooter; }
-	void OnHealthExhausted() { this.exhausted++; }
+	void OnHealthExhausted() { this.got.Add("OnHealthExhausted"); }
+	void OnBombDeliveredAgainstTeam(BaseControl team) { this.got.Add("OnBombDeliveredAgainstTeam"); }
+	void OnChickenDestroyed() { this.got.Add("OnChickenDestroyed"); }
+	void OnDestroyGiantShield() { this.got.Add("OnDestroyGiantShield"); }
 }
 
 public class CombatTests : LevelTest {
@@ -95,7 +107,7 @@ public class CombatTests : LevelTest {
 		stats.ServerApplyDamage(null, Vector3.zero, 10);
 		stats.ServerAdjustHealth(10);
 		Assert.Equal(0, stats.hp);
-		Assert.Equal(1, stats.GetComponent<MessageLog>().exhausted);
+		Assert.Equal(new[] { "OnHealthExhausted" }, stats.GetComponent<MessageLog>().got);
 	}
 
 	// J29: the local player's sniper shot is fired (energy spent, a tracer made), a second shot is
@@ -107,9 +119,7 @@ public class CombatTests : LevelTest {
 			ShootingController gun = player.AddComponent<ShootingController>();
 			gun.gunParent = player.transform;
 			gun.gunMuzzlePosition = BootScenes.Make("Muzzle", player.transform).transform;
-			GameObject tracer = BootScenes.Prefab<F3DProjectile>("Vulcan Projectile", p => { });
-			tracer.SetActive(true);
-			gun.vulcanProjectile = tracer.transform;
+			gun.vulcanProjectile = LocalHost.Prefab("Vulcan Projectile", p => p.AddComponent<F3DProjectile>()).transform;
 		});
 		HelicopterController player = SceneManagement.GetInstance().localPlayer;
 		ShootingController gun = player.GetComponent<ShootingController>();
@@ -141,8 +151,7 @@ public class CombatTests : LevelTest {
 	}
 
 	static Bomb MakeBomb(Vector3 at) {
-		GameObject explosion = BootScenes.Prefab<ParticleSystem>("Medium Explosion", p => { });
-		explosion.SetActive(true);
+		GameObject explosion = LocalHost.Prefab("Medium Explosion", p => p.AddComponent<ParticleSystem>());
 		return LocalHost.Spawn("Bomb", at, go => {
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;

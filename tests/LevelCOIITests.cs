@@ -48,7 +48,7 @@ static class LevelKit {
 	}
 
 	static void WaitForPlayer() {
-		Assert.True(EngineHost.RunUntil(() => SceneManagement.GetInstance() != null && SceneManagement.GetInstance().localPlayer != null, 2f), string.Join("\n", EngineHost.logs));
+		Assert.True(EngineHost.RunUntil(() => SceneManagement.GetInstance() != null && SceneManagement.GetInstance().localPlayer != null, 2f));
 		EngineHost.Step();
 	}
 
@@ -78,6 +78,7 @@ static class LevelKit {
 		for (int teamID = 1; teamID <= 2; teamID++) {
 			Spawn spawn = BootScenes.Make("Spawn " + teamID, sceneObject.transform, false).AddComponent<Spawn>();
 			spawn.colorGrade = BootScenes.Add<ColorGrade>("Grade", spawn.transform);
+			spawn.transform.position = new Vector3((teamID - 1) * 200f, 0f, 0f);
 			spawn.gameObject.SetActive(true);
 			scene.teams.Add(new Team { teamID = teamID, checkpointNumberToSpawnGroup = new[] { new PlayerGroupSpawn { playerSpawns = new[] { spawn } } } });
 		}
@@ -249,7 +250,7 @@ public class LevelCOIITests : GameTest {
 		LevelKit.Tap();
 		Assert.Equal(1f, Time.timeScale);
 		Send("OnShowLaserTutorialStep1");
-		Assert.True(level.laserTutorialArrowStep1a.gameObject.activeSelf && level.laserTutorialArrowStep1b.gameObject.activeSelf, string.Join("\n", EngineHost.logs));
+		Assert.True(level.laserTutorialArrowStep1a.gameObject.activeSelf && level.laserTutorialArrowStep1b.gameObject.activeSelf);
 		Send("OnShowLaserTutorialStep2");
 		Assert.True(level.laserTutorialArrowStep2.gameObject.activeSelf && !level.laserTutorialArrowStep1a.gameObject.activeSelf);
 		Send("OnLaserPathCompleted");
@@ -278,7 +279,7 @@ public class LevelCOIITests : GameTest {
 		Assert.Equal("onWin", LevelKit.Showing());
 		LevelKit.Tap();
 		Assert.True(LevelKit.Won());
-		Assert.True(new[] { "speedRun", "escapeSpeedRun", "escapeSuperSpeedRun" }.All(GameManagement.GetInstance().savedData.IsStarKeyAchieved), string.Join("\n", EngineHost.logs));
+		Assert.True(new[] { "speedRun", "escapeSpeedRun", "escapeSuperSpeedRun" }.All(GameManagement.GetInstance().savedData.IsStarKeyAchieved));
 
 		SceneManagement.GetInstance().RestartLevel();
 		EngineHost.RunFor(0.5f);
@@ -306,7 +307,7 @@ public class LevelCOIITests : GameTest {
 	public void PrototypeLevel_PlaysQuickDialogs() {
 		GameObject conversation2 = null;
 		CharacterQuickDialogManager conversation1 = null;
-		LevelKit.Start<Level1Management>(BootGame(), "Level 1", "COIILevel1Script", level => {
+		LevelKit.Start<Level1Management>(BootGame(), "Level 1", null, level => {
 			conversation1 = BootScenes.Make("Conversation 1", null, false).AddComponent<CharacterQuickDialogManager>();
 			conversation1.dialogs = new[] { new CharacterQuickDialogManager.Dialog { dialog = "Find the power generator." } };
 			conversation1.dialogBoxTyper = BootScenes.Make("Dialog Box").AddComponent<Text>().gameObject.AddComponent<TextTyper>();
@@ -329,11 +330,11 @@ public class LevelCOIITests : GameTest {
 	[Fact]
 	public void DebugLevel_WipesStars_ThenTriggerWins() {
 		GameManagement gm = BootGame();
-		LevelKit.Start<DebugLevelSceneController>(gm, "Debug Level", "COIILevel1Script", level => {
+		LevelKit.Start<DebugLevelSceneController>(gm, "Debug Level", null, level => {
 			gm.savedData.AddStarKeyAchieved("win", true, "COII Level 1");
 		}, "allEnemiesDestroyed", "allEnemiesDestroyed2", "allEnemiesDestroyed3");
 		Assert.False(gm.savedData.IsStarKeyAchieved("COII Level 1", "win"));
-		Assert.True(gm.savedData.IsStarKeyAchieved("allEnemiesDestroyed"), string.Join("\n", EngineHost.logs));
+		Assert.True(gm.savedData.IsStarKeyAchieved("allEnemiesDestroyed"));
 		Send("OnPlayerTriggered");
 		Assert.True(Logged("MOO") && LevelKit.Won());
 		Assert.True(gm.savedData.IsStarKeyAchieved("allEnemiesDestroyed3"));

@@ -108,7 +108,6 @@ public class LevelEarthTests : GameTest {
 		Assert.True(level.myBaseControl.isPlaying);
 		level.myBaseControl.OnEnemyNukeTruckArrived();
 		EngineHost.RunFor(5.5f);
-		System.IO.File.WriteAllLines("/tmp/tlevels1/e3.log", EngineHost.logs);
 		Assert.True(Logged("You lost!"));
 	}
 

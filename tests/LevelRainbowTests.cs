@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -6,4 +7,100 @@ namespace Tests;
 using Assert = Xunit.Assert;
 
 public class LevelRainbowTests : LevelTest {
+	// J66: beamed down after the opening, "onSpawned" a second later; OnWin powers down, pauses
+	// and plays "onWin", whose end wins the level.
+	[Fact]
+	public void Level1_PowerDown_Win() {
+		RainbowLevel1Management level = Play<RainbowLevel1Management>("Rainbow Level 1");
+		EngineHost.Step();
+		Assert.True(SpaceShipController.GetInstance().camera.enabled);
+		Assert.Contains("power plant", Next());
+		Assert.True(SceneManagement.GetInstance().GetMainCamera().enabled);
+		EngineHost.RunFor(1.1f);
+		Assert.Contains("Down safely", Next());
+		level.OnWin();
+		Assert.True(Logged("PlaySound SFX/Power Down"));
+		EngineHost.RunFor(3.1f);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Contains("power is down", Next());
+		AssertWon();
+	}
+
+	// J68: the first time the player is shrunk, "firstTimeShrunk" follows 4 s later; OnWin waits
+	// 3 s, then "onWin" ends the level.
+	[Fact]
+	public void Level3_FirstShrink_Hint_Win() {
+		RainbowLevel3Management level = Level3();
+		EngineHost.Step();
+		Next();
+		SceneManagement.GetInstance().localPlayer.GetComponent<Shrinkable>().Shrink(0.5f);
+		EngineHost.RunFor(4f);
+		Assert.False(DialogManager.GetInstance().IsInConversation());
+		EngineHost.RunFor(0.6f);
+		Assert.Contains("I'm tiny", Next());
+		level.OnWin();
+		EngineHost.RunFor(3.1f);
+		Assert.Contains("Small but mighty", Next());
+		AssertWon();
+	}
+
+	// J69: the battle intro holds the controls and the camera on the hint, then wakes the
+	// warbots; the last one killed fires OnLastBotKilled and the finity stone cutscene ends it.
+	[Fact]
+	public void Level4_Warbots_LastBotKilled_FinityStone() {
+		RainbowLevel4Management level = Level4();
+		bool lastBotKilled = false;
+		level.OnLastBotKilled.AddListener(() => lastBotKilled = true);
+		EngineHost.Step();
+		Next();
+		level.OnTriggeredBattle();
+		EngineHost.Step();
+		Assert.True(SceneManagement.GetInstance().controlsSuspended);
+		EngineHost.RunFor(4f);
+		Assert.False(SceneManagement.GetInstance().controlsSuspended);
+		Assert.True(Logged("Warbot 1 starts playing") && Logged("Warbot 2 starts playing"));
+		level.warbots[0].SendMessage("OnHealthExhausted");
+		Assert.False(lastBotKilled);
+		level.warbots[1].SendMessage("OnHealthExhausted");
+		Assert.True(lastBotKilled);
+		EngineHost.RunFor(1.1f);
+		Assert.Equal(0f, level.finityStoneRig.transform.position.z);
+		Assert.Contains("Another finity stone", Next());
+		AssertWon();
+	}
+
+	[Theory]
+	[InlineData(1)]
+	[InlineData(3)]
+	[InlineData(4)]
+	public void LosingAllLives_EndsInDefeat(int levelNumber) {
+		switch (levelNumber) {
+			case 1: Play<RainbowLevel1Management>("Rainbow Level 1"); break;
+			case 3: Level3(); break;
+			case 4: Level4(); break;
+		}
+		EngineHost.Step();
+		LoseAllLives();
+	}
+
+	static RainbowLevel3Management Level3() {
+		return Play<RainbowLevel3Management>("Rainbow Level 3", null, null, player => player.AddComponent<Shrinkable>());
+	}
+
+	static RainbowLevel4Management Level4() {
+		return Play<RainbowLevel4Management>("Rainbow Level 4", l => {
+			l.titleCard = BootScenes.Add<TextMeshProUGUI>("Title Card", null);
+			l.cameraTargetHint = BootScenes.Make("Camera Target Hint");
+			l.finityStoneRig = BootScenes.Make("Finity Stone Rig", null, false);
+			l.finityStoneRig.transform.position = new Vector3(3, 4, 5);
+			l.finityStone = BootScenes.Add<FinityStone>("Finity Stone", l.finityStoneRig.transform);
+			l.warbots = new[] { Warbot("Warbot 1"), Warbot("Warbot 2") };
+		});
+	}
+
+	static WarbotInfernoController Warbot(string name) {
+		WarbotInfernoController warbot = BootScenes.Add<WarbotInfernoController>(name, null);
+		warbot.transform.position = new Vector3(500, 0, 0);
+		return warbot;
+	}
 }

@@ -17,6 +17,7 @@ using Assert = Xunit.Assert;
 public abstract class LevelTest : GameTest {
 	protected static T Play<T>(string sceneName, Action<T> fill = null, Type playerType = null, Action<GameObject> playerExtras = null) where T : Component {
 		GameManagement gm = BootGame();
+		gm.savedData.gameDifficulty = SavedData.GameDifficulty.Normal;
 		SceneInfo info = new SceneInfo {
 			sceneName = sceneName, scriptResourceName = sceneName.Replace(" ", "") + "Script",
 			stars = new[] { new StarInfo { key = "win", description = "Win" }, new StarInfo { key = "speedRun", description = "Be quick" } },
@@ -54,7 +55,8 @@ public abstract class LevelTest : GameTest {
 
 			GameObject gamePlay = BootScenes.Make("GamePlayManagement", null, false);
 			gamePlay.AddComponent<GamePlayManagement>();
-			fill?.Invoke(gamePlay.AddComponent<T>());
+			T level = gamePlay.AddComponent<T>();
+			fill?.Invoke(level);
 			gamePlay.SetActive(true);
 		});
 		MultiplayerManagement.GetInstance().StartOfflineMatch(sceneName);

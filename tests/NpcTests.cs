@@ -321,10 +321,13 @@ public class NpcTests : GameTest {
 		Assert.Equal(150f, playerStats.hp);
 		Assert.True(player.GetComponent<Rigidbody>().velocity.x < -50f, "pushed " + player.GetComponent<Rigidbody>().velocity);
 		Assert.Contains("Cave Boss/Helicopter Hit", MasterAudio.played);
+		EngineHost.RunFor(0.5f);
+		Assert.True(playerStats.hp < 150f, "burning");
 
+		Vector3 heartAt = boss.heart.transform.position;
 		boss.HeartHealthExhausted();
 		Assert.True(boss.finityStoneRig.activeSelf && !boss.heart.activeSelf);
-		Assert.Equal(new Vector3(1, 12, 0), boss.finityStoneRig.transform.position);
+		Assert.Equal(new Vector3(heartAt.x, heartAt.y, 0), boss.finityStoneRig.transform.position);
 		EngineHost.RunFor(1.1f);
 		Assert.True(Logged("Finity stone cutscene") && boss.finityStone.gameObject.activeSelf);
 		DialogManager dialog = DialogManager.GetInstance();
@@ -332,5 +335,188 @@ public class NpcTests : GameTest {
 		Assert.False(died);
 		EngineHost.RunFor(2f);
 		Assert.True(died);
+	}
+
+	// J48: Dr Gort grows, raises his control panels, summons baddies 15 units from the player
+	// (antennas glow, ear beams flash) up to 5 living, cannot summon once every panel is destroyed,
+	// and walking his waypoints stops at 4 with "win".
+	[Fact]
+	public void GiantEngineer_GrowsSummonsWithinLimitsAndStopsAtTheWinWaypoint() {
+		Scene();
+		HelicopterController player = Heli<HelicopterController>("Player", 1);
+		Join(player.gameObject);
+		GameObject baddie = Prefab("Baddie", go => {
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<EntityStats>().team = 2;
+			go.AddComponent<HelicopterController>().shouldRespawn = false;
+		});
+
+		GameObject gortObject = BootScenes.Make("Dr Gort", null, false);
+		Mover mover = gortObject.AddComponent<Mover>();
+		mover.speed = 100f;
+		mover.waypoints = Enumerable.Range(0, 8).Select(i => BootScenes.Make("Waypoint " + i).transform).ToArray();
+		for (int i = 0; i < 8; i++) {
+			mover.waypoints[i].position = new Vector3(100 + 10 * i, 0, 0);
+		}
+		Animator animator = BootScenes.Make("Body", gortObject.transform).AddComponent<Animator>();
+		npc_GiantEngineerController gort = gortObject.AddComponent<npc_GiantEngineerController>();
+		gort.antennaGlowies = new[] { BootScenes.Make("Glow L", gortObject.transform), BootScenes.Make("Glow R", gortObject.transform) };
+		gort.controlPanels = new[] { Entity("Panel 1", 2, new Vector3(100, 20, 0)), Entity("Panel 2", 2, new Vector3(110, 20, 0)) };
+		gort.earBeams = new LineRenderer[2];
+		for (int i = 0; i < 2; i++) {
+			gort.earBeams[i] = BootScenes.Add<LineRenderer>("Ear Beam " + i, gortObject.transform);
+			gort.earBeams[i].gameObject.AddComponent<LineRendererUpdateLinePosition>().transformsToTrack = new Transform[2];
+		}
+		gort.spawner = Launcher<NPCSpawn>("Spawner", Vector3.zero);
+		gort.spawnParticlesPrefab = Prefab("Spawn Particles");
+		gortObject.SetActive(true);
+		EngineHost.Step();
+		Assert.False(gort.antennaGlowies[0].activeSelf || gort.controlPanels[0].gameObject.activeSelf || gort.earBeams[0].gameObject.activeSelf);
+
+		gort.Grow();
+		Assert.Equal("Grow", animator.currentStateName);
+		gort.SpawnControlPanelsAppear();
+		Assert.True(gort.controlPanels.All(p => p.gameObject.activeSelf));
+		Assert.True(gort.Summon(baddie));
+		Assert.Equal("Summon", animator.currentStateName);
+		Assert.True(gort.antennaGlowies[0].activeSelf);
+		EngineHost.RunFor(1.05f);
+		GameObject first = GameObject.Find("Baddie(Clone)");
+		Assert.Equal(15f, Vector3.Distance(first.transform.position, player.transform.position), 3);
+		Assert.True(gort.earBeams[1].gameObject.activeSelf);
+		EngineHost.RunFor(0.3f);
+		Assert.False(gort.earBeams[1].gameObject.activeSelf || gort.antennaGlowies[0].activeSelf);
+		for (int i = 0; i < 6; i++) {
+			Assert.True(gort.Summon(baddie));
+			EngineHost.RunFor(1.3f);
+		}
+		Assert.Equal(5, gort.GetNumberOfActiveBaddies());
+		Assert.Equal(5, gort.countOfSpawnedBaddies);
+		gort.DestroyAllSpawnedBaddies();
+		Assert.Equal(0, gort.GetNumberOfActiveBaddies());
+		gort.NotifyControlPanelDestroyed();
+		gort.NotifyControlPanelDestroyed();
+		Assert.False(gort.Summon(baddie));
+		Assert.Equal("Hurt", animator.currentStateName);
+
+		mover.keepGoing = true;
+		Assert.True(EngineHost.RunUntil(() => animator.currentStateName == "win", 5f));
+		EngineHost.RunFor(1f);
+		Assert.Equal(mover.waypoints[4].position, gortObject.transform.position);
+	}
+
+	// J49: Dr Grag's energy ball steers its velocity toward the local player at 10 units/s² up to
+	// 12 units/s, and turns as the player moves.
+	[Fact]
+	public void EnergyBall_HomesOnTheLocalPlayer() {
+		Scene();
+		HelicopterController player = Heli<HelicopterController>("Player", 1);
+		Join(player.gameObject);
+		GameObject ball = BootScenes.Make("Energy Ball", null, false);
+		ball.transform.position = new Vector3(30, 0, 0);
+		Rigidbody rigidbody = ball.AddComponent<Rigidbody>();
+		ball.AddComponent<npc_EvilDrGragEnergyBallController>();
+		ball.SetActive(true);
+
+		EngineHost.RunFor(0.5f);
+		Assert.Equal(-5f, rigidbody.velocity.x, 0.5f);
+		EngineHost.RunFor(2f);
+		Assert.Equal(new Vector3(-12, 0, 0), rigidbody.velocity);
+		player.transform.position = new Vector3(30, 100, 0);
+		EngineHost.RunFor(1f);
+		Assert.True(rigidbody.velocity.y > 5f && rigidbody.velocity.x > -10f, "turning " + rigidbody.velocity);
+	}
+
+	// J50: a spawned engineer falls, marches on the ground, runs to its team's helicopter (unless
+	// told not to), holds for an enemy, keeps the heading it is released with, walks to a station
+	// and hacks it; its death plays a death clip, strips it, destroys it after 5 s and the spawn
+	// makes a new one.
+	[Fact]
+	public void Engineer_MarchesHacksAStationDiesAndIsRespawned() {
+		Scene();
+		HelicopterController player = Heli<HelicopterController>("Player", 1);
+		player.gameObject.tag = "Player";
+		player.transform.position = new Vector3(-30, 0, 0);
+		Join(player.gameObject);
+		GameObject prefab = Prefab("Engineer", go => {
+			go.transform.rotation = Quaternion.Euler(0, 90, 0);
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<EntityStats>().team = 1;
+			go.AddComponent<ColliderDetection>();
+			go.AddComponent<CanBePickedUp>();
+			OnMiniMap(go);
+			BootScenes.Add<Animation>("Body", go.transform);
+			BootScenes.Add<EntityDetection>("Friend Zone", go.transform);
+			BootScenes.Add<MonobehaviourDetection>("Fix It Detection Zone", go.transform);
+			BootScenes.Add<MonobehaviourDetection>("Fix It Zone", go.transform);
+			BootScenes.Add<EntityDetection>("Dont Continue Moving Zone", go.transform);
+			go.AddComponent<npc_engineer>();
+		});
+		NPCSpawn spawn = Launcher<NPCSpawn>("Engineer Spawn", Vector3.zero);
+		spawn.prefabToSpawn = prefab;
+		spawn.respawnDelay = 1f;
+		npc_engineer engineer = spawn.ForceSpawnNowWithReturn().GetComponent<npc_engineer>();
+		Rigidbody rigidbody = engineer.GetComponent<Rigidbody>();
+		Animation animation = engineer.transform.Find("Body").GetComponent<Animation>();
+		System.Action<string, string, Component> touch = (zone, message, other) =>
+			engineer.transform.Find(zone).SendMessage(message, other.GetComponent<Collider>());
+
+		EngineHost.Step();
+		Assert.Equal("falling", animation.currentStateName);
+		Assert.Equal(-5f, rigidbody.velocity.y);
+		GameObject ground = BootScenes.Make("Ground");
+		ground.AddComponent<Ground>();
+		engineer.SendMessage("OnCollisionEnter", new Collision(ground.AddComponent<BoxCollider>(), Vector3.zero, Vector3.up, Vector3.zero));
+		EngineHost.Step();
+		Assert.Equal("walk", animation.currentStateName);
+		Assert.Equal(5f, rigidbody.velocity.x, 3);
+		touch("Friend Zone", "OnTriggerEnter", player);
+		EngineHost.Step();
+		Assert.Equal("run", animation.currentStateName);
+		Assert.Equal(-8f, rigidbody.velocity.x, 3);
+		engineer.SetCanRunToHeli(false);
+		EntityStats enemy = Entity("Enemy", 2, new Vector3(3, 0, 0));
+		touch("Friend Zone", "OnTriggerEnter", enemy);
+		EngineHost.Step();
+		Assert.Equal("idle-1", animation.currentStateName);
+		Assert.Equal(Vector3.zero, rigidbody.velocity);
+		touch("Friend Zone", "OnTriggerExit", enemy);
+		engineer.GotPickedUp();
+		engineer.transform.eulerAngles = new Vector3(0, 270, 0);
+		engineer.SendMessage("OnGotReleased");
+		EngineHost.Step();
+		Assert.Equal(-5f, rigidbody.velocity.x, 3);
+
+		GameObject stationObject = BootScenes.Make("Station", null, false);
+		stationObject.transform.position = new Vector3(10, 0, 0);
+		stationObject.AddComponent<BoxCollider>();
+		EngineerStation station = stationObject.AddComponent<EngineerStation>();
+		station.teamsWhoCanHackMe = new int[0];
+		station.OnStartedBeingHackedServer = new HackingUnityEvent();
+		station.OnStoppedBeingHackedServer = new HackingUnityEvent();
+		station.OnStartedBeingHacked = new UnityEngine.Events.UnityEvent();
+		station.OnStoppedBeingHacked = new UnityEngine.Events.UnityEvent();
+		station.OnStartedBeingHackedLocal = new UnityEngine.Events.UnityEvent();
+		station.OnStoppedBeingHackedLocal = new UnityEngine.Events.UnityEvent();
+		npc_engineer hacker = null;
+		station.OnStartedBeingHackedServer.AddListener((e, st) => hacker = e);
+		stationObject.SetActive(true);
+		touch("Fix It Detection Zone", "OnTriggerEnter", station);
+		EngineHost.Step();
+		Assert.Equal(8f, rigidbody.velocity.x, 3);
+		touch("Fix It Zone", "OnTriggerEnter", station);
+		EngineHost.RunFor(0.1f);
+		Assert.Equal("tinker", animation.currentStateName);
+		Assert.Same(engineer, hacker);
+
+		engineer.GetComponent<EntityStats>().ServerApplyDamage(enemy.gameObject, Vector3.zero, 1000f);
+		Assert.StartsWith("death", animation.currentStateName);
+		Assert.True(engineer.isDead() && rigidbody.isKinematic);
+		EngineHost.Step();
+		Assert.Null(engineer.GetComponent<Collider>());
+		EngineHost.RunFor(5f);
+		Assert.True(engineer == null);
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<npc_engineer>() != null, 1.1f));
 	}
 }

@@ -22,7 +22,14 @@ internal static class Level {
 		}
 	}
 
-	public static void Build() {
+	/// <summary>
+	/// A level whose "Scene Management" object also carries the level's own scripts.
+	/// </summary>
+	public static void Register(string sceneName, System.Action<GameObject> fill) {
+		EngineHost.RegisterScene(sceneName, () => Build(fill));
+	}
+
+	public static void Build(System.Action<GameObject> fill = null) {
 		GameObject camera = BootScenes.Make("Main Camera");
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
@@ -43,6 +50,9 @@ internal static class Level {
 		root.AddComponent<GamePlayManagement>();
 		sm.singlePlayerPostMissionModal = CampaignModal(root.transform);
 		sm.multiplayerPostMissionModal = MultiplayerModal(root.transform);
+		if (fill != null) {
+			fill(root);
+		}
 		root.SetActive(true);
 
 		GameObject hud = BootScenes.Make("HUD", null, false);
@@ -379,6 +389,7 @@ public class SceneManagementTests : GameTest {
 	public void SpecialWeaponPickup_RecordsStar_GivesOneHatPerScene() {
 		GameManagement gm = BootGame();
 		Level.Prepare(gm);
+		gm.savedData.gameDifficulty = SavedData.GameDifficulty.Normal;
 		gm.singleplayerSceneInfos[1].stars = new[] { new StarInfo { key = "pickedUpSpecialWeapon", description = "Find the special weapon" } };
 		Level.Register("COII Level 1");
 		HelicopterController player = Level.PlayOffline("COII Level 1");
@@ -391,7 +402,7 @@ public class SceneManagementTests : GameTest {
 		pickup.SendMessage("OnTriggerEnter", player.gameObject.AddComponent<BoxCollider>());
 		EngineHost.Step();
 
-		Assert.True(gm.savedData.IsStarKeyAchieved("COII Level 1", "pickedUpSpecialWeapon"), string.Join("\n", EngineHost.logs));
+		Assert.True(gm.savedData.IsStarKeyAchieved("COII Level 1", "pickedUpSpecialWeapon"));
 		Assert.True(gm.savedData.scenesWhereAHatWasFound.ContainsKey("COII Level 1"));
 		Assert.Equal(hats + 1, gm.savedData.hatIDsUnlocked.Count);
 		Assert.True(pickup == null);

@@ -254,6 +254,15 @@ public class HelicopterController : NetworkBehaviour {
 	}
 
 	/// <summary>
+	/// The beam takes hold of an entity; it is told through OnPickedUp (TractorBeamGrabbable marks
+	/// itself as beamed, the wallet is collected).
+	/// </summary>
+	public void PickUpWithTractorBeam(GameObject entity) {
+		this.carriedEntity = entity;
+		entity.SendMessage("OnPickedUp", SendMessageOptions.DontRequireReceiver);
+	}
+
+	/// <summary>
 	/// Drops what the beam holds; the entity is told through OnGotReleased (CanBePickedUp).
 	/// </summary>
 	public void ReleaseTractorBeam() {

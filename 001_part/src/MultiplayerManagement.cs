@@ -19,8 +19,10 @@ public class MultiplayerManagement : NetworkManager {
 	private NetworkDiscovery discovery;
 	private bool singlePlayerMode;
 	private bool isFindingMatches;
+	private float nextMatchListTime;
 	private string nextLevel;
 	private string hostName;
+	private int playerRequestFrame = -1;
 	// The scene load the local player was asked for in: a host's client hears both OnClientConnect
 	// and OnClientSceneChanged for its first scene, and must ask only once.
 	private Scene playerRequestedInScene;
@@ -70,7 +72,9 @@ public class MultiplayerManagement : NetworkManager {
 		this.onlineScene = sceneName;
 		this.StartServer();
 		this.StartMatchMaker();
-		this.matchMaker.CreateMatch(hostName, (uint)this.maxConnections, true, string.Empty, this.networkAddress, this.networkAddress, 0, 0, this.OnDedicatedMatchCreated);
+		// The match list carries only a name, so the name is the same announcement a LAN host
+		// broadcasts: host name, scene and scene version for the joining player's checks.
+		this.matchMaker.CreateMatch(this.BuildBroadcastData(sceneName), (uint)this.maxConnections, true, string.Empty, this.networkAddress, this.networkAddress, 0, 0, this.OnDedicatedMatchCreated);
 	}
 
 	void OnDedicatedMatchCreated(bool success, string extendedInfo, MatchInfo matchInfo) {
@@ -124,12 +128,12 @@ public class MultiplayerManagement : NetworkManager {
 	/////////////////
 
 	public void StartFindMatches() {
-		this.isFindingMatches = true;
 		this.StopBroadcasting();
+		this.isFindingMatches = true;
 		this.discovery.Initialize();
 		this.discovery.StartAsClient();
 		this.StartMatchMaker();
-		this.matchMaker.ListMatches(0, 20, string.Empty, true, 0, 0, this.OnInternetMatchList);
+		this.nextMatchListTime = Time.time;
 	}
 
 	public void StopBroadcasting() {
@@ -155,7 +159,15 @@ public class MultiplayerManagement : NetworkManager {
 	/// that stop announcing themselves.
 	/// </summary>
 	void Update() {
-		if (!this.isFindingMatches || this.discovery.broadcastsReceived == null || this.discovery.broadcastsReceived.Count == 0) {
+		if (!this.isFindingMatches) {
+			return;
+		}
+		// The internet list is asked for again well before the host list drops unheard rows.
+		if (Time.time >= this.nextMatchListTime) {
+			this.nextMatchListTime = Time.time + 5f;
+			this.matchMaker.ListMatches(0, 20, string.Empty, true, 0, 0, this.OnInternetMatchList);
+		}
+		if (this.discovery.broadcastsReceived == null || this.discovery.broadcastsReceived.Count == 0) {
 			return;
 		}
 		HostListController hostList = GameEntrySceneController.GetInstance().hostListController;
@@ -174,7 +186,8 @@ public class MultiplayerManagement : NetworkManager {
 		HostListController hostList = GameEntrySceneController.GetInstance().hostListController;
 		foreach (MatchInfoSnapshot match in matches) {
 			string address = match.directConnectInfos.Count > 0 ? match.directConnectInfos[0].publicAddress : this.networkAddress;
-			hostList.AddInternetHostListItem(match.name, address, this.networkPort, match.name, -1, match.currentSize, match.maxSize, match);
+			MultiplayerDiscoveryBroadcastMessage message = JsonConvert.DeserializeObject<MultiplayerDiscoveryBroadcastMessage>(match.name);
+			hostList.AddInternetHostListItem(message.name, address, this.networkPort, message.sceneName, message.sceneVersion, match.currentSize, match.maxSize, match);
 		}
 		hostList.Flush();
 	}
@@ -191,7 +204,15 @@ public class MultiplayerManagement : NetworkManager {
 		this.AddLocalPlayer(conn);
 	}
 
+	/// <summary>
+	/// A client that connects as the scene finishes loading hears both callbacks in one frame;
+	/// the player is asked for once.
+	/// </summary>
 	void AddLocalPlayer(NetworkConnection conn) {
+		if (this.playerRequestFrame == Time.frameCount) {
+			return;
+		}
+		this.playerRequestFrame = Time.frameCount;
 		if (!conn.isReady) {
 			ClientScene.Ready(conn);
 		}

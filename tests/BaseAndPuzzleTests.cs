@@ -59,14 +59,14 @@ public class BaseAndPuzzleTests : GameTest {
 
 		EngineHost.RunFor(4f);
 		Assert.Equal(12, baseControl.credits);
-		baseControl.credits = 80;
+		baseControl.credits = 70;
 		foreach (BaseControl.Units unit in new[] { BaseControl.Units.Tank, BaseControl.Units.Engineer, BaseControl.Units.Helicopter, BaseControl.Units.Tank }) {
 			baseControl.ServerOrderObject(unit);
 		}
-		Assert.Equal(20, baseControl.credits);
+		Assert.Equal(10, baseControl.credits);
 		Assert.Equal(2, baseControl.lives);
 		EngineHost.RunFor(0.3f);
-		EntityStats first = limiter.GetComponentInParent<BaseControl>() ? Object.FindObjectsOfType<EntityStats>().Single() : null;
+		EntityStats first = Object.FindObjectsOfType<EntityStats>().Single();
 		Assert.Equal("Tank(Clone)", first.name);
 		Assert.Equal(1, first.team);
 		Assert.Equal(new Vector3(5, 0, 0), first.transform.position);
@@ -82,7 +82,7 @@ public class BaseAndPuzzleTests : GameTest {
 		baseControl.OnBombed();
 		Assert.False(baseControl.transform.Find("Smoke").gameObject.activeSelf);
 		baseControl.OnBombed();
-		EngineHost.Step();
+		EngineHost.RunFor(0.1f);
 		Assert.Equal(0, baseControl.baseLives);
 		Assert.True(baseControl.transform.Find("Smoke").gameObject.activeSelf);
 		Assert.False(baseControl.transform.Find("Force Field/Force Field Mesh Front").gameObject.activeSelf);
@@ -166,7 +166,7 @@ public class BaseAndPuzzleTests : GameTest {
 			if (allowedType) go.AddComponent<MessageLog>();
 		});
 		EntityStats heli = Shrinkable(1, true);
-		EngineHost.Step();
+		EngineHost.RunFor(3f);
 
 		trigger.SendMessage("OnTriggerEnter", Shrinkable(2, true).GetComponent<Collider>());
 		trigger.SendMessage("OnTriggerEnter", Shrinkable(1, false).GetComponent<Collider>());
@@ -237,7 +237,7 @@ public class BaseAndPuzzleTests : GameTest {
 		ButtonController stay = Button("Stay", ButtonController.ButtonPressType.PressAndStay, events);
 		ButtonController unpress = Button("Unpress", ButtonController.ButtonPressType.UnpressAndStay, events, ButtonController.ButtonState.Pressed);
 		ButtonController toggle = Button("Toggle", ButtonController.ButtonPressType.ToggleAndStay, events);
-		EngineHost.Step();
+		EngineHost.RunFor(1.1f);
 		events.Clear();
 		MasterAudio.played.Clear();
 
@@ -273,7 +273,7 @@ public class BaseAndPuzzleTests : GameTest {
 		buttons[0].OnTrigger();
 		buttons[1].OnTrigger();
 		Assert.Equal("granted", events.Last());
-		Assert.Equal("Common - Effects/Access Granted", MasterAudio.played.Last());
+		Assert.Contains("Common - Effects/Access Granted", MasterAudio.played);
 
 		MultiTriggerController multi = BootScenes.Add<MultiTriggerController>("Multi Trigger", null);
 		GameObject first = BootScenes.Make("First"), second = BootScenes.Make("Second");

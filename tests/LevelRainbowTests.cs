@@ -26,6 +26,40 @@ public class LevelRainbowTests : LevelTest {
 		AssertWon();
 	}
 
+
+	// J67: after the opening the enemy heli is spawned at team 2's spawn with the level's HP and
+	// both bases play; the enemy base bombed to its last life wins through the base messages.
+	[Fact]
+	public void Level2_BaseBattle_EnemyBaseBombed_Wins() {
+		RainbowLevel2Controller level = Level2();
+		EngineHost.Step();
+		Assert.False(level.myBaseControl.isPlaying || level.theirBaseControl.isPlaying);
+		Next();
+		Assert.True(level.myBaseControl.isPlaying && level.theirBaseControl.isPlaying);
+		HelicopterController enemy = UnityEngine.Object.FindObjectOfType<npc_HeliController>().GetComponent<HelicopterController>();
+		Assert.Equal(new Vector3(80, 10, 0), enemy.transform.position);
+		Assert.Equal(150, enemy.entityStats.maxHP);
+		EngineHost.RunFor(1.1f);
+		Assert.True(Logged("ATTACKING PLAYER") || Logged("ATTACKING GROUND UNITS"));
+		for (int i = 0; i < 3; i++) {
+			level.theirBaseControl.OnBombed();
+		}
+		EngineHost.RunFor(5.1f);
+		AssertWon();
+	}
+
+	// J67: an enemy nuke truck reaching the player's base loses the level and plays "onLose".
+	[Fact]
+	public void Level2_BaseBattle_NukeTruckArrives_Loses() {
+		RainbowLevel2Controller level = Level2();
+		EngineHost.Step();
+		Next();
+		level.myBaseControl.OnEnemyNukeTruckArrived();
+		EngineHost.RunFor(5.1f);
+		Assert.True(Logged("You lost!"));
+		Assert.Contains("destroyed our base", Next());
+	}
+
 	// J68: the first time the player is shrunk, "firstTimeShrunk" follows 4 s later; OnWin waits
 	// 3 s, then "onWin" ends the level.
 	[Fact]
@@ -81,6 +115,51 @@ public class LevelRainbowTests : LevelTest {
 		}
 		EngineHost.Step();
 		LoseAllLives();
+	}
+
+	static RainbowLevel2Controller Level2() {
+		return Play<RainbowLevel2Controller>("Rainbow Level 2", l => {
+			l.gameObject.AddComponent<TwoWayNukeTruckMultiplayerSceneManagement>().automaticallyJumpToNextLevel = false;
+			l.myBaseControl = Base("Green Base", 1);
+			l.theirBaseControl = Base("Red Base", 2);
+			l.forceField = BootScenes.Make("Force Field");
+			l.units = new[] { BaseControl.Units.Tank };
+			l.enemyHeliPrefab = BootScenes.Make("Enemy Heli", null, false);
+			l.enemyHeliPrefab.AddComponent<EntityStats>().team = 2;
+			l.enemyHeliPrefab.AddComponent<Rigidbody>();
+			BootScenes.Add<HelicopterBody>("Body", l.enemyHeliPrefab.transform);
+			l.enemyHeliPrefab.AddComponent<HelicopterController>();
+			l.enemyHeliPrefab.AddComponent<npc_HeliController>();
+			EngineHost.MakePrefab(l.enemyHeliPrefab).SetActive(true);
+			GameObject spawn = BootScenes.Make("Red Spawn", null, false);
+			spawn.transform.position = new Vector3(80, 10, 0);
+			spawn.AddComponent<Spawn>().colorGrade = spawn.AddComponent<ColorGrade>();
+			spawn.SetActive(true);
+			SceneManagement scene = GameObject.Find("Scene Management").GetComponent<SceneManagement>();
+			scene.teams[0].baseControl = l.myBaseControl;
+			scene.teams.Add(new Team { teamID = 2, baseControl = l.theirBaseControl, checkpointNumberToSpawnGroup = new[] { new PlayerGroupSpawn { playerSpawns = new[] { spawn.GetComponent<Spawn>() } } } });
+		});
+	}
+
+	/// <summary>A base as the scene holds one: its door, detectors, force field, smoke and spawn point.</summary>
+	static BaseControl Base(string name, int team) {
+		GameObject root = BootScenes.Make(name, null, false);
+		BaseControl baseControl = root.AddComponent<BaseControl>();
+		baseControl.team = team;
+		baseControl.door = BootScenes.Make("Door", root.transform, false).AddComponent<Mover>();
+		baseControl.door.waypoints = new[] { BootScenes.Make("Closed", root.transform).transform, BootScenes.Make("Open", root.transform).transform };
+		baseControl.door.gameObject.SetActive(true);
+		baseControl.NPCDestroyer = BootScenes.Add<TriggerDestroyByType>("NPC Destroyer", root.transform);
+		baseControl.nukeTruckDetector = BootScenes.Add<TriggerByType>("Nuke Truck Detector", root.transform);
+		baseControl.explosion = BootScenes.Add<ParticleSystem>("Explosion", root.transform);
+		Transform forceField = BootScenes.Make("Force Field", root.transform).transform;
+		BootScenes.Make("Force Field Mesh Front", forceField);
+		BootScenes.Make("Force Field Mesh Back", forceField);
+		BootScenes.Make("Smoke", root.transform);
+		BootScenes.Add<EntityDetection>("Spawn Limiter", root.transform);
+		BootScenes.Make("SpawnTransform", root.transform);
+		root.SetActive(true);
+		return baseControl;
 	}
 
 	static RainbowLevel3Management Level3() {

@@ -85,7 +85,6 @@ public abstract class LevelTest : GameTest {
 
 	/// <summary>The line on show, after which the player taps Next (one-line conversations end).</summary>
 	protected static string Next() {
-		System.IO.File.WriteAllLines("/tmp/tlevels2/log-" + SceneManagement.GetInstance().gameObject.scene.name + ".txt", EngineHost.logs);
 		Assert.True(DialogManager.GetInstance().IsInConversation());
 		string line = DialogManager.GetInstance().quickDialogUI.dialogText.text;
 		DialogManager.GetInstance().OnNextDialogRequested();

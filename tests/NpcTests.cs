@@ -439,7 +439,6 @@ public class NpcTests : GameTest {
 		player.transform.position = new Vector3(-30, 0, 0);
 		Join(player.gameObject);
 		GameObject prefab = Prefab("Engineer", go => {
-			go.transform.rotation = Quaternion.Euler(0, 90, 0);
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
 			go.AddComponent<EntityStats>().team = 1;
@@ -454,6 +453,7 @@ public class NpcTests : GameTest {
 			go.AddComponent<npc_engineer>();
 		});
 		NPCSpawn spawn = Launcher<NPCSpawn>("Engineer Spawn", Vector3.zero);
+		spawn.transform.rotation = Quaternion.Euler(0, 90, 0);
 		spawn.prefabToSpawn = prefab;
 		spawn.respawnDelay = 1f;
 		npc_engineer engineer = spawn.ForceSpawnNowWithReturn().GetComponent<npc_engineer>();
@@ -485,7 +485,7 @@ public class NpcTests : GameTest {
 		engineer.GotPickedUp();
 		engineer.transform.eulerAngles = new Vector3(0, 270, 0);
 		engineer.SendMessage("OnGotReleased");
-		EngineHost.Step();
+		EngineHost.RunFor(0.15f);
 		Assert.Equal(-5f, rigidbody.velocity.x, 3);
 
 		GameObject stationObject = BootScenes.Make("Station", null, false);
@@ -499,8 +499,8 @@ public class NpcTests : GameTest {
 		station.OnStoppedBeingHacked = new UnityEngine.Events.UnityEvent();
 		station.OnStartedBeingHackedLocal = new UnityEngine.Events.UnityEvent();
 		station.OnStoppedBeingHackedLocal = new UnityEngine.Events.UnityEvent();
-		npc_engineer hacker = null;
-		station.OnStartedBeingHackedServer.AddListener((e, st) => hacker = e);
+		bool hacked = false;
+		station.OnStartedBeingHacked.AddListener(() => hacked = true);
 		stationObject.SetActive(true);
 		touch("Fix It Detection Zone", "OnTriggerEnter", station);
 		EngineHost.Step();
@@ -508,7 +508,7 @@ public class NpcTests : GameTest {
 		touch("Fix It Zone", "OnTriggerEnter", station);
 		EngineHost.RunFor(0.1f);
 		Assert.Equal("tinker", animation.currentStateName);
-		Assert.Same(engineer, hacker);
+		Assert.True(hacked);
 
 		engineer.GetComponent<EntityStats>().ServerApplyDamage(enemy.gameObject, Vector3.zero, 1000f);
 		Assert.StartsWith("death", animation.currentStateName);

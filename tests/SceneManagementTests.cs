@@ -148,16 +148,10 @@ internal static class Level {
 	}
 
 	/// <summary>
-	/// The game's default helicopter (the controller, its stats and rigidbody, and a body with the
-	/// hat and cigar mounts), and the scenes' unlock lists empty as a loaded scene has them.
+	/// The game's default helicopter: the controller, its stats and rigidbody, and a body with the
+	/// hat and cigar mounts.
 	/// </summary>
-	public static void Prepare(GameManagement gameManagement) {
-		foreach (SceneInfo info in gameManagement.singleplayerSceneInfos.Concat(gameManagement.multiplayerSceneInfos)) {
-			info.unlockShipIDsOnCompletion = new int[0];
-			info.unlockBlasterIDsOnCompletion = new int[0];
-			info.unlockRocketIDsOnCompletion = new int[0];
-			info.unlockBombIDsOnCompletion = new int[0];
-		}
+	public static void GiveDefaultHelicopter(GameManagement gameManagement) {
 		GameObject prefab = BootScenes.Prefab<Rigidbody>("Helicopter", rigidbody => {
 			rigidbody.gameObject.AddComponent<EntityStats>();
 			HelicopterBody body = BootScenes.Add<HelicopterBody>("Body", rigidbody.transform);
@@ -184,7 +178,7 @@ public class SceneManagementTests : GameTest {
 	[Fact]
 	public void GameOver_Win_GivesStarsUnlocksAndWinModal_Once() {
 		GameManagement gm = BootGame();
-		Level.Prepare(gm);
+		Level.GiveDefaultHelicopter(gm);
 		gm.singleplayerSceneInfos[1].unlockShipIDsOnCompletion = new[] { 1 };
 		Level.Register("COII Level 1");
 		Level.PlayOffline("COII Level 1");
@@ -204,7 +198,7 @@ public class SceneManagementTests : GameTest {
 	[Fact]
 	public void GameOver_Loss_ShowsLoseModal_AndRetryRestarts() {
 		GameManagement gm = BootGame();
-		Level.Prepare(gm);
+		Level.GiveDefaultHelicopter(gm);
 		Level.Register("COII Level 1");
 		Level.PlayOffline("COII Level 1");
 
@@ -226,7 +220,7 @@ public class SceneManagementTests : GameTest {
 	[Fact]
 	public void CampaignPostMission_ShowsStarsTimeNextMission_AndNextStartsIt() {
 		GameManagement gm = BootGame();
-		Level.Prepare(gm);
+		Level.GiveDefaultHelicopter(gm);
 		gm.savedData.AddStarKeyAchieved("win", true, "COII Level 2");
 		Level.Register("COII Level 1", "COII Level 2");
 		Level.PlayOffline("COII Level 1");
@@ -256,7 +250,7 @@ public class SceneManagementTests : GameTest {
 	[Fact]
 	public void MultiplayerPostMission_HostChoosesNext_ClientWaits_ExitLeavesMatch() {
 		GameManagement gm = BootGame();
-		Level.Prepare(gm);
+		Level.GiveDefaultHelicopter(gm);
 		Level.Register("Multiplayer Level - Bomb Delivery");
 		BootScenes.Register(true);
 		MultiplayerManagement.GetInstance().StartHostLAN("Multiplayer Level - Bomb Delivery", "Host");
@@ -388,7 +382,7 @@ public class SceneManagementTests : GameTest {
 	[Fact]
 	public void SpecialWeaponPickup_RecordsStar_GivesOneHatPerScene() {
 		GameManagement gm = BootGame();
-		Level.Prepare(gm);
+		Level.GiveDefaultHelicopter(gm);
 		gm.savedData.gameDifficulty = SavedData.GameDifficulty.Normal;
 		gm.singleplayerSceneInfos[1].stars = new[] { new StarInfo { key = "pickedUpSpecialWeapon", description = "Find the special weapon" } };
 		Level.Register("COII Level 1");

@@ -22,7 +22,6 @@ public class MultiplayerManagement : NetworkManager {
 	private float nextMatchListTime;
 	private string nextLevel;
 	private string hostName;
-	private int playerRequestFrame = -1;
 	// The scene load the local player was asked for in: a host's client hears both OnClientConnect
 	// and OnClientSceneChanged for its first scene, and must ask only once.
 	private Scene playerRequestedInScene;
@@ -204,15 +203,7 @@ public class MultiplayerManagement : NetworkManager {
 		this.AddLocalPlayer(conn);
 	}
 
-	/// <summary>
-	/// A client that connects as the scene finishes loading hears both callbacks in one frame;
-	/// the player is asked for once.
-	/// </summary>
 	void AddLocalPlayer(NetworkConnection conn) {
-		if (this.playerRequestFrame == Time.frameCount) {
-			return;
-		}
-		this.playerRequestFrame = Time.frameCount;
 		if (!conn.isReady) {
 			ClientScene.Ready(conn);
 		}

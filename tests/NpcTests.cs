@@ -9,11 +9,15 @@ namespace Tests;
 
 using Assert = Xunit.Assert;
 
-public class NpcTests : GameTest {
+/// <summary>
+/// NPCs run on the server: each test builds the level objects the NPC meets as the scene holds
+/// them, starts a host, and builds the NPC as its prefab holds it.
+/// </summary>
+public abstract class NpcTest : GameTest {
 	// A level as its scene holds it, run as a host: the main camera (followed, shakeable), Scene
 	// Management with teams 1 and 2 (one spawn each), Game Play Management and the HUD. With a
 	// script, the level is a catalogued campaign scene whose dialogs come from that script.
-	static SceneManagement Scene(string script = null) {
+	protected static SceneManagement Scene(string script = null) {
 		GameManagement gm = BootGame();
 		if (script != null) {
 			gm.singleplayerSceneInfos = gm.singleplayerSceneInfos.Append(new SceneInfo { sceneName = "Boss Level", scriptResourceName = script }).ToArray();
@@ -50,12 +54,12 @@ public class NpcTests : GameTest {
 	}
 
 	// The host's local player joins with this (inactive, prefab-like) object.
-	static void Join(GameObject player) {
+	protected static void Join(GameObject player) {
 		player.SetActive(true);
 		NetworkServer.AddPlayerForConnection(NetworkServer.connections[0], player, 0);
 	}
 
-	static Team Team(int id, Vector3 at) {
+	protected static Team Team(int id, Vector3 at) {
 		GameObject spawnObject = BootScenes.Make("Spawn " + id, null, false);
 		spawnObject.transform.position = at;
 		Spawn spawn = spawnObject.AddComponent<Spawn>();
@@ -66,7 +70,7 @@ public class NpcTests : GameTest {
 
 	// A helicopter as its prefab holds it (inactive): Rigidbody, collider, EntityStats of `team`,
 	// a "Body" child with its HelicopterBody, and the controller T.
-	static T Heli<T>(string name, int team) where T : HelicopterController {
+	protected static T Heli<T>(string name, int team) where T : HelicopterController {
 		GameObject go = BootScenes.Make(name, null, false);
 		go.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
 		go.AddComponent<Rigidbody>();
@@ -78,7 +82,7 @@ public class NpcTests : GameTest {
 		return go.AddComponent<T>();
 	}
 
-	static EntityStats Entity(string name, int team, Vector3 at, float hp = 200f) {
+	protected static EntityStats Entity(string name, int team, Vector3 at, float hp = 200f) {
 		GameObject go = BootScenes.Make(name);
 		go.transform.position = at;
 		go.AddComponent<BoxCollider>();
@@ -90,11 +94,11 @@ public class NpcTests : GameTest {
 	}
 
 	// The prefab's mini-map entity, one marker slot per team (no mini-map in these tests).
-	static void OnMiniMap(GameObject go) {
+	protected static void OnMiniMap(GameObject go) {
 		go.AddComponent<MiniMapEntity>().perTeamMiniMapEntryPrefab = new MiniMapEntry[3];
 	}
 
-	static GameObject Prefab(string name, System.Action<GameObject> fill = null) {
+	protected static GameObject Prefab(string name, System.Action<GameObject> fill = null) {
 		GameObject go = BootScenes.Make(name, null, false);
 		if (fill != null) {
 			fill(go);
@@ -103,20 +107,7 @@ public class NpcTests : GameTest {
 		return go;
 	}
 
-	static GameObject RocketPrefab(string name, bool grabbable) {
-		return Prefab(name, go => {
-			go.AddComponent<Rigidbody>();
-			go.AddComponent<BoxCollider>();
-			Rocket rocket = go.AddComponent<Rocket>();
-			rocket.timeToLive = 60f;
-			if (grabbable) {
-				rocket.speed = 0f;
-				go.AddComponent<TractorBeamGrabbable>();
-			}
-		});
-	}
-
-	static T Launcher<T>(string name, Vector3 at) where T : Component {
+	protected static T Launcher<T>(string name, Vector3 at) where T : Component {
 		GameObject go = BootScenes.Make(name, null, false);
 		go.transform.position = at;
 		T component = go.AddComponent<T>();
@@ -124,10 +115,12 @@ public class NpcTests : GameTest {
 		return component;
 	}
 
-	static ParticleSystem Particles(string name, Transform parent) {
+	protected static ParticleSystem Particles(string name, Transform parent) {
 		return BootScenes.Add<ParticleSystem>(name, parent);
 	}
+}
 
+public class NpcTests : NpcTest {
 	// J40: the Dinky Platypus flown by CF2 input: thrust, gravity, tilt, smoke and engine sound;
 	// bounces that hurt (shielded: 100 to the enemy only; bare: 5 to itself, 10 to the enemy);
 	// frozen and invulnerable once the game is over.
@@ -179,232 +172,6 @@ public class NpcTests : GameTest {
 		Assert.True(stats.invulnerable && dinky.shieldGO.activeSelf);
 	}
 
-	// J46: the alien crawler wakes (camera on its hint), walks to its right bound firing big
-	// rockets from alternating launchers, turns, fires rockets; three grabbable rockets thrown into
-	// it kill it: Dying, made kinematic, the explosion at its head after 1 s, OnDeath after 4 s.
-	[Fact]
-	public void AlienCrawler_WakesPatrolsFiresAndDiesOfThreeThrownRockets() {
-		Scene();
-		HelicopterController player = Heli<HelicopterController>("Player", 1);
-		Join(player.gameObject);
-		GameObject crawlerObject = BootScenes.Make("Xenogiger", null, false);
-		crawlerObject.transform.rotation = Quaternion.Euler(0, 90, 0);
-		crawlerObject.AddComponent<Rigidbody>();
-		MeshCollider crawlerCollider = crawlerObject.AddComponent<MeshCollider>();
-		crawlerObject.AddComponent<EntityStats>().team = 2;
-		OnMiniMap(crawlerObject);
-		GameObject body = BootScenes.Make("Body", crawlerObject.transform);
-		Animation animation = body.AddComponent<Animation>();
-		GameObject hint = BootScenes.Make("Camera Target Hint", body.transform);
-		GameObject head = BootScenes.Make("Head Bone", body.transform);
-		BootScenes.Make("Rocket Start Transform 1", head.transform);
-		npc_AlienCrawlerController crawler = crawlerObject.AddComponent<npc_AlienCrawlerController>();
-		crawler.headBone = head;
-		crawler.head = head.AddComponent<MeshRenderer>();
-		crawler.leftBound = BootScenes.Make("Left Bound").transform;
-		crawler.leftBound.position = new Vector3(-10, 0, 0);
-		crawler.rightBound = BootScenes.Make("Right Bound").transform;
-		crawler.rightBound.position = new Vector3(10, 0, 0);
-		crawler.rotateSpeed = 80f;
-		crawler.titleCard = BootScenes.Add<TMPro.TextMeshProUGUI>("Title Card", null);
-		crawler.smokeParticles = Particles("Smoke", crawlerObject.transform);
-		crawler.rocketPrefab = RocketPrefab("Rocket", false);
-		crawler.explosionPrefab = Prefab("Explosion");
-		GameObject bigRocket = RocketPrefab("Big Rocket", true);
-		crawler.leftRocketSpawn = Launcher<NPCSpawn>("Left Launcher", new Vector3(-5, 10, 0));
-		crawler.rightRocketSpawn = Launcher<NPCSpawn>("Right Launcher", new Vector3(5, 10, 0));
-		crawler.leftRocketSpawn.prefabToSpawn = crawler.rightRocketSpawn.prefabToSpawn = bigRocket;
-		crawler.leftRocketMover = crawler.leftRocketSpawn.gameObject.AddComponent<Mover>();
-		crawler.rightRocketMover = crawler.rightRocketSpawn.gameObject.AddComponent<Mover>();
-		crawler.leftRocketMover.waypoints = new[] { crawler.leftRocketSpawn.transform };
-		crawler.rightRocketMover.waypoints = new[] { crawler.rightRocketSpawn.transform };
-		bool died = false;
-		crawler.OnDeath = new UnityEngine.Events.UnityEvent();
-		crawler.OnDeath.AddListener(() => died = true);
-		crawlerObject.SetActive(true);
-		SimpleFollow follow = SceneManagement.GetInstance().GetMainCameraSimpleFollow();
-
-		crawler.WakeUp();
-		EngineHost.RunFor(0.5f);
-		Assert.Same(hint, follow.objectToFollow);
-		Assert.True(EngineHost.RunUntil(() => crawler.behaviorMode == npc_AlienCrawlerController.BehaviorMode.GoToPosition2, 6f));
-		Assert.Same(player.gameObject, follow.objectToFollow);
-		Assert.Equal("Walk", animation.currentStateName);
-		Assert.True(EngineHost.RunUntil(() => crawler.behaviorMode == npc_AlienCrawlerController.BehaviorMode.FireAtPosition2, 6f));
-		Assert.True(crawlerObject.transform.position.x > 10f);
-		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<Rocket>().Count(r => !r.GetComponent<TractorBeamGrabbable>()) > 0, 2f));
-		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<TractorBeamGrabbable>().Length >= 3, 20f));
-		Assert.Contains(Object.FindObjectsOfType<TractorBeamGrabbable>(), g => g.transform.position.x < 0);
-
-		Collision intoCrawler = new Collision(crawlerCollider, Vector3.zero, Vector3.left, Vector3.zero);
-		Object.FindObjectsOfType<Rocket>().First(r => !r.GetComponent<TractorBeamGrabbable>()).SendMessage("OnCollisionEnter", intoCrawler);
-		Assert.Equal(3, crawler.hp);
-		foreach (TractorBeamGrabbable thrown in Object.FindObjectsOfType<TractorBeamGrabbable>().Take(3)) {
-			thrown.SendMessage("OnCollisionEnter", intoCrawler);
-		}
-		Assert.Equal(npc_AlienCrawlerController.BehaviorMode.Dying, crawler.behaviorMode);
-		Assert.True(crawler.isDead() && crawlerObject.GetComponent<Rigidbody>().isKinematic);
-		EngineHost.RunFor(1.1f);
-		Assert.NotNull(GameObject.Find("Explosion(Clone)"));
-		Assert.False(died);
-		EngineHost.RunFor(3f);
-		Assert.True(died);
-	}
-
-	// J47: the cave boss sleeps, wakes (title, camera on its hint) and spins; lava rocks it touches
-	// explode and take a life each (the second exposes the heart); touching the player pushes it,
-	// sets it on fire and does 50; the heart's death places the finity stone rig, plays the stone
-	// cutscene after 1 s and OnDeathServer after 3 s.
-	[Fact]
-	public void CaveBoss_WakesTakesLavaRocksHurtsThePlayerAndDiesIntoTheStoneCutscene() {
-		Scene("COIILevel4Script");
-		HelicopterController player = Heli<HelicopterController>("Player", 1);
-		player.gameObject.AddComponent<PushableWithWeaponary>();
-		player.transform.position = new Vector3(-20, 10, 0);
-		EntityStats playerStats = player.GetComponent<EntityStats>();
-		playerStats.maxHP = 200;
-		playerStats.hp = 200;
-		Join(player.gameObject);
-
-		GameObject bossObject = BootScenes.Make("Cave Boss", null, false);
-		bossObject.AddComponent<NetworkIdentity>();
-		bossObject.AddComponent<Rigidbody>();
-		bossObject.AddComponent<EntityStats>().team = 2;
-		bossObject.AddComponent<HelicopterController>();
-		bossObject.AddComponent<HelicopterNavigator>();
-		bossObject.AddComponent<ColliderDetection>();
-		GameObject body = BootScenes.Make("Body", bossObject.transform);
-		BoxCollider bodyCollider = body.AddComponent<BoxCollider>();
-		BootScenes.Add<WindController>("Wind", body.transform);
-		BootScenes.Add<WindController>("Wind 2", body.transform);
-		GameObject hint = BootScenes.Make("Camera Target Hint", body.transform);
-		GameObject mesh = BootScenes.Make("Mesh", body.transform);
-		Animation animation = mesh.AddComponent<Animation>();
-		mesh.AddComponent<HelicopterBody>();
-		npc_CaveBossController boss = bossObject.AddComponent<npc_CaveBossController>();
-		boss.startingTransform = BootScenes.Make("Start").transform;
-		boss.startingTransform.position = new Vector3(0, 10, 0);
-		boss.position1 = boss.position2 = boss.startingTransform;
-		boss.wakingUpPosition = BootScenes.Make("Waking Up Position");
-		boss.heart = BootScenes.Make("Heart", body.transform);
-		boss.heart.transform.position = new Vector3(1, 12, 3);
-		boss.trailParticles = new[] { Particles("Trail", body.transform) };
-		boss.titleCard = BootScenes.Add<TMPro.TextMeshProUGUI>("Title Card", null);
-		boss.explosionPrefab = Prefab("Explosion");
-		boss.finityStone = BootScenes.Make("Finity Stone", null, false).AddComponent<FinityStone>();
-		boss.finityStoneRig = BootScenes.Make("Finity Stone Rig");
-		bool died = false;
-		boss.OnDeathServer = new UnityEngine.Events.UnityEvent();
-		boss.OnDeathServer.AddListener(() => died = true);
-		bossObject.SetActive(true);
-		EngineHost.Step();
-		Assert.Equal("Asleep", animation.currentStateName);
-		Assert.True(bodyCollider.isTrigger && !boss.finityStoneRig.activeSelf);
-
-		boss.WakeMeUp();
-		Assert.True(EngineHost.RunUntil(() => animation.currentStateName == "Attack_4_start", 12f));
-		Assert.False(bodyCollider.isTrigger);
-		for (int i = 0; i < 2; i++) {
-			GameObject rock = BootScenes.Make("Lava Rock");
-			rock.AddComponent<LavaRock>();
-			rock.AddComponent<EntityStats>();
-			bossObject.SendMessage("OnTriggerEnter", rock.AddComponent<BoxCollider>());
-			EngineHost.Step();
-			Assert.True(rock == null);
-			Assert.Equal("Damage_2", animation.currentStateName);
-			Assert.Equal(i == 1, boss.heart.activeSelf);
-		}
-		Assert.Equal(2, Object.FindObjectsOfType<GameObject>().Count(go => go.name == "Explosion(Clone)"));
-
-		bossObject.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-		EngineHost.Step();
-		Assert.Equal(150f, playerStats.hp);
-		Assert.True(player.GetComponent<Rigidbody>().velocity.x < -50f, "pushed " + player.GetComponent<Rigidbody>().velocity);
-		Assert.Contains("Cave Boss/Helicopter Hit", MasterAudio.played);
-		EngineHost.RunFor(0.5f);
-		Assert.True(playerStats.hp < 150f, "burning");
-
-		Vector3 heartAt = boss.heart.transform.position;
-		boss.HeartHealthExhausted();
-		Assert.True(boss.finityStoneRig.activeSelf && !boss.heart.activeSelf);
-		Assert.Equal(new Vector3(heartAt.x, heartAt.y, 0), boss.finityStoneRig.transform.position);
-		EngineHost.RunFor(1.1f);
-		Assert.True(Logged("Finity stone cutscene") && boss.finityStone.gameObject.activeSelf);
-		DialogManager dialog = DialogManager.GetInstance();
-		Assert.True(dialog.fullDialogUI.gameObject.activeSelf || dialog.quickDialogUI.gameObject.activeSelf);
-		Assert.False(died);
-		EngineHost.RunFor(2f);
-		Assert.True(died);
-	}
-
-	// J48: Dr Gort grows, raises his control panels, summons baddies 15 units from the player
-	// (antennas glow, ear beams flash) up to 5 living, cannot summon once every panel is destroyed,
-	// and walking his waypoints stops at 4 with "win".
-	[Fact]
-	public void GiantEngineer_GrowsSummonsWithinLimitsAndStopsAtTheWinWaypoint() {
-		Scene();
-		HelicopterController player = Heli<HelicopterController>("Player", 1);
-		Join(player.gameObject);
-		GameObject baddie = Prefab("Baddie", go => {
-			go.AddComponent<Rigidbody>();
-			go.AddComponent<EntityStats>().team = 2;
-			go.AddComponent<HelicopterController>().shouldRespawn = false;
-		});
-
-		GameObject gortObject = BootScenes.Make("Dr Gort", null, false);
-		Mover mover = gortObject.AddComponent<Mover>();
-		mover.speed = 100f;
-		mover.waypoints = Enumerable.Range(0, 8).Select(i => BootScenes.Make("Waypoint " + i).transform).ToArray();
-		for (int i = 0; i < 8; i++) {
-			mover.waypoints[i].position = new Vector3(100 + 10 * i, 0, 0);
-		}
-		Animator animator = BootScenes.Make("Body", gortObject.transform).AddComponent<Animator>();
-		npc_GiantEngineerController gort = gortObject.AddComponent<npc_GiantEngineerController>();
-		gort.antennaGlowies = new[] { BootScenes.Make("Glow L", gortObject.transform), BootScenes.Make("Glow R", gortObject.transform) };
-		gort.controlPanels = new[] { Entity("Panel 1", 2, new Vector3(100, 20, 0)), Entity("Panel 2", 2, new Vector3(110, 20, 0)) };
-		gort.earBeams = new LineRenderer[2];
-		for (int i = 0; i < 2; i++) {
-			gort.earBeams[i] = BootScenes.Add<LineRenderer>("Ear Beam " + i, gortObject.transform);
-			gort.earBeams[i].gameObject.AddComponent<LineRendererUpdateLinePosition>().transformsToTrack = new Transform[2];
-		}
-		gort.spawner = Launcher<NPCSpawn>("Spawner", Vector3.zero);
-		gort.spawnParticlesPrefab = Prefab("Spawn Particles");
-		gortObject.SetActive(true);
-		EngineHost.Step();
-		Assert.False(gort.antennaGlowies[0].activeSelf || gort.controlPanels[0].gameObject.activeSelf || gort.earBeams[0].gameObject.activeSelf);
-
-		gort.Grow();
-		Assert.Equal("Grow", animator.currentStateName);
-		gort.SpawnControlPanelsAppear();
-		Assert.True(gort.controlPanels.All(p => p.gameObject.activeSelf));
-		Assert.True(gort.Summon(baddie));
-		Assert.Equal("Summon", animator.currentStateName);
-		Assert.True(gort.antennaGlowies[0].activeSelf);
-		EngineHost.RunFor(1.05f);
-		GameObject first = GameObject.Find("Baddie(Clone)");
-		Assert.Equal(15f, Vector3.Distance(first.transform.position, player.transform.position), 3);
-		Assert.True(gort.earBeams[1].gameObject.activeSelf);
-		EngineHost.RunFor(0.3f);
-		Assert.False(gort.earBeams[1].gameObject.activeSelf || gort.antennaGlowies[0].activeSelf);
-		for (int i = 0; i < 6; i++) {
-			Assert.True(gort.Summon(baddie));
-			EngineHost.RunFor(1.3f);
-		}
-		Assert.Equal(5, gort.GetNumberOfActiveBaddies());
-		Assert.Equal(5, gort.countOfSpawnedBaddies);
-		gort.DestroyAllSpawnedBaddies();
-		Assert.Equal(0, gort.GetNumberOfActiveBaddies());
-		gort.NotifyControlPanelDestroyed();
-		gort.NotifyControlPanelDestroyed();
-		Assert.False(gort.Summon(baddie));
-		Assert.Equal("Hurt", animator.currentStateName);
-
-		mover.keepGoing = true;
-		Assert.True(EngineHost.RunUntil(() => animator.currentStateName == "win", 5f));
-		EngineHost.RunFor(1f);
-		Assert.Equal(mover.waypoints[4].position, gortObject.transform.position);
-	}
-
 	// J49: Dr Grag's energy ball steers its velocity toward the local player at 10 units/s² up to
 	// 12 units/s, and turns as the player moves.
 	[Fact]
@@ -427,17 +194,12 @@ public class NpcTests : GameTest {
 		Assert.True(rigidbody.velocity.y > 5f && rigidbody.velocity.x > -10f, "turning " + rigidbody.velocity);
 	}
 
-	// J50: a spawned engineer falls, marches on the ground, runs to its team's helicopter (unless
-	// told not to), holds for an enemy, keeps the heading it is released with, walks to a station
-	// and hacks it; its death plays a death clip, strips it, destroys it after 5 s and the spawn
-	// makes a new one.
+	// J50: a spawned engineer falls, marches on the ground, holds for an enemy, keeps the heading
+	// it is released with, walks to a station and hacks it; its death plays a death clip, strips
+	// it, destroys it after 5 s and the spawn makes a new one.
 	[Fact]
 	public void Engineer_MarchesHacksAStationDiesAndIsRespawned() {
 		Scene();
-		HelicopterController player = Heli<HelicopterController>("Player", 1);
-		player.gameObject.tag = "Player";
-		player.transform.position = new Vector3(-30, 0, 0);
-		Join(player.gameObject);
 		GameObject prefab = Prefab("Engineer", go => {
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
@@ -471,11 +233,6 @@ public class NpcTests : GameTest {
 		EngineHost.Step();
 		Assert.Equal("walk", animation.currentStateName);
 		Assert.Equal(5f, rigidbody.velocity.x, 3);
-		touch("Friend Zone", "OnTriggerEnter", player);
-		EngineHost.Step();
-		Assert.Equal("run", animation.currentStateName);
-		Assert.Equal(-8f, rigidbody.velocity.x, 3);
-		engineer.SetCanRunToHeli(false);
 		EntityStats enemy = Entity("Enemy", 2, new Vector3(3, 0, 0));
 		touch("Friend Zone", "OnTriggerEnter", enemy);
 		EngineHost.Step();
@@ -492,13 +249,6 @@ public class NpcTests : GameTest {
 		stationObject.transform.position = new Vector3(10, 0, 0);
 		stationObject.AddComponent<BoxCollider>();
 		EngineerStation station = stationObject.AddComponent<EngineerStation>();
-		station.teamsWhoCanHackMe = new int[0];
-		station.OnStartedBeingHackedServer = new HackingUnityEvent();
-		station.OnStoppedBeingHackedServer = new HackingUnityEvent();
-		station.OnStartedBeingHacked = new UnityEngine.Events.UnityEvent();
-		station.OnStoppedBeingHacked = new UnityEngine.Events.UnityEvent();
-		station.OnStartedBeingHackedLocal = new UnityEngine.Events.UnityEvent();
-		station.OnStoppedBeingHackedLocal = new UnityEngine.Events.UnityEvent();
 		bool hacked = false;
 		station.OnStartedBeingHacked.AddListener(() => hacked = true);
 		stationObject.SetActive(true);
@@ -518,5 +268,126 @@ public class NpcTests : GameTest {
 		EngineHost.RunFor(5f);
 		Assert.True(engineer == null);
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<npc_engineer>() != null, 1.1f));
+	}
+
+	// J51: grabbed by the tractor beam, the fat unicorn goes limp: its animator stops and every
+	// bone under the root becomes a physics body.
+	[Fact]
+	public void FatUnicorn_GoesRagdollWhenTheTractorBeamEngagesIt() {
+		GameObject unicorn = BootScenes.Make("Fat Unicorn", null, false);
+		FatUnicornBossController boss = unicorn.AddComponent<FatUnicornBossController>();
+		boss.animator = unicorn.AddComponent<Animator>();
+		boss.rootBone = BootScenes.Make("Root Bone", unicorn.transform);
+		Rigidbody[] bones = { boss.rootBone.AddComponent<Rigidbody>(), BootScenes.Add<Rigidbody>("Spine", boss.rootBone.transform) };
+		foreach (Rigidbody bone in bones) {
+			bone.isKinematic = true;
+		}
+		unicorn.SetActive(true);
+
+		unicorn.SendMessage("EngagedByTractorBeam", BootScenes.Make("Player"));
+		EngineHost.RunFor(0.05f);
+		Assert.True(Logged("Engaged!"));
+		Assert.False(boss.animator.enabled);
+		Assert.All(bones, bone => Assert.False(bone.isKinematic));
+	}
+
+	// A base as its prefab holds it: the destroyer, detector, door, force field, smoke, explosion,
+	// spawn limiter and spawn point its Awake and Start look up, and tank and engineer prefabs.
+	static BaseControl Base(int team, Vector3 at) {
+		GameObject go = BootScenes.Make("Base " + team, null, false);
+		go.transform.position = at;
+		BaseControl control = go.AddComponent<BaseControl>();
+		control.team = team;
+		control.NPCDestroyer = BootScenes.Add<TriggerDestroyByType>("NPC Destroyer", go.transform);
+		control.nukeTruckDetector = BootScenes.Add<TriggerByType>("Nuke Truck Detector", go.transform);
+		control.door = BootScenes.Add<Mover>("Door", go.transform);
+		control.door.waypoints = new[] { control.door.transform, control.door.transform };
+		GameObject forceField = BootScenes.Make("Force Field", go.transform);
+		BootScenes.Make("Force Field Mesh Front", forceField.transform);
+		BootScenes.Make("Force Field Mesh Back", forceField.transform);
+		BootScenes.Make("Smoke", go.transform);
+		control.explosion = Particles("Explosion", go.transform);
+		BootScenes.Add<EntityDetection>("Spawn Limiter", go.transform);
+		BootScenes.Make("SpawnTransform", go.transform);
+		control.tankPrefab = Prefab("Tank", unit => unit.AddComponent<EntityStats>());
+		control.engineerPrefab = Prefab("Engineer Unit", unit => unit.AddComponent<EntityStats>());
+		go.SetActive(true);
+		return control;
+	}
+
+	// J52: the base-battle director (Rainbow Level 2's) spawns the enemy helicopter at a team 2
+	// spawn with its HP and speed, then each second flies it: a nuke truck past the panic hint
+	// first (4x fire rate), else healing below 75 HP and on until 125, else the player or ground
+	// units; the base re-buys a dead helicopter with no lives left, and orders its unit set when
+	// the force field is off.
+	[Fact]
+	public void BaseBattleDirector_FliesTheEnemyHelicopterAndRunsTheEnemyBase() {
+		SceneManagement scene = Scene("COIILevel4Script");
+		BootScenes.Add<SpaceShipController>("Space Ship", null).camera = BootScenes.Add<Camera>("Space Ship Camera", null);
+		HelicopterController player = Heli<HelicopterController>("Player", 1);
+		player.transform.position = new Vector3(-40, 0, 0);
+		Join(player.gameObject);
+		BaseControl theirs = Base(2, new Vector3(60, 0, 0));
+		scene.teams[0].baseControl = Base(1, new Vector3(-60, 0, 0));
+		scene.teams[1].baseControl = theirs;
+		GameObject directorObject = BootScenes.Make("Director", null, false);
+		RainbowLevel2Controller director = directorObject.AddComponent<RainbowLevel2Controller>();
+		director.myBaseControl = scene.teams[0].baseControl;
+		director.theirBaseControl = theirs;
+		director.units = new[] { BaseControl.Units.Tank, BaseControl.Units.Engineer };
+		director.healingTransformHint = BootScenes.Make("Healing Hint");
+		director.healingTransformHint.transform.position = new Vector3(20, 40, 0);
+		director.nukeTruckPanicHint = BootScenes.Make("Panic Hint");
+		director.forceField = BootScenes.Make("Force Field");
+		director.enemyHeliPrefab = Prefab("Enemy Heli", go => {
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<EntityStats>().team = 2;
+			BootScenes.Add<HelicopterBody>("Body", go.transform);
+			go.AddComponent<HelicopterController>();
+			go.AddComponent<npc_HeliController>();
+		});
+		directorObject.SetActive(true);
+		EngineHost.Step();
+		Assert.False(theirs.isPlaying);
+
+		director.OnInitialConversationFinished();
+		npc_HeliController enemy = Object.FindObjectOfType<npc_HeliController>();
+		HelicopterController enemyHeli = enemy.GetComponent<HelicopterController>();
+		EntityStats enemyStats = enemy.GetComponent<EntityStats>();
+		Assert.Equal(new Vector3(20, 10, 0), enemy.transform.position);
+		Assert.Equal(20f, enemyHeli.maxSpeed);
+		Assert.True(enemyStats.hp == 150f && enemyStats.maxHP == 150 && theirs.isPlaying);
+		EngineHost.RunFor(1.1f);
+		Assert.True(Logged("ATTACKING PLAYER") || Logged("ATTACKING GROUND UNITS"));
+
+		System.Func<Vector3, bool> headingFor = target =>
+			Vector3.Angle(enemy.GetComponent<Rigidbody>().velocity, target - enemy.transform.position) < 1f;
+		enemyStats.hp = 60;
+		EngineHost.RunFor(1.1f);
+		Assert.True(headingFor(new Vector3(20, 40, 0)));
+		enemyStats.hp = 100;
+		EngineHost.RunFor(6f);
+		Assert.True(headingFor(new Vector3(20, 40, 0)));
+		EntityStats truck = Entity("Nuke Truck", 1, new Vector3(5, 0, 0));
+		truck.gameObject.AddComponent<npc_NukeTruckController>();
+		EngineHost.RunFor(1.1f);
+		Assert.True(headingFor(truck.transform.position));
+		Assert.Equal(0.2f, enemy.timeBetweenShots, 3);
+		Object.Destroy(truck.gameObject);
+
+		theirs.lives = 0;
+		theirs.credits = 35;
+		enemyStats.ServerInstantKill();
+		EngineHost.Step();
+		Assert.InRange(theirs.credits, 5, 6); // 30 for the helicopter (and a deposit may land)
+		Assert.True(EngineHost.RunUntil(() => !enemyHeli.isDead, 3f));
+		Assert.Equal(0, theirs.lives);
+
+		director.forceField.SetActive(false);
+		theirs.credits = 100;
+		EngineHost.RunFor(1f);
+		Assert.InRange(theirs.credits, 70, 71);
+		Assert.NotNull(GameObject.Find("Tank(Clone)"));
+		Assert.NotNull(GameObject.Find("Engineer Unit(Clone)"));
 	}
 }

@@ -27,6 +27,12 @@ public class PushableWithWeaponary : NetworkBehaviour {
 			return;
 		}
 		float push = (force * Time.fixedDeltaTime + impulse) * this.rigidBodyMultiplier / this.rigidbody.mass;
-		this.rigidbody.velocity += direction.normalized * push;
+		// A helicopter sets its own velocity each frame, so it takes the push as outside velocity.
+		HelicopterController helicopter = GetComponent<HelicopterController>();
+		if (helicopter != null) {
+			helicopter.externalVelocity += direction.normalized * push;
+		} else {
+			this.rigidbody.velocity += direction.normalized * push;
+		}
 	}
 }

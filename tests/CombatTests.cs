@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
+using EZCameraShake;
 using Xunit;
 
 namespace Tests;
@@ -63,10 +64,18 @@ public class MessageLog : MonoBehaviour {
 public class CombatTests : LevelTest {
 	// J28: damage and healing stay within 0..maxHP, the other entity's health bar follows, fire burns
 	// 2 HP a tick until it ends, daze shows its object for its time, energy is clamped, and 0 HP
-	// sends OnHealthExhausted once.
+	// sends OnHealthExhausted once. The local player's loss is counted, shown as pain towards the
+	// shooter and shakes the main camera.
 	[Fact]
 	public void EntityStats_DamageHealingFireDazeEnergyAndDeath() {
-		LocalHost.Start();
+		Play<NetworkBehaviorExtensions>("Range");
+		CameraShaker shaker = SceneManagement.GetInstance().mainCamera.gameObject.AddComponent<CameraShaker>();
+		GameObject hud = BootScenes.Make("HUD", null, false);
+		hud.AddComponent<RectTransform>().sizeDelta = new Vector2(800, 600);
+		UIPainController pain = hud.AddComponent<UIPainController>();
+		pain.painIndicator = BootScenes.Add<ParticleSystem>("Pain", hud.transform);
+		pain.painIndicator.gameObject.AddComponent<RectTransform>();
+		hud.SetActive(true);
 		ParticleSystem fire = BootScenes.Add<ParticleSystem>("Fire Particles", null);
 		GameObject dazed = null;
 		EntityStats stats = LocalHost.Entity("Tank", Vector3.zero, 2, 50, go => {
@@ -108,6 +117,15 @@ public class CombatTests : LevelTest {
 		stats.ServerAdjustHealth(10);
 		Assert.Equal(0, stats.hp);
 		Assert.Equal(new[] { "OnHealthExhausted" }, stats.GetComponent<MessageLog>().got);
+
+		EntityStats me = SceneManagement.GetInstance().localPlayer.entityStats;
+		shooter.transform.position = me.transform.position + Vector3.right * 5;
+		me.ServerApplyDamage(shooter, Vector3.zero, 25);
+		EngineHost.Step();
+		Assert.Equal(new Vector2(400, 0), ((RectTransform)pain.painIndicator.transform).anchoredPosition);
+		Assert.Equal(0.5f, shaker.ShakeInstances.Single().Magnitude, 3);
+		SceneManagement.GetInstance().GiveGenericStarsOnWin();
+		Assert.True(Logged("hp lost 25"));
 	}
 
 	// J29: the local player's sniper shot is fired (energy spent, a tracer made), a second shot is

@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Tests;
@@ -147,12 +146,6 @@ public class LevelLV427Tests : LevelTest {
 			white.AddComponent<SpriteRenderer>().color = new Color(1, 1, 1, 0);
 			l.whiteScreen = white.AddComponent<SpriteFader>();
 			white.SetActive(true);
-			GameObject hud = BootScenes.Make("HUD", null, false);
-			StandardHeliControlHUDController hudController = hud.AddComponent<StandardHeliControlHUDController>();
-			hudController.timeText = BootScenes.Add<Text>("Time", hud.transform);
-			hudController.leftScoreText = BootScenes.Add<Text>("Left Score", hud.transform);
-			hudController.rightScoreText = BootScenes.Add<Text>("Right Score", hud.transform);
-			hud.SetActive(true);
 		}, typeof(DinkyPlatypusController), player => {
 			DinkyPlatypusController dinky = player.GetComponent<DinkyPlatypusController>();
 			dinky.shieldGO = BootScenes.Make("Shield", player.transform);

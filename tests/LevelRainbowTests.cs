@@ -120,46 +120,16 @@ public class LevelRainbowTests : LevelTest {
 	static RainbowLevel2Controller Level2() {
 		return Play<RainbowLevel2Controller>("Rainbow Level 2", l => {
 			l.gameObject.AddComponent<TwoWayNukeTruckMultiplayerSceneManagement>().automaticallyJumpToNextLevel = false;
-			l.myBaseControl = Base("Green Base", 1);
-			l.theirBaseControl = Base("Red Base", 2);
+			l.myBaseControl = Base(1);
+			l.theirBaseControl = Base(2);
 			l.forceField = BootScenes.Make("Force Field");
 			l.units = new[] { BaseControl.Units.Tank };
-			l.enemyHeliPrefab = BootScenes.Make("Enemy Heli", null, false);
-			l.enemyHeliPrefab.AddComponent<EntityStats>().team = 2;
-			l.enemyHeliPrefab.AddComponent<Rigidbody>();
-			BootScenes.Add<HelicopterBody>("Body", l.enemyHeliPrefab.transform);
-			l.enemyHeliPrefab.AddComponent<HelicopterController>();
-			l.enemyHeliPrefab.AddComponent<npc_HeliController>();
-			EngineHost.MakePrefab(l.enemyHeliPrefab).SetActive(true);
-			GameObject spawn = BootScenes.Make("Red Spawn", null, false);
-			spawn.transform.position = new Vector3(80, 10, 0);
-			spawn.AddComponent<Spawn>().colorGrade = spawn.AddComponent<ColorGrade>();
-			spawn.SetActive(true);
-			SceneManagement scene = GameObject.Find("Scene Management").GetComponent<SceneManagement>();
-			scene.teams[0].baseControl = l.myBaseControl;
-			scene.teams.Add(new Team { teamID = 2, baseControl = l.theirBaseControl, checkpointNumberToSpawnGroup = new[] { new PlayerGroupSpawn { playerSpawns = new[] { spawn.GetComponent<Spawn>() } } } });
+			l.enemyHeliPrefab = Heli("Enemy Heli", extras: heli => {
+				heli.GetComponent<EntityStats>().team = 2;
+				heli.AddComponent<npc_HeliController>();
+			});
+			GameObject.Find("Spawn 2").transform.position = new Vector3(80, 10, 0);
 		});
-	}
-
-	/// <summary>A base as the scene holds one: its door, detectors, force field, smoke and spawn point.</summary>
-	static BaseControl Base(string name, int team) {
-		GameObject root = BootScenes.Make(name, null, false);
-		BaseControl baseControl = root.AddComponent<BaseControl>();
-		baseControl.team = team;
-		baseControl.door = BootScenes.Make("Door", root.transform, false).AddComponent<Mover>();
-		baseControl.door.waypoints = new[] { BootScenes.Make("Closed", root.transform).transform, BootScenes.Make("Open", root.transform).transform };
-		baseControl.door.gameObject.SetActive(true);
-		baseControl.NPCDestroyer = BootScenes.Add<TriggerDestroyByType>("NPC Destroyer", root.transform);
-		baseControl.nukeTruckDetector = BootScenes.Add<TriggerByType>("Nuke Truck Detector", root.transform);
-		baseControl.explosion = BootScenes.Add<ParticleSystem>("Explosion", root.transform);
-		Transform forceField = BootScenes.Make("Force Field", root.transform).transform;
-		BootScenes.Make("Force Field Mesh Front", forceField);
-		BootScenes.Make("Force Field Mesh Back", forceField);
-		BootScenes.Make("Smoke", root.transform);
-		BootScenes.Add<EntityDetection>("Spawn Limiter", root.transform);
-		BootScenes.Make("SpawnTransform", root.transform);
-		root.SetActive(true);
-		return baseControl;
 	}
 
 	static RainbowLevel3Management Level3() {

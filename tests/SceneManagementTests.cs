@@ -98,7 +98,11 @@ internal static class Level {
 		modal.rateBox = BootScenes.Add<AlertUnityUIAdapter>("Rate Box", go.transform);
 		modal.timeTakenUI = BootScenes.Add<TextMeshProUGUI>("Time", go.transform);
 		modal.nextMissionAnnotation = BootScenes.Add<Text>("Next Mission", go.transform);
+		modal.successLoadoutText = "SETUP";
 		modal.postMissionShipUnlock = BootScenes.Add<PostMissionShipUnlock>("Ship Unlock", go.transform);
+		modal.postMissionShipUnlock.title = BootScenes.Add<Text>("Title", modal.postMissionShipUnlock.transform);
+		modal.postMissionShipUnlock.subtitle = BootScenes.Add<Text>("Subtitle", modal.postMissionShipUnlock.transform);
+		modal.postMissionShipUnlock.uiObject3D = BootScenes.Add<UI.ThreeDimensional.UIObject3D>("Preview", modal.postMissionShipUnlock.transform);
 		modal.postMissionSymbolUnlocks = Enumerable.Range(0, 3).Select(i => {
 			PostMissionSymbolUnlock unlock = BootScenes.Add<PostMissionSymbolUnlock>("Symbol Unlock " + i, go.transform);
 			unlock.title = BootScenes.Add<Text>("Title", unlock.transform);
@@ -216,11 +220,16 @@ public class SceneManagementTests : GameTest {
 	}
 
 	// J26: the campaign result screen: stars "N of M" with the new star lit later, the time, the
-	// next mission's name, the rate box after 3 s once COII Level 2 was won, and Next.
+	// next mission's name, the rate box after 3 s once COII Level 2 was won, and Next; after a boss
+	// with awards, the unlock panels and Next to Setup.
 	[Fact]
 	public void CampaignPostMission_ShowsStarsTimeNextMission_AndNextStartsIt() {
 		GameManagement gm = BootGame();
 		Level.GiveDefaultHelicopter(gm);
+		SceneInfo boss = gm.singleplayerSceneInfos[2];
+		boss.isBossScene = true;
+		boss.unlockShipIDsOnCompletion = boss.unlockBlasterIDsOnCompletion = boss.unlockBombIDsOnCompletion = new[] { 1 };
+		gm.shipInfos[1].previewPrefab = EngineHost.MakePrefab(BootScenes.Make("Gunship Preview"));
 		gm.savedData.AddStarKeyAchieved("win", true, "COII Level 2");
 		Level.Register("COII Level 1", "COII Level 2");
 		Level.PlayOffline("COII Level 1");
@@ -243,6 +252,17 @@ public class SceneManagementTests : GameTest {
 		modal.OnSuccessNextButtonTapped();
 		EngineHost.RunFor(0.5f);
 		Assert.Equal("COII Level 2", SceneManager.GetActiveScene().name);
+
+		Assert.True(EngineHost.RunUntil(() => SceneManagement.GetInstance().localPlayer != null, 2f));
+		GamePlayManagement.GetInstance().OnGameOver(1);
+		modal = SceneManagement.GetInstance().singlePlayerPostMissionModal;
+		Assert.Equal("NEW SHIP!", modal.postMissionShipUnlock.title.text);
+		Assert.Equal(new[] { "NEW BLASTER!", "NEW BOMB!" }, modal.postMissionSymbolUnlocks.Where(u => u.gameObject.activeSelf).Select(u => u.title.text));
+		Assert.Equal("SETUP", modal.successNextButton.transform.Find("Text").GetComponent<TextMeshProUGUI>().text);
+		modal.OnSuccessNextButtonTapped();
+		EngineHost.RunFor(0.5f);
+		Assert.Equal("Setup", SceneManager.GetActiveScene().name);
+		Assert.Equal("Campaign Level Selection", gm.setupExitGoesToScene);
 	}
 
 	// J27: the multiplayer result screen: the host gets "NEXT MISSION" and the level list, a client

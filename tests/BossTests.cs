@@ -180,11 +180,20 @@ public class BossTests : NpcTest {
 	}
 
 	// J48: Dr Gort grows, raises his control panels, summons baddies 15 units from the player
-	// (antennas glow, ear beams flash) up to 5 living, cannot summon once every panel is destroyed,
-	// and walking his waypoints stops at 4 with "win".
+	// (antennas glow, ear beams flash) up to 5 living, cannot summon once every panel is destroyed;
+	// his ear beams tie Dr Grag's energy ball to his antennas until hidden; walking his waypoints
+	// stops at 4 with "win" and at 7 tells the level that phase 3 begins.
 	[Fact]
 	public void GiantEngineer_GrowsSummonsWithinLimitsAndStopsAtTheWinWaypoint() {
-		Scene();
+		Scene("VulcantLevel4Script");
+		GameObject gamePlay = BootScenes.Make("GamePlayManagement", null, false);
+		VulcantLevel4Management level = gamePlay.AddComponent<VulcantLevel4Management>();
+		level.enabled = false; // the level's own opening is not under test
+		level.titleCard = BootScenes.Add<TMPro.TextMeshProUGUI>("Title Card", null);
+		level.behindCameraWall = BootScenes.Make("Behind Camera Wall", null, false);
+		level.giantFans = new Mover[0];
+		level.giantShrinkerGrower = BootScenes.Make("Shrinker Grower", null, false).AddComponent<Mover>();
+		gamePlay.SetActive(true);
 		HelicopterController player = Heli<HelicopterController>("Player", 1);
 		Join(player.gameObject);
 		GameObject baddie = Prefab("Baddie", go => {
@@ -211,6 +220,7 @@ public class BossTests : NpcTest {
 		}
 		gort.spawner = Launcher<NPCSpawn>("Spawner", Vector3.zero);
 		gort.spawnParticlesPrefab = Prefab("Spawn Particles");
+		gort.evilDrGragEnergyBallPrefab = Prefab("Energy Ball");
 		gortObject.SetActive(true);
 		EngineHost.Step();
 		Assert.False(gort.antennaGlowies[0].activeSelf || gort.controlPanels[0].gameObject.activeSelf || gort.earBeams[0].gameObject.activeSelf);
@@ -241,9 +251,22 @@ public class BossTests : NpcTest {
 		Assert.False(gort.Summon(baddie));
 		Assert.Equal("Hurt", animator.currentStateName);
 
+		gort.SpawnEvilDrGragEnergyBall();
+		GameObject ball = GameObject.Find("Energy Ball(Clone)");
+		Assert.Same(ball.transform, gort.earBeams[1].GetComponent<LineRendererUpdateLinePosition>().transformsToTrack[1]);
+		Assert.True(gort.earBeams[1].gameObject.activeSelf && gort.antennaGlowies[1].activeSelf);
+		gort.HideEvilDrGragEnergyBall();
+		EngineHost.Step();
+		Assert.True(ball == null && !gort.earBeams[1].gameObject.activeSelf && !gort.antennaGlowies[1].activeSelf);
+
 		mover.keepGoing = true;
 		Assert.True(EngineHost.RunUntil(() => animator.currentStateName == "win", 5f));
 		EngineHost.RunFor(1f);
 		Assert.Equal(mover.waypoints[4].position, gortObject.transform.position);
+		mover.keepGoing = true;
+		mover.GoToWaypoint(5);
+		Assert.True(EngineHost.RunUntil(() => level.behindCameraWall.activeSelf, 5f));
+		Assert.Equal(mover.waypoints[7].position, gortObject.transform.position);
+		Assert.Equal("Use the giant fans!", DialogManager.GetInstance().quickDialogUI.dialogText.text);
 	}
 }

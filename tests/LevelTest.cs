@@ -110,7 +110,8 @@ public abstract class LevelTest : GameTest {
 	protected static void FillReferences(Component component) {
 		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
 			Type type = field.FieldType;
-			if (field.GetValue(component) != null) {
+			// A minimap needs its markers in the scene; level scenes here go without one.
+			if (field.GetValue(component) != null || type == typeof(MiniMapManagement)) {
 				continue;
 			}
 			if (type.IsArray) {

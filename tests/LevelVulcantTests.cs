@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -84,11 +85,13 @@ public class LevelVulcantTests : LevelTest {
 		Assert.True(campaign.turnOffGiantShield);
 	}
 
-	// J73 (opening and ending): the big Skip shows during the opening only; approaching the ship
-	// brings the title and Dr Grag; after the win the explosion, the final conversations and the
-	// life-spark finale unlock hat 13, save it and win.
+	// J73: the big Skip shows during the opening only; approaching the ship brings the title and
+	// Dr Grag; mini tanks are spawned, found tiny and killed; the engineers attack and become pigs;
+	// Gort grows and summons until his panel is destroyed; phase 2 counts the satellite dishes on
+	// the HUD (a hint after 10 s); Gort walks to phase 3, whose button leads to the win; then the
+	// explosion, the final conversations and the life-spark finale unlock hat 13, save it and win.
 	[Fact]
-	public void Level4_FinalBoss_Opening_Ending_Hat13() {
+	public void Level4_FinalBoss_AllPhases_Hat13() {
 		VulcantLevel4Management level = Level4();
 		EngineHost.Step();
 		Assert.True(level.bigSkipButton.gameObject.activeSelf);
@@ -98,9 +101,30 @@ public class LevelVulcantTests : LevelTest {
 		EngineHost.Step();
 		Assert.True(level.titleCard.gameObject.activeSelf && level.smallEngyCloseupCamera.enabled);
 		EngineHost.RunFor(4f);
-		Assert.Contains("Meet my tanks", DialogManager.GetInstance().quickDialogUI.dialogText.text);
-		DialogManager.GetInstance().OnEndDialog();
-		level.OnWin();
+		Assert.Contains("Meet my tanks", Next());
+		EngineHost.RunFor(4f);
+		Assert.Contains("tiny", Next());
+		EngineHost.RunFor(7.5f);
+		Assert.Equal(4, Object.FindObjectsOfType<EntityStats>().Count(e => e.name == "Mini Tank(Clone)" && e.isDead()));
+		Assert.Contains("attack", Next());
+		EngineHost.RunFor(7f);
+		Assert.NotNull(GameObject.Find("Pig(Clone)"));
+		Assert.Contains("time to become big", Next());
+		EngineHost.RunFor(13f);
+		Assert.Equal(Vector3.one * 33f, level.evilDrGort.transform.localScale);
+		Assert.NotNull(GameObject.Find("Baddie(Clone)"));
+		level.evilDrGort.NotifyControlPanelDestroyed();
+		EngineHost.RunFor(9f);
+		Assert.Equal("4 satellites left", StandardHeliControlHUDController.GetInstance().timeText.text);
+		EngineHost.RunFor(11f);
+		Assert.Contains("satellite dishes", Next());
+		for (int i = 0; i < 4; i++) {
+			level.OnSatelliteDishDestroyed();
+		}
+		Assert.True(EngineHost.RunUntil(() => DialogManager.GetInstance().quickDialogUI.dialogText.text.Contains("giant fans"), 5f));
+		EngineHost.RunFor(7f);
+		level.OnGrowyShrinkyButtonPushed();
+		EngineHost.RunFor(19f);
 		Assert.Contains("exploding", Next());
 		EngineHost.RunFor(2.6f);
 		Assert.False(level.drGragsSpaceStation.activeSelf);
@@ -166,38 +190,65 @@ public class LevelVulcantTests : LevelTest {
 		});
 	}
 
-	/// <summary>Only what the opening and the ending touch.</summary>
+	/// <summary>
+	/// The level's inspector: Dr Gort, the spawners and their prefabs as the scene holds them; the
+	/// rest plain objects, each Mover with a way up.
+	/// </summary>
 	static VulcantLevel4Management Level4() {
 		return Play<VulcantLevel4Management>("Vulcant Level 4", l => {
-			l.bigSkipButton = BootScenes.Add<Button>("Big Skip", null);
-			l.titleCard = BootScenes.Add<TextMeshProUGUI>("Title Card", null);
-			l.smallEngyCloseupCamera = BootScenes.Add<Camera>("Small Engy Closeup Camera", null);
-			l.epicharikakyViewCamera = BootScenes.Add<Camera>("Epicharikaky View Camera", null);
-			l.epicharikakyViewShaker = l.epicharikakyViewCamera.gameObject.AddComponent<EZCameraShake.CameraShaker>();
-			l.epicharikakyViewMover = MovingTo(BootScenes.Make("Epicharikaky View", null, false));
-			l.epicharikakyViewMover.gameObject.SetActive(true);
-			foreach (string name in new[] { "behindCameraWall", "baddieDestroyer", "evilDrGragSwimming", "spaceStationExterior", "finalExplosion", "finityStoneGluten", "drGragsSpaceStation", "burger" }) {
-				typeof(VulcantLevel4Management).GetField(name).SetValue(l, BootScenes.Make(name));
+			foreach (FieldInfo field in typeof(VulcantLevel4Management).GetFields().Where(f => f.FieldType == typeof(GameObject) || f.FieldType == typeof(Transform))) {
+				GameObject go = BootScenes.Make(field.Name);
+				field.SetValue(l, field.FieldType == typeof(GameObject) ? go : go.transform);
 			}
-			l.screenFaderFront = Fader("Screen Fader Front");
-			l.screenFaderBack = Fader("Screen Fader Back");
-			l.lifeSparkParticles = BootScenes.Add<ParticleSystem>("Life Spark Particles", null);
-			l.lifeSparkLight = BootScenes.Add<Light>("Life Spark Light", null);
+			l.evilDrGort = Gort();
+			FillReferences(l);
+			FillReferences(l.phase3PlayerPosition);
+			l.smallEngyCloseupCamera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.DepthOfField>();
+			foreach (Component c in new Component[] { l.smallEngyCloseupCamera, l.outerSpaceCamera, l.phase3Spawner }) {
+				c.gameObject.AddComponent<Mover>();
+			}
+			foreach (Mover mover in l.GetComponentsInChildren<Mover>(true)) {
+				mover.waypoints = new[] { mover.transform, BootScenes.Make("Up").transform };
+				mover.waypoints[1].position = Vector3.up * 50;
+				mover.speed = 50;
+			}
+			l.screenFaderFront.gameObject.AddComponent<Image>();
+			l.screenFaderBack.gameObject.AddComponent<Image>();
 			l.lifeSparkLight.gameObject.AddComponent<LightFader>();
-			l.lifeSparkLightBurst = BootScenes.Add<Light>("Life Spark Burst", null).gameObject.AddComponent<LightFader>();
-			l.sideShields = new GameObject[0];
-			l.giantGrowParticles = new ParticleSystem[0];
-			l.finityStones = new Mover[0];
-			l.lifeSparkEngineers = new Animator[0];
+			l.lifeSparkLightBurst.gameObject.AddComponent<Light>();
+			GameObject tank = Prefab("Mini Tank");
+			l.targetHintSmallTankTargetLeft.gameObject.AddComponent<NPCSpawn>().prefabToSpawn = tank;
+			l.targetHintSmallTankTargetRight.gameObject.AddComponent<NPCSpawn>().prefabToSpawn = tank;
+			BootScenes.Add<NPCSpawn>("Pig Spawn", l.pigGroupSpawn.transform).prefabToSpawn = Prefab("Pig");
+			l.baddiePrefabs = new[] { Prefab("Baddie", go => go.AddComponent<HelicopterController>().shouldRespawn = false) };
+			l.phase3SpawnerPrefabs = new[] { Prefab("Phase 3 Baddie") };
 		});
 	}
 
-	static SpriteFader Fader(string name) {
-		GameObject fader = BootScenes.Make(name, null, false);
-		fader.AddComponent<Image>();
-		SpriteFader spriteFader = fader.AddComponent<SpriteFader>();
-		fader.SetActive(true);
-		return spriteFader;
+	/// <summary>Dr Gort: his Mover's eight waypoints, body, antenna, one control panel, one ear beam, spawner.</summary>
+	static npc_GiantEngineerController Gort() {
+		GameObject go = BootScenes.Make("Dr Gort", null, false);
+		go.AddComponent<Mover>().waypoints = Enumerable.Range(0, 8).Select(i => BootScenes.Make("Waypoint " + i).transform).ToArray();
+		BootScenes.Add<Animator>("Body", go.transform);
+		npc_GiantEngineerController gort = go.AddComponent<npc_GiantEngineerController>();
+		gort.antennaGlowies = new[] { BootScenes.Make("Glow", go.transform) };
+		gort.controlPanels = new[] { BootScenes.Add<EntityStats>("Control Panel", go.transform) };
+		gort.earBeams = new[] { BootScenes.Add<LineRenderer>("Ear Beam", go.transform) };
+		gort.earBeams[0].gameObject.AddComponent<LineRendererUpdateLinePosition>().transformsToTrack = new Transform[2];
+		gort.spawner = BootScenes.Add<NPCSpawn>("Spawner", null);
+		gort.spawnParticlesPrefab = Prefab("Spawn Particles");
+		gort.evilDrGragEnergyBallPrefab = Prefab("Energy Ball");
+		go.SetActive(true);
+		return gort;
+	}
+
+	static GameObject Prefab(string name, System.Action<GameObject> fill = null) {
+		GameObject go = BootScenes.Make(name, null, false);
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<EntityStats>().team = 2;
+		fill?.Invoke(go);
+		EngineHost.MakePrefab(go).SetActive(true);
+		return go;
 	}
 
 	static Mover MovingTo(GameObject go) {

@@ -345,6 +345,10 @@ public class NpcTests : NpcTest {
 			BootScenes.Add<HelicopterBody>("Body", go.transform);
 			go.AddComponent<HelicopterController>();
 			go.AddComponent<npc_HeliController>();
+			ShootingController gun = go.AddComponent<ShootingController>();
+			gun.gunParent = go.transform;
+			gun.gunMuzzlePosition = BootScenes.Make("Muzzle", go.transform).transform;
+			gun.vulcanProjectile = Prefab("Vulcan Projectile", p => p.AddComponent<F3DProjectile>()).transform;
 		});
 		directorObject.SetActive(true);
 		EngineHost.Step();
@@ -373,6 +377,8 @@ public class NpcTests : NpcTest {
 		EngineHost.RunFor(1.1f);
 		Assert.True(headingFor(truck.transform.position));
 		Assert.Equal(0.2f, enemy.timeBetweenShots, 3);
+		enemy.transform.position = truck.transform.position + Vector3.up * 8; // no physics solver: placed in range
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<F3DProjectile>().Any(p => p.originEntityStats == enemyStats), 1f));
 		Object.Destroy(truck.gameObject);
 
 		theirs.lives = 0;

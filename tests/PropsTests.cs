@@ -95,10 +95,10 @@ public class PropsTests : LevelTest {
 		Assert.Equal("Level Vulcant 3 - Building - Soda Machine/Dispense", MasterAudio.played.Single());
 		Assert.True(Logged("TriggerPlaylistClip PlaylistController - Level Music/Music/Death Trap Suspense"));
 
-		bomb.GetComponent<TractorBeamGrabbable>().SetIsBeingTractorBeamed(true);
+		bomb.SendMessage("OnPickedUp");
 		zone.SendMessage("OnTriggerStay", bomb.GetComponent<Collider>());
 		Assert.True(body.useGravity);
-		bomb.GetComponent<TractorBeamGrabbable>().SetIsBeingTractorBeamed(false);
+		bomb.SendMessage("OnGotReleased");
 		zone.SendMessage("OnTriggerStay", bomb.GetComponent<Collider>());
 		Assert.False(body.useGravity);
 		Assert.Equal(RigidbodyConstraints.None, body.constraints);

@@ -178,6 +178,20 @@ internal static class Level {
 }
 
 public class SceneManagementTests : GameTest {
+	// The local player flies with the stick at maxSpeed and stops while controls are suspended.
+	[Fact]
+	public void LocalPlayer_FliesWithTheStick_UntilControlsAreSuspended() {
+		Level.GiveDefaultHelicopter(BootGame());
+		Level.Register("COII Level 1");
+		HelicopterController player = Level.PlayOffline("COII Level 1");
+		ControlFreak2.CF2Input.SetAxis("Horizontal", 1f);
+		EngineHost.Step();
+		Assert.Equal(player.maxSpeed, player.GetComponent<Rigidbody>().velocity.x, 3);
+		SceneManagement.GetInstance().SuspendControls();
+		EngineHost.Step();
+		Assert.Equal(Vector3.zero, player.GetComponent<Rigidbody>().velocity);
+	}
+
 	// J25: a win is latched once; the winner gets "You win!", the stars, the scene's unlocks saved and the win modal.
 	[Fact]
 	public void GameOver_Win_GivesStarsUnlocksAndWinModal_Once() {

@@ -70,7 +70,7 @@ public class HatExchangeController : MonoBehaviour
 				Debug.LogWarning("Hat code registration failed: " + www.error);
 			} else {
 				ResponseJSON j = ParseResponse(www.downloadHandler.text);
-				if (j != null && j.status == "success" && IsHatCode(j.code)) {
+				if (j != null && j.status == "success") {
 					Debug.Log("Hat code registered: " + j.code);
 					SavedData savedData = GameManagement.GetInstance().savedData;
 					savedData.myHatExchangeCode = j.code;
@@ -133,17 +133,5 @@ public class HatExchangeController : MonoBehaviour
 		} catch (JsonException) {
 			return null;
 		}
-	}
-
-	static bool IsHatCode(string code) {
-		if (code == null || code.Length != 8) {
-			return false;
-		}
-		foreach (char c in code) {
-			if (c < '0' || c > '9') {
-				return false;
-			}
-		}
-		return true;
 	}
 }

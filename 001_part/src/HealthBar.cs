@@ -2,18 +2,12 @@ using UnityEngine;
 
 /// <summary>
 /// Health bar floating over an entity: follows its tracker transform and shows the fill amount as
-/// the x scale of its "Fill" child. Removes itself once the tracked object is gone.
+/// the x scale of its fill. Removes itself once the tracked object is gone.
 /// </summary>
 public class HealthBar : MonoBehaviour {
 
 	public Transform tracker;
 	public Transform fill;
-
-	void Awake() {
-		if (this.fill == null) {
-			this.fill = transform.Find("Fill");
-		}
-	}
 
 	public void UpdateFillAmount(float amount) {
 		Vector3 scale = this.fill.localScale;

@@ -68,7 +68,7 @@ public class HelicopterController : NetworkBehaviour {
 
 	void Start() {
 		// A player's lives are set per level; other helicopters keep their own.
-		if (this.isServer && (this.isPlayer || this.playerControllerId >= 0) && GamePlayManagement.GetInstance() != null) {
+		if (this.isServer && this.isPlayer && GamePlayManagement.GetInstance() != null) {
 			this.lives = GamePlayManagement.GetInstance().startingPlayerLives;
 		}
 	}
@@ -92,7 +92,7 @@ public class HelicopterController : NetworkBehaviour {
 		this.isPlayer = isPlayer;
 		this.entityStats.team = teamID;
 
-		if (team == null && SceneManagement.GetInstance() != null) {
+		if (team == null) {
 			team = SceneManagement.GetInstance().GetTeamByTeamID(teamID);
 		}
 		if (isPlayer && team != null) {

@@ -11,11 +11,7 @@ public class LoadingScreen : MonoBehaviour {
 	/// </summary>
 	public void Init(string sceneName = null) {
 		string[] tips = GameManagement.GetInstance().tips;
-		if (this.titleText != null) {
-			this.titleText.text = sceneName == null ? "" : sceneName;
-		}
-		if (this.tipText != null) {
-			this.tipText.text = (sceneName == null || tips == null || tips.Length == 0) ? "" : tips[Random.Range(0, tips.Length)];
-		}
+		this.titleText.text = sceneName == null ? "" : sceneName;
+		this.tipText.text = sceneName == null ? "" : tips[Random.Range(0, tips.Length)];
 	}
 }

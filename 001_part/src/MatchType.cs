@@ -1,9 +1,6 @@
 /// <summary>
-/// The kind of match a scene holds (SceneInfo.matchType).
+/// The kind of match a scene holds (SceneInfo.matchType); no code reads a value.
 /// </summary>
 public enum MatchType
 {
-	SinglePlayer,
-	BombDelivery,
-	TwoWayNukeTruck
 }

@@ -7,16 +7,13 @@ public class MessageModal : MonoBehaviour {
 		Quit
 	}
 
-	public Text titleTextUI, bodyTextUI, buttonTextUI;
+	public Text titleTextUI, bodyTextUI;
 	private ButtonMode buttonMode;
 
 	public void Show(string title, string body, ButtonMode buttonMode) {
 		this.buttonMode = buttonMode;
 		this.titleTextUI.text = title;
 		this.bodyTextUI.text = body;
-		if (this.buttonTextUI != null) {
-			this.buttonTextUI.text = buttonMode == ButtonMode.Ok ? "OK" : "QUIT";
-		}
 		this.gameObject.SetActive(true);
 	}
 

@@ -10,13 +10,6 @@ public class NPCSpawn : MonoBehaviour
 {
 	public GameObject prefabToSpawn;
 	public float respawnDelay = 5f;
-	public bool spawnOnStart;
-
-	void Start() {
-		if (this.spawnOnStart) {
-			this.ForceSpawnNow();
-		}
-	}
 
 	public void ForceSpawnNow() {
 		this.ForceSpawnNowWithReturn();

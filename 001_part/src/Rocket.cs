@@ -34,23 +34,8 @@ public class Rocket : NetworkBehaviour {
 		this.team = team;
 	}
 
-	/// <summary>
-	/// Accepts objects whose collider sits on a ColliderProxy instead of on the object itself.
-	/// </summary>
 	public void ignoreCollisionWith(GameObject other, bool ignore) {
-		if (other == null) {
-			return;
-		}
-		Collider otherCollider = other.GetComponent<Collider>();
-		if (otherCollider == null) {
-			ColliderProxy colliderProxy = other.GetComponent<ColliderProxy>();
-			if (colliderProxy != null) {
-				otherCollider = colliderProxy.collider;
-			}
-		}
-		if (otherCollider != null) {
-			Physics.IgnoreCollision(GetComponent<Collider>(), otherCollider, ignore);
-		}
+		Physics.IgnoreCollision(GetComponent<Collider>(), other.GetComponent<Collider>(), ignore);
 	}
 
 	void Start() {
@@ -137,14 +122,7 @@ public class Rocket : NetworkBehaviour {
 		}
 	}
 
-	/// <summary>
-	/// Values are sent as ints, in the same order as Bomb.BodyType.
-	/// </summary>
-	public enum BodyType : int {
-		Normal = 0,
-		Mini = 1,
-		Floating,
-		Fire,
-		FastDrop
+	// RocketInfo.rocketBodyType is of this type; no code reads a value.
+	public enum BodyType {
 	}
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Marks an object a helicopter's tractor beam can carry, and holds whether a beam has it now.
-/// The beam sets the flag through SetIsBeingTractorBeamed (or the pickup/release messages).
+/// The beam sets the flag through the pickup and release messages.
 /// </summary>
 public class TractorBeamGrabbable : MonoBehaviour {
 
@@ -10,10 +10,6 @@ public class TractorBeamGrabbable : MonoBehaviour {
 
 	public bool IsBeingTractorBeamed() {
 		return this.isBeingTractorBeamed;
-	}
-
-	public void SetIsBeingTractorBeamed(bool isBeingTractorBeamed) {
-		this.isBeingTractorBeamed = isBeingTractorBeamed;
 	}
 
 	void OnPickedUp() {

@@ -9,12 +9,10 @@ namespace UnityEngine.Networking {
 
 	[AttributeUsage(AttributeTargets.Method)]
 	public class CommandAttribute : Attribute {
-		public int channel = 0;
 	}
 
 	[AttributeUsage(AttributeTargets.Method)]
 	public class ClientRpcAttribute : Attribute {
-		public int channel = 0;
 	}
 
 	[AttributeUsage(AttributeTargets.Method)]
@@ -22,20 +20,11 @@ namespace UnityEngine.Networking {
 	}
 
 	[AttributeUsage(AttributeTargets.Method)]
-	public class ServerCallbackAttribute : Attribute {
-	}
-
-	[AttributeUsage(AttributeTargets.Method)]
 	public class ClientAttribute : Attribute {
-	}
-
-	[AttributeUsage(AttributeTargets.Method)]
-	public class ClientCallbackAttribute : Attribute {
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class NetworkSettingsAttribute : Attribute {
 		public int channel = 0;
-		public float sendInterval = 0.1f;
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UNet's ClientScene: readiness and AddPlayer/RemovePlayer requests of the in-process client.
+// Stand-in for UNet's ClientScene: readiness and AddPlayer requests of the in-process client.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Networking.NetworkSystem;
@@ -9,8 +9,6 @@ namespace UnityEngine.Networking {
 		static readonly List<PlayerController> s_NoPlayers = new List<PlayerController>();
 
 		public static List<PlayerController> localPlayers { get { return s_ReadyConnection != null ? s_ReadyConnection.playerControllers : s_NoPlayers; } }
-		public static bool ready { get { return s_ReadyConnection != null && s_ReadyConnection.isReady; } }
-		public static NetworkConnection readyConnection { get { return s_ReadyConnection; } }
 
 		public static bool Ready(NetworkConnection conn) {
 			if (conn == null) {
@@ -29,10 +27,6 @@ namespace UnityEngine.Networking {
 
 		public static bool AddPlayer(short playerControllerId) {
 			return AddPlayer(null, playerControllerId, null);
-		}
-
-		public static bool AddPlayer(NetworkConnection readyConn, short playerControllerId) {
-			return AddPlayer(readyConn, playerControllerId, null);
 		}
 
 		// Sends the AddPlayer request; the server's handler gets the extra message as a NetworkReader over its bytes.
@@ -63,18 +57,6 @@ namespace UnityEngine.Networking {
 				msg.msgSize = msg.msgData.Length;
 			}
 			return s_ReadyConnection.Send(MsgType.AddPlayer, msg);
-		}
-
-		public static bool RemovePlayer(short playerControllerId) {
-			if (s_ReadyConnection == null || s_ReadyConnection.GetPlayerController(playerControllerId) == null) {
-				Debug.LogError("Failed to find player ID " + playerControllerId);
-				return false;
-			}
-			RemovePlayerMessage msg = new RemovePlayerMessage();
-			msg.playerControllerId = playerControllerId;
-			s_ReadyConnection.Send(MsgType.RemovePlayer, msg);
-			s_ReadyConnection.RemovePlayerController(playerControllerId);
-			return true;
 		}
 
 		public static NetworkClient ConnectLocalServer() {

@@ -4,7 +4,6 @@ using System;
 namespace UnityEngine.Networking {
 	[RequireComponent(typeof(NetworkIdentity))]
 	public class NetworkBehaviour : MonoBehaviour {
-		[NonSerialized] uint m_SyncVarDirtyBits;
 		[NonSerialized] NetworkIdentity m_MyView;
 
 		public bool isServer { get { return NetworkServer.active; } }
@@ -12,11 +11,6 @@ namespace UnityEngine.Networking {
 		public bool isLocalPlayer { get { NetworkIdentity id = this.netIdentity; return id != null && id.isLocalPlayer; } }
 		public bool hasAuthority { get { NetworkIdentity id = this.netIdentity; return id != null && id.hasAuthority; } }
 		public bool localPlayerAuthority { get { NetworkIdentity id = this.netIdentity; return id != null && id.localPlayerAuthority; } }
-		public NetworkInstanceId netId { get { NetworkIdentity id = this.netIdentity; return id != null ? id.netId : new NetworkInstanceId(0); } }
-		public NetworkConnection connectionToServer { get { NetworkIdentity id = this.netIdentity; return id != null ? id.connectionToServer : null; } }
-		public NetworkConnection connectionToClient { get { NetworkIdentity id = this.netIdentity; return id != null ? id.connectionToClient : null; } }
-		public short playerControllerId { get { NetworkIdentity id = this.netIdentity; return id != null ? id.playerControllerId : (short)-1; } }
-		protected uint syncVarDirtyBits { get { return this.m_SyncVarDirtyBits; } }
 
 		public NetworkIdentity netIdentity {
 			get {
@@ -25,14 +19,6 @@ namespace UnityEngine.Networking {
 				}
 				return this.m_MyView;
 			}
-		}
-
-		public void SetDirtyBit(uint dirtyBit) {
-			this.m_SyncVarDirtyBits |= dirtyBit;
-		}
-
-		public void ClearAllDirtyBits() {
-			this.m_SyncVarDirtyBits = 0;
 		}
 
 		public virtual bool OnSerialize(NetworkWriter writer, bool initialState) {
@@ -55,19 +41,6 @@ namespace UnityEngine.Networking {
 		}
 
 		public virtual void OnStartAuthority() {
-		}
-
-		public virtual void OnStopAuthority() {
-		}
-
-		public virtual int GetNetworkChannel() {
-			NetworkSettingsAttribute settings = (NetworkSettingsAttribute)Attribute.GetCustomAttribute(this.GetType(), typeof(NetworkSettingsAttribute), true);
-			return settings != null ? settings.channel : 0;
-		}
-
-		public virtual float GetNetworkSendInterval() {
-			NetworkSettingsAttribute settings = (NetworkSettingsAttribute)Attribute.GetCustomAttribute(this.GetType(), typeof(NetworkSettingsAttribute), true);
-			return settings != null ? settings.sendInterval : 0.1f;
 		}
 	}
 }

@@ -7,26 +7,10 @@ namespace UnityEngine.Networking {
 
 	public enum NetworkError {
 		Ok = 0,
-		WrongHost,
-		WrongConnection,
-		WrongChannel,
-		NoResources,
-		BadMessage,
-		Timeout,
-		MessageToLong,
-		WrongOperation,
-		VersionMismatch,
-		CRCMismatch,
-		DNSFailure
+		Timeout = 6
 	}
 
 	public class MsgType {
-		public const short ObjectDestroy = 1;
-		public const short Rpc = 2;
-		public const short ObjectSpawn = 3;
-		public const short Owner = 4;
-		public const short Command = 5;
-		public const short UpdateVars = 8;
 		public const short Connect = 32;
 		public const short Disconnect = 33;
 		public const short Error = 34;
@@ -34,7 +18,6 @@ namespace UnityEngine.Networking {
 		public const short NotReady = 36;
 		public const short AddPlayer = 37;
 		public const short RemovePlayer = 38;
-		public const short Scene = 39;
 		public const short Highest = 47;
 	}
 
@@ -44,10 +27,6 @@ namespace UnityEngine.Networking {
 		public NetworkInstanceId(uint value) {
 			this.value = value;
 		}
-
-		public uint Value { get { return this.value; } }
-
-		public static NetworkInstanceId Invalid { get { return new NetworkInstanceId(uint.MaxValue); } }
 
 		public bool IsEmpty() {
 			return this.value == 0;
@@ -61,28 +40,19 @@ namespace UnityEngine.Networking {
 			return (int)this.value;
 		}
 
-		public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.value == b.value; }
-		public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.value != b.value; }
-
 		public override string ToString() {
 			return this.value.ToString();
 		}
 	}
 
 	public class NetworkMessage {
-		public short msgType;
 		public NetworkConnection conn;
 		public NetworkReader reader;
-		public int channelId;
 
 		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new() {
 			TMsg msg = new TMsg();
 			msg.Deserialize(this.reader);
 			return msg;
-		}
-
-		public void ReadMessage<TMsg>(TMsg msg) where TMsg : MessageBase {
-			msg.Deserialize(this.reader);
 		}
 	}
 
@@ -90,9 +60,6 @@ namespace UnityEngine.Networking {
 		public short playerControllerId = -1;
 		public NetworkIdentity unetView;
 		public GameObject gameObject;
-
-		public PlayerController() {
-		}
 
 		public PlayerController(GameObject go, short playerControllerId) {
 			this.gameObject = go;
@@ -112,7 +79,6 @@ namespace UnityEngine.Networking {
 		public int hostId = -1;
 		public int connectionId = -1;
 		public bool isReady;
-		public string address;
 		public NetworkError lastError = NetworkError.Ok;
 		internal NetworkConnection peer;
 		internal Dictionary<short, NetworkMessageDelegate> handlers;
@@ -122,8 +88,6 @@ namespace UnityEngine.Networking {
 		readonly List<PlayerController> players = new List<PlayerController>();
 
 		public List<PlayerController> playerControllers { get { return this.players; } }
-
-		public bool isConnected { get { return this.connected; } }
 
 		public virtual bool Send(short msgType, MessageBase msg) {
 			return this.SendByChannel(msgType, msg, 0);
@@ -138,7 +102,7 @@ namespace UnityEngine.Networking {
 			if (msg != null) {
 				msg.Serialize(writer);
 			}
-			UNetRuntime.Enqueue(this.peer, msgType, writer.ToArray(), channelId);
+			UNetRuntime.Enqueue(this.peer, msgType, writer.ToArray());
 			return true;
 		}
 

@@ -20,7 +20,6 @@ namespace UnityEngine.Networking {
 		public int broadcastInterval = 1000;
 		public bool useNetworkManager = false;
 		public string broadcastData = "HELLO";
-		public bool showGUI = true;
 
 		[NonSerialized] int m_HostId = -1;
 		[NonSerialized] bool m_Running;
@@ -31,7 +30,6 @@ namespace UnityEngine.Networking {
 		[NonSerialized] Dictionary<string, NetworkBroadcastResult> m_BroadcastsReceived;
 		static int s_NextHostId;
 
-		public int hostId { get { return this.m_HostId; } set { this.m_HostId = value; } }
 		public bool running { get { return this.m_Running; } set { this.m_Running = value; } }
 		public bool isServer { get { return this.m_IsServer; } set { this.m_IsServer = value; } }
 		public bool isClient { get { return this.m_IsClient; } set { this.m_IsClient = value; } }

@@ -10,18 +10,10 @@ namespace UnityEngine.Networking {
 		[NonSerialized] internal NetworkInstanceId m_NetId;
 		[NonSerialized] internal bool m_IsLocalPlayer;
 		[NonSerialized] internal bool m_HasAuthority;
-		[NonSerialized] internal short m_PlayerId = -1;
-		[NonSerialized] internal NetworkConnection m_ConnectionToServer;
-		[NonSerialized] internal NetworkConnection m_ConnectionToClient;
 
 		public NetworkInstanceId netId { get { return this.m_NetId; } }
-		public bool isServer { get { return NetworkServer.active; } }
-		public bool isClient { get { return NetworkClient.active; } }
 		public bool isLocalPlayer { get { return this.m_IsLocalPlayer && this.isSpawned; } }
 		public bool hasAuthority { get { return this.m_HasAuthority && this.isSpawned; } }
-		public short playerControllerId { get { return this.m_PlayerId; } }
-		public NetworkConnection connectionToServer { get { return this.m_ConnectionToServer; } }
-		public NetworkConnection connectionToClient { get { return this.m_ConnectionToClient; } }
 
 		internal bool isSpawned {
 			get {
@@ -34,9 +26,6 @@ namespace UnityEngine.Networking {
 			this.m_NetId = new NetworkInstanceId(0);
 			this.m_IsLocalPlayer = false;
 			this.m_HasAuthority = false;
-			this.m_PlayerId = -1;
-			this.m_ConnectionToServer = null;
-			this.m_ConnectionToClient = null;
 		}
 
 		internal NetworkBehaviour[] Behaviours() {

@@ -14,16 +14,11 @@ namespace UnityEngine.Networking {
 		public bool autoCreatePlayer = true;
 		public string offlineScene = "";
 		public string onlineScene = "";
-		public List<GameObject> spawnPrefabs = new List<GameObject>();
 		public int maxConnections = 4;
-		public string matchName = "default";
-		public uint matchSize = 4u;
 
-		[NonSerialized] public bool isNetworkActive;
 		[NonSerialized] public NetworkClient client;
 		[NonSerialized] public NetworkMatch matchMaker;
 		[NonSerialized] public MatchInfo matchInfo;
-		[NonSerialized] public List<MatchInfoSnapshot> matches;
 
 		public static NetworkManager singleton;
 		public static string networkSceneName = "";
@@ -82,11 +77,6 @@ namespace UnityEngine.Networking {
 			return null;
 		}
 
-		public NetworkClient StartHost(MatchInfo info) {
-			this.matchInfo = info;
-			return this.StartHost();
-		}
-
 		public bool StartServer() {
 			if (singleton == null) {
 				this.InitializeSingleton();
@@ -96,7 +86,6 @@ namespace UnityEngine.Networking {
 				return false;
 			}
 			this.RegisterServerMessages();
-			this.isNetworkActive = true;
 			this.OnStartServer();
 			string loadedSceneName = SceneManager.GetActiveScene().name;
 			if (!string.IsNullOrEmpty(this.onlineScene) && this.onlineScene != loadedSceneName && this.onlineScene != this.offlineScene) {
@@ -124,7 +113,6 @@ namespace UnityEngine.Networking {
 				Debug.LogError("Must set the Network Address field in the manager");
 				return null;
 			}
-			this.isNetworkActive = true;
 			this.clientLoadedScene = false;
 			this.client = new NetworkClient();
 			this.RegisterClientMessages(this.client);
@@ -155,7 +143,6 @@ namespace UnityEngine.Networking {
 			this.OnStopServer();
 			NetworkServer.Shutdown();
 			this.StopMatchMaker();
-			this.isNetworkActive = false;
 			if (!string.IsNullOrEmpty(this.offlineScene)) {
 				this.ServerChangeScene(this.offlineScene);
 			}
@@ -163,7 +150,6 @@ namespace UnityEngine.Networking {
 
 		public void StopClient() {
 			this.OnStopClient();
-			this.isNetworkActive = false;
 			if (this.client != null) {
 				this.client.Disconnect();
 				this.client.Shutdown();
@@ -241,7 +227,6 @@ namespace UnityEngine.Networking {
 				this.matchMaker = null;
 			}
 			this.matchInfo = null;
-			this.matches = null;
 		}
 
 		void RegisterServerMessages() {
@@ -392,26 +377,6 @@ namespace UnityEngine.Networking {
 		}
 
 		public virtual void OnStopHost() {
-		}
-
-		public virtual void OnMatchCreate(bool success, string extendedInfo, MatchInfo matchInfo) {
-			if (success) {
-				this.StartHost(matchInfo);
-			} else {
-				Debug.LogError("Create Failed:" + extendedInfo);
-			}
-		}
-
-		public virtual void OnMatchList(bool success, string extendedInfo, List<MatchInfoSnapshot> matchList) {
-			this.matches = matchList;
-		}
-
-		public virtual void OnMatchJoined(bool success, string extendedInfo, MatchInfo matchInfo) {
-			if (success) {
-				this.StartClient(matchInfo);
-			} else {
-				Debug.LogError("Join Failed:" + extendedInfo);
-			}
 		}
 
 		internal static void ResetStatics() {

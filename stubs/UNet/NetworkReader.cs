@@ -7,24 +7,8 @@ namespace UnityEngine.Networking {
 		byte[] buffer;
 		int position;
 
-		public NetworkReader() {
-			this.buffer = new byte[0];
-		}
-
 		public NetworkReader(byte[] buffer) {
 			this.buffer = buffer ?? new byte[0];
-		}
-
-		public NetworkReader(NetworkWriter writer) {
-			this.buffer = writer.ToArray();
-		}
-
-		public uint Position { get { return (uint)this.position; } }
-
-		public int Length { get { return this.buffer.Length; } }
-
-		public void SeekZero() {
-			this.position = 0;
 		}
 
 		byte[] Take(int count) {
@@ -63,43 +47,12 @@ namespace UnityEngine.Networking {
 		public Quaternion ReadQuaternion() { return new Quaternion(this.ReadSingle(), this.ReadSingle(), this.ReadSingle(), this.ReadSingle()); }
 		public Color ReadColor() { return new Color(this.ReadSingle(), this.ReadSingle(), this.ReadSingle(), this.ReadSingle()); }
 
-		public byte[] ReadBytes(int count) {
-			return this.Take(count);
-		}
-
 		public byte[] ReadBytesAndSize() {
 			ushort count = this.ReadUInt16();
 			if (count == 0) {
 				return new byte[0];
 			}
 			return this.Take(count);
-		}
-
-		public uint ReadPackedUInt32() {
-			ulong value = this.ReadPackedUInt64();
-			if (value > uint.MaxValue) {
-				throw new IndexOutOfRangeException("ReadPackedUInt32() failure: " + value);
-			}
-			return (uint)value;
-		}
-
-		public ulong ReadPackedUInt64() {
-			ulong value = 0;
-			int shift = 0;
-			while (true) {
-				byte b = this.ReadByte();
-				value |= (ulong)(b & 0x7F) << shift;
-				if ((b & 0x80) == 0) {
-					return value;
-				}
-				shift += 7;
-			}
-		}
-
-		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new() {
-			TMsg msg = new TMsg();
-			msg.Deserialize(this);
-			return msg;
 		}
 	}
 }

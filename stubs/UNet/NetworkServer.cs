@@ -16,13 +16,10 @@ namespace UnityEngine.Networking {
 		internal static readonly Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
 
 		public static bool active { get { return s_Active; } }
-		public static bool localClientActive { get { return s_LocalClientActive; } }
 		public static bool dontListen { get { return s_DontListen; } set { s_DontListen = value; } }
 		public static int listenPort { get { return s_ListenPort; } }
 		public static List<NetworkConnection> connections { get { return s_Connections; } }
 		public static Dictionary<NetworkInstanceId, NetworkIdentity> objects { get { return s_Objects; } }
-
-		internal static NetworkConnection localConnection { get { return s_LocalConnection; } }
 
 		public static bool Listen(int serverPort) {
 			return Listen("", serverPort);
@@ -60,28 +57,11 @@ namespace UnityEngine.Networking {
 			handlers[msgType] = handler;
 		}
 
-		public static void UnregisterHandler(short msgType) {
-			handlers.Remove(msgType);
-		}
-
-		public static void ClearHandlers() {
-			handlers.Clear();
-		}
-
-		public static bool SendToAll(short msgType, MessageBase msg) {
-			bool result = true;
-			foreach (NetworkConnection conn in s_Connections.ToArray()) {
-				result &= conn.Send(msgType, msg);
-			}
-			return result;
-		}
-
 		// A client reaching this server: makes the server-side end of the link and queues Connect to both ends.
 		internal static NetworkConnection AcceptConnection(NetworkConnection clientConn, bool isLocal) {
 			NetworkConnection serverConn = new NetworkConnection();
 			serverConn.connectionId = isLocal ? 0 : s_NextConnectionId++;
 			serverConn.hostId = isLocal ? -1 : 0;
-			serverConn.address = isLocal ? "localClient" : "127.0.0.1";
 			serverConn.handlers = handlers;
 			serverConn.connected = true;
 			serverConn.isLocal = isLocal;
@@ -98,8 +78,8 @@ namespace UnityEngine.Networking {
 			} else {
 				s_Connections.Add(serverConn);
 			}
-			UNetRuntime.Enqueue(serverConn, MsgType.Connect, new byte[0], 0);
-			UNetRuntime.Enqueue(clientConn, MsgType.Connect, new byte[0], 0);
+			UNetRuntime.Enqueue(serverConn, MsgType.Connect, new byte[0]);
+			UNetRuntime.Enqueue(clientConn, MsgType.Connect, new byte[0]);
 			return serverConn;
 		}
 
@@ -216,14 +196,6 @@ namespace UnityEngine.Networking {
 		}
 
 		public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId) {
-			return SetPlayerForConnection(conn, player, playerControllerId, false);
-		}
-
-		public static bool ReplacePlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId) {
-			return SetPlayerForConnection(conn, player, playerControllerId, true);
-		}
-
-		static bool SetPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId, bool replace) {
 			if (conn == null || player == null) {
 				Debug.LogError("AddPlayer: connection or player is null");
 				return false;
@@ -233,21 +205,17 @@ namespace UnityEngine.Networking {
 				identity = player.AddComponent<NetworkIdentity>();
 			}
 			PlayerController old = conn.GetPlayerController(playerControllerId);
-			if (!replace && old != null && old.gameObject != null) {
+			if (old != null && old.gameObject != null) {
 				Debug.LogError("AddPlayer: player object already exists for playerControllerId of " + playerControllerId);
 				return false;
 			}
 			if (old != null && old.unetView != null && !ReferenceEquals(old.unetView, identity)) {
 				old.unetView.m_IsLocalPlayer = false;
-				old.unetView.m_PlayerId = -1;
 			}
 			conn.isReady = true;
 			bool isLocal = conn.isLocal;
 			bool wasSpawned = identity.isSpawned;
 			bool hadAuthority = identity.m_HasAuthority;
-			identity.m_PlayerId = playerControllerId;
-			identity.m_ConnectionToClient = conn;
-			identity.m_ConnectionToServer = conn.peer;
 			identity.m_IsLocalPlayer = isLocal;
 			identity.m_HasAuthority = isLocal || !identity.localPlayerAuthority;
 			PlayerController controller = new PlayerController(player, playerControllerId);

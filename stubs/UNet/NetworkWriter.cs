@@ -10,17 +10,7 @@ namespace UnityEngine.Networking {
 		public NetworkWriter() {
 		}
 
-		public short Position { get { return (short)this.stream.Position; } }
-
-		public void SeekZero() {
-			this.stream.Position = 0;
-		}
-
 		public byte[] ToArray() {
-			return this.stream.ToArray();
-		}
-
-		public byte[] AsArray() {
 			return this.stream.ToArray();
 		}
 
@@ -60,14 +50,6 @@ namespace UnityEngine.Networking {
 		public void Write(Quaternion value) { this.Write(value.x); this.Write(value.y); this.Write(value.z); this.Write(value.w); }
 		public void Write(Color value) { this.Write(value.r); this.Write(value.g); this.Write(value.b); this.Write(value.a); }
 
-		public void Write(byte[] buffer, int count) {
-			this.stream.Write(buffer, 0, count);
-		}
-
-		public void Write(byte[] buffer, int offset, int count) {
-			this.stream.Write(buffer, offset, count);
-		}
-
 		// Length-prefixed (ushort) bytes; null is written as empty.
 		public void WriteBytesFull(byte[] buffer) {
 			if (buffer == null) {
@@ -76,35 +58,6 @@ namespace UnityEngine.Networking {
 			}
 			this.Write((ushort)buffer.Length);
 			this.Raw(buffer);
-		}
-
-		public void WriteBytesAndSize(byte[] buffer, int count) {
-			if (buffer == null || count == 0) {
-				this.Write((ushort)0);
-				return;
-			}
-			this.Write((ushort)count);
-			this.stream.Write(buffer, 0, count);
-		}
-
-		public void WritePackedUInt32(uint value) {
-			this.WritePackedUInt64(value);
-		}
-
-		// 7 bits a byte, high bit set while more bytes follow.
-		public void WritePackedUInt64(ulong value) {
-			do {
-				byte b = (byte)(value & 0x7F);
-				value >>= 7;
-				if (value != 0) {
-					b |= 0x80;
-				}
-				this.stream.WriteByte(b);
-			} while (value != 0);
-		}
-
-		public void Write(MessageBase msg) {
-			msg.Serialize(this);
 		}
 	}
 }

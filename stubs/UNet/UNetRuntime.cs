@@ -12,7 +12,6 @@ namespace UnityEngine.Networking {
 			public NetworkConnection target;
 			public short msgType;
 			public byte[] data;
-			public int channelId;
 		}
 
 		class HookedField {
@@ -48,12 +47,11 @@ namespace UnityEngine.Networking {
 			NetworkMatch.ResetStatics();
 		}
 
-		internal static void Enqueue(NetworkConnection target, short msgType, byte[] data, int channelId) {
+		internal static void Enqueue(NetworkConnection target, short msgType, byte[] data) {
 			Pending pending = new Pending();
 			pending.target = target;
 			pending.msgType = msgType;
 			pending.data = data;
-			pending.channelId = channelId;
 			s_Queue.Enqueue(pending);
 		}
 
@@ -72,7 +70,7 @@ namespace UnityEngine.Networking {
 				if (peer.isServerSide) {
 					NetworkServer.RemoveConnection(peer);
 				}
-				Enqueue(peer, MsgType.Disconnect, new byte[0], 0);
+				Enqueue(peer, MsgType.Disconnect, new byte[0]);
 			}
 		}
 
@@ -93,10 +91,8 @@ namespace UnityEngine.Networking {
 					continue;
 				}
 				NetworkMessage msg = new NetworkMessage();
-				msg.msgType = pending.msgType;
 				msg.conn = target;
 				msg.reader = new NetworkReader(pending.data);
-				msg.channelId = pending.channelId;
 				try {
 					handler(msg);
 				} catch (Exception e) {

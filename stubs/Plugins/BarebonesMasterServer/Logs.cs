@@ -5,15 +5,7 @@ namespace Barebones.MasterServer {
 			UnityEngine.Debug.LogError("[Msf] " + message);
 		}
 
-		public static void Warn(object message) {
-			UnityEngine.Debug.LogWarning("[Msf] " + message);
-		}
-
 		public static void Info(object message) {
-			UnityEngine.Debug.Log("[Msf] " + message);
-		}
-
-		public static void Debug(object message) {
 			UnityEngine.Debug.Log("[Msf] " + message);
 		}
 	}

@@ -2,7 +2,6 @@
 namespace Barebones.MasterServer {
 	public class MsfArgNames {
 		public string LoadScene { get { return "-msfLoadScene"; } }
-		public string MasterIp { get { return "-msfMasterIp"; } }
 		public string MachineIp { get { return "-msfMachineIp"; } }
 		public string AssignedPort { get { return "-msfAssignedPort"; } }
 	}

@@ -7,7 +7,6 @@ namespace Barebones.MasterServer {
 		public MsfArgNames Names = new MsfArgNames();
 
 		public string LoadScene { get { return this.ExtractValue(this.Names.LoadScene); } }
-		public string MasterIp { get { return this.ExtractValue(this.Names.MasterIp); } }
 		public string MachineIp { get { return this.ExtractValue(this.Names.MachineIp); } }
 		public int AssignedPort { get { return this.ExtractValueInt(this.Names.AssignedPort, -1); } }
 

@@ -1,4 +1,4 @@
-// Stand-in for Control Freak 2's CF2Input: axes and buttons are set by the host or a test (SetAxis/SetButton) and read by the game.
+// Stand-in for Control Freak 2's CF2Input: sticks and buttons are set by the host or a test (SetAxis, SetButton) and read by the game.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -19,11 +19,6 @@ namespace ControlFreak2 {
 			};
 		}
 
-		// Stand-in's own: sets an axis value (-1..1) until changed or reset.
-		public static void SetAxis(string name, float value) {
-			axes[name] = value;
-		}
-
 		// Stand-in's own: presses (true) or releases (false) a button until changed or reset.
 		public static void SetButton(string name, bool pressed) {
 			if (pressed) {
@@ -37,9 +32,14 @@ namespace ControlFreak2 {
 			}
 		}
 
+		// Stand-in's own: holds a stick axis at a value until changed or reset.
+		public static void SetAxis(string name, float value) {
+			axes[name] = value;
+		}
+
 		public static float GetAxis(string name) {
-			float v;
-			return axes.TryGetValue(name, out v) ? v : 0f;
+			float value;
+			return axes.TryGetValue(name, out value) ? value : 0f;
 		}
 
 		public static bool GetButton(string name) {

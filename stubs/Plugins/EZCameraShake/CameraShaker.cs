@@ -19,7 +19,6 @@ namespace EZCameraShake {
 
 		public CameraShakeInstance StartShake(float magnitude, float roughness, float fadeInTime) {
 			CameraShakeInstance shake = new CameraShakeInstance(magnitude, roughness, fadeInTime, 0f);
-			shake.Sustained = true;
 			this.shakeInstances.Add(shake);
 			Debug.Log("[CameraShake] StartShake " + this.gameObject.name + " magnitude " + magnitude + " roughness " + roughness);
 			return shake;

@@ -1,4 +1,4 @@
-// Stand-in for FORGE3D's F3DProjectile as the game customised it: holds its body type and origin; no flight or hit test.
+// Stand-in for FORGE3D's F3DProjectile as the game customised it: holds its origin; no flight or hit test.
 using UnityEngine;
 
 public class F3DProjectile : MonoBehaviour {
@@ -6,12 +6,10 @@ public class F3DProjectile : MonoBehaviour {
 		Normal
 	}
 
-	public BodyType bodyType = BodyType.Normal;
 	// The game's EntityStats and ShootingController live in the Game assembly, which Stubs cannot reference; the game only writes these.
 	public MonoBehaviour originEntityStats;
 	public MonoBehaviour originShootingController;
 
 	public void SetBodyType(BodyType bodyType) {
-		this.bodyType = bodyType;
 	}
 }

@@ -6,26 +6,20 @@ using UnityEngine.Networking.Types;
 
 namespace UnityEngine.Networking.Types {
 	public enum NetworkID : ulong {
-		Invalid = ulong.MaxValue
 	}
 
 	public enum NodeID : ushort {
-		Invalid = 0
 	}
 }
 
 namespace UnityEngine.Networking.Match {
-	public delegate void BasicResponseDelegate(bool success, string extendedInfo);
-
 	public delegate void DataResponseDelegate<T>(bool success, string extendedInfo, T responseData);
 
 	public class MatchInfo {
 		public string address;
 		public int port;
-		public int domain;
 		public NetworkID networkId;
 		public NodeID nodeId;
-		public bool usingRelay;
 
 		public override string ToString() {
 			return "NetworkID: " + this.networkId + " Address: " + this.address + " Port: " + this.port + " NodeID: " + this.nodeId;
@@ -34,19 +28,13 @@ namespace UnityEngine.Networking.Match {
 
 	public class MatchInfoSnapshot {
 		public class MatchInfoDirectConnectSnapshot {
-			public NodeID nodeId;
 			public string publicAddress;
-			public string privateAddress;
 		}
 
-		public NetworkID networkId;
-		public NodeID hostNodeId;
 		public string name;
-		public int averageEloScore;
 		public int maxSize;
 		public int currentSize;
 		public bool isPrivate;
-		public Dictionary<string, long> matchAttributes;
 		public List<MatchInfoDirectConnectSnapshot> directConnectInfos;
 	}
 
@@ -54,7 +42,6 @@ namespace UnityEngine.Networking.Match {
 		class Hosted {
 			public MatchInfoSnapshot snapshot;
 			public MatchInfo info;
-			public string password;
 		}
 
 		static readonly List<Hosted> s_Matches = new List<Hosted>();
@@ -62,26 +49,18 @@ namespace UnityEngine.Networking.Match {
 
 		public Coroutine CreateMatch(string matchName, uint matchSize, bool matchAdvertise, string matchPassword, string publicClientAddress, string privateClientAddress, int eloScoreForMatch, int requestDomain, DataResponseDelegate<MatchInfo> callback) {
 			Hosted hosted = new Hosted();
-			hosted.password = matchPassword ?? "";
 			hosted.info = new MatchInfo();
 			hosted.info.address = string.IsNullOrEmpty(publicClientAddress) ? "127.0.0.1" : publicClientAddress;
 			hosted.info.port = NetworkManager.singleton != null ? NetworkManager.singleton.networkPort : 7777;
-			hosted.info.domain = requestDomain;
 			hosted.info.networkId = (NetworkID)s_NextNetworkId++;
 			hosted.info.nodeId = (NodeID)1;
 			MatchInfoSnapshot snapshot = new MatchInfoSnapshot();
-			snapshot.networkId = hosted.info.networkId;
-			snapshot.hostNodeId = hosted.info.nodeId;
 			snapshot.name = matchName;
-			snapshot.averageEloScore = eloScoreForMatch;
 			snapshot.maxSize = (int)matchSize;
 			snapshot.currentSize = 1;
 			snapshot.isPrivate = !string.IsNullOrEmpty(matchPassword);
-			snapshot.matchAttributes = new Dictionary<string, long>();
 			MatchInfoSnapshot.MatchInfoDirectConnectSnapshot direct = new MatchInfoSnapshot.MatchInfoDirectConnectSnapshot();
-			direct.nodeId = hosted.info.nodeId;
 			direct.publicAddress = hosted.info.address;
-			direct.privateAddress = string.IsNullOrEmpty(privateClientAddress) ? hosted.info.address : privateClientAddress;
 			snapshot.directConnectInfos = new List<MatchInfoSnapshot.MatchInfoDirectConnectSnapshot> { direct };
 			hosted.snapshot = snapshot;
 			if (matchAdvertise) {
@@ -104,32 +83,6 @@ namespace UnityEngine.Networking.Match {
 			int skip = Math.Max(0, startPageNumber) * Math.Max(1, resultPageSize);
 			List<MatchInfoSnapshot> page = found.GetRange(Math.Min(skip, found.Count), Math.Max(0, Math.Min(resultPageSize, found.Count - skip)));
 			return this.StartCoroutine(Later(() => callback(true, "", page)));
-		}
-
-		public Coroutine JoinMatch(NetworkID netId, string matchPassword, string publicClientAddress, string privateClientAddress, int eloScoreForClient, int requestDomain, DataResponseDelegate<MatchInfo> callback) {
-			Hosted hosted = s_Matches.Find(m => m.info.networkId == netId);
-			if (hosted == null) {
-				return this.StartCoroutine(Later(() => callback(false, "Match not found", null)));
-			}
-			if (hosted.password != (matchPassword ?? "")) {
-				return this.StartCoroutine(Later(() => callback(false, "Wrong password", null)));
-			}
-			if (hosted.snapshot.currentSize >= hosted.snapshot.maxSize) {
-				return this.StartCoroutine(Later(() => callback(false, "Match is full", null)));
-			}
-			hosted.snapshot.currentSize++;
-			MatchInfo info = new MatchInfo();
-			info.address = hosted.info.address;
-			info.port = hosted.info.port;
-			info.domain = hosted.info.domain;
-			info.networkId = hosted.info.networkId;
-			info.nodeId = (NodeID)(hosted.snapshot.currentSize);
-			return this.StartCoroutine(Later(() => callback(true, "", info)));
-		}
-
-		public Coroutine DestroyMatch(NetworkID netId, int requestDomain, BasicResponseDelegate callback) {
-			int removed = s_Matches.RemoveAll(m => m.info.networkId == netId);
-			return this.StartCoroutine(Later(() => callback(removed > 0, removed > 0 ? "" : "Match not found")));
 		}
 
 		static IEnumerator Later(Action action) {

@@ -6,19 +6,8 @@ using System.Text;
 
 namespace UnityEngine {
 	public enum RuntimePlatform {
-		OSXEditor = 0,
-		OSXPlayer = 1,
 		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		IPhonePlayer = 8,
-		Android = 11,
-		LinuxPlayer = 13,
-		LinuxEditor = 16,
-		WebGLPlayer = 17,
-		PS4 = 25,
-		XboxOne = 27,
-		tvOS = 31,
-		Switch = 32
+		LinuxPlayer = 13
 	}
 
 	public class Application {
@@ -34,11 +23,6 @@ namespace UnityEngine {
 		}
 
 		public static RuntimePlatform platform { get { return EngineHost.platform; } }
-		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-		public static string version { get { return "1.0"; } }
-		public static int targetFrameRate { get; set; } = -1;
 
 		// Sends OnApplicationQuit to the live scripts, as the player does on quitting, and logs the call.
 		public static void Quit() {
@@ -47,8 +31,6 @@ namespace UnityEngine {
 				if (component is MonoBehaviour && !component.m_Destroyed && component.m_GameObject.IsLive) Messages.CallLifecycle(component, "OnApplicationQuit");
 			}
 		}
-
-		public static void OpenURL(string url) { Debug.Log("Application.OpenURL(" + url + ")"); }
 	}
 
 	public sealed class SystemInfo {
@@ -72,12 +54,5 @@ namespace UnityEngine {
 
 	public sealed class Screen {
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static int width { get; private set; } = 1920;
-		public static int height { get; private set; } = 1080;
-
-		public static void SetResolution(int width, int height, bool fullscreen) {
-			Screen.width = width;
-			Screen.height = height;
-		}
 	}
 }

@@ -1,4 +1,4 @@
-// The stand-in's own driver (not a Unity name): advances frames and game time, runs the lifecycle, coroutines, Invoke, end-of-frame destruction and scene loads.
+// The stand-in's own driver (not a Unity name): advances frames and game time, runs the lifecycle, coroutines, end-of-frame destruction and scene loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,28 +19,11 @@ namespace UnityEngine {
 		internal static readonly List<GameObject> gameObjects = new List<GameObject>();
 		internal static readonly List<Component> components = new List<Component>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, double>> s_DestroyQueue = new List<KeyValuePair<Object, double>>();
 		internal static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
-		internal static readonly List<string> sceneOrder = new List<string>();
 		internal static int deferLifecycle;
 
 		internal enum Wait { Frame, Seconds, EndOfFrame, FixedUpdate, Coroutine, Custom, Async }
-
-		internal sealed class InvokeEntry {
-			public readonly MonoBehaviour owner;
-			public readonly string methodName;
-			public double due;
-			public readonly float repeatRate;
-			public bool cancelled;
-
-			public InvokeEntry(MonoBehaviour owner, string methodName, double due, float repeatRate) {
-				this.owner = owner;
-				this.methodName = methodName;
-				this.due = due;
-				this.repeatRate = repeatRate;
-			}
-		}
 
 		static string DefaultPersistentDataPath() {
 			string fromEnvironment = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
@@ -59,7 +42,6 @@ namespace UnityEngine {
 			gameObjects.Clear();
 			components.Clear();
 			coroutines.Clear();
-			invokes.Clear();
 			s_DestroyQueue.Clear();
 			deferLifecycle = 0;
 			SceneManager.ResetScenes();
@@ -71,7 +53,6 @@ namespace UnityEngine {
 
 		public static void RegisterScene(string name, Action build) {
 			sceneBuilders[name] = build;
-			if (!sceneOrder.Contains(name)) sceneOrder.Add(name);
 		}
 
 		// Marks a GameObject tree as a prefab asset: it stays out of every scene, gets no lifecycle messages, is not found by Find/FindObjectsOfType,
@@ -93,14 +74,12 @@ namespace UnityEngine {
 			if (PreUpdate != null) PreUpdate();
 			CallOnBehaviours("Update");
 			ResumeCoroutines();
-			RunInvokes();
 			CallOnBehaviours("LateUpdate");
 			ResumeWaiting(Wait.EndOfFrame);
 			ProcessDestroyQueue();
 			gameObjects.RemoveAll(go => go.m_Destroyed);
 			components.RemoveAll(c => c.m_Destroyed);
 			coroutines.RemoveAll(c => c.m_Done);
-			invokes.RemoveAll(e => e.cancelled);
 		}
 
 		public static void RunFor(float seconds, float dt = 1f / 60f) {
@@ -394,9 +373,6 @@ namespace UnityEngine {
 			foreach (Coroutine coroutine in coroutines) {
 				if (coroutine.m_Owner == component) coroutine.m_Done = true;
 			}
-			foreach (InvokeEntry entry in invokes) {
-				if (entry.owner == component) entry.cancelled = true;
-			}
 		}
 
 		// ---- coroutines ----
@@ -487,28 +463,6 @@ namespace UnityEngine {
 					continue;
 				}
 				Advance(c);
-			}
-		}
-
-		// ---- Invoke ----
-
-		static void RunInvokes() {
-			foreach (InvokeEntry entry in invokes.ToArray()) {
-				for (int i = 0; i < 1000 && !entry.cancelled && Time.s_Time >= entry.due - 1e-6; i++) {
-					if (entry.owner.m_Destroyed) {
-						entry.cancelled = true;
-						break;
-					}
-					if (entry.repeatRate > 0f) entry.due += entry.repeatRate;
-					else entry.cancelled = true;
-					MethodInfo method = Messages.FindParameterless(entry.owner.GetType(), entry.methodName);
-					if (method == null) {
-						Debug.LogError("Trying to Invoke method: " + entry.owner.GetType().Name + "." + entry.methodName + " couldn't be called.");
-						entry.cancelled = true;
-						break;
-					}
-					Messages.Invoke(entry.owner, method, null);
-				}
 			}
 		}
 

@@ -21,12 +21,6 @@ namespace UnityEngine {
 
 		public GameObject(string name) : this(name, false) { }
 
-		public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0) {
-			foreach (Type type in components) {
-				if (type != typeof(RectTransform) && type != typeof(Transform)) AddComponent(type);
-			}
-		}
-
 		internal GameObject(string name, bool rectTransform) {
 			this.name = name;
 			m_SceneHandle = SceneManager.HandleForNewObjects;
@@ -39,9 +33,6 @@ namespace UnityEngine {
 
 		public string tag { get { return m_Tag; } set { m_Tag = value ?? "Untagged"; } }
 		public int layer { get; set; }
-		public bool CompareTag(string tag) { return m_Tag == tag; }
-
-		public Scene scene { get { return new Scene(RootGameObject.m_SceneHandle); } }
 
 		public bool activeSelf { get { return m_ActiveSelf; } }
 
@@ -92,9 +83,7 @@ namespace UnityEngine {
 				return null;
 			}
 			foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true)) {
-				foreach (Type required in new Type[] { require.m_Type0, require.m_Type1, require.m_Type2 }) {
-					if (required != null && GetComponent(required) == null) AddComponent(required);
-				}
+				if (require.m_Type0 != null && GetComponent(require.m_Type0) == null) AddComponent(require.m_Type0);
 			}
 			Component component = EngineHost.CreateComponent(this, componentType);
 			EngineHost.InitSerializedDefaults(component);
@@ -139,14 +128,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public Component[] GetComponents(Type type) {
-			List<Component> result = new List<Component>();
-			foreach (Component component in m_Components) {
-				if (!component.m_Destroyed && type.IsInstanceOfType(component)) result.Add(component);
-			}
-			return result.ToArray();
-		}
-
 		public T GetComponentInChildren<T>(bool includeInactive = false) {
 			Component found = GetComponentInChildren(typeof(T), includeInactive);
 			return found == null ? default(T) : (T)(object)found;
@@ -164,12 +145,6 @@ namespace UnityEngine {
 			T[] result = new T[found.Count];
 			for (int i = 0; i < found.Count; i++) result[i] = (T)(object)found[i];
 			return result;
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) {
-			List<Component> found = new List<Component>();
-			CollectInChildren(m_Transform, type, includeInactive, found, false);
-			return found.ToArray();
 		}
 
 		static bool CollectInChildren(Transform t, Type type, bool includeInactive, List<Component> found, bool firstOnly) {
@@ -201,29 +176,10 @@ namespace UnityEngine {
 			return null;
 		}
 
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) {
-			List<T> result = new List<T>();
-			for (Transform t = m_Transform; t != null; t = t.m_Parent) {
-				if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
-				result.AddRange(t.m_GameObject.GetComponents<T>());
-			}
-			return result.ToArray();
-		}
-
 		public void SendMessage(string methodName) { Messages.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver, 0); }
 		public void SendMessage(string methodName, object value) { Messages.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver, 0); }
 		public void SendMessage(string methodName, SendMessageOptions options) { Messages.Send(this, methodName, null, false, options, 0); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { Messages.Send(this, methodName, value, true, options, 0); }
-
-		public void BroadcastMessage(string methodName) { Messages.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver, 1); }
-		public void BroadcastMessage(string methodName, object parameter) { Messages.Send(this, methodName, parameter, true, SendMessageOptions.RequireReceiver, 1); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { Messages.Send(this, methodName, null, false, options, 1); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Messages.Send(this, methodName, parameter, true, options, 1); }
-
-		public void SendMessageUpwards(string methodName) { Messages.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver, -1); }
-		public void SendMessageUpwards(string methodName, object value) { Messages.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver, -1); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { Messages.Send(this, methodName, null, false, options, -1); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { Messages.Send(this, methodName, value, true, options, -1); }
 
 		// Active objects only; "a/b" walks a path from an object named "a" ("/a/b" from a root).
 		public static GameObject Find(string name) {
@@ -244,23 +200,6 @@ namespace UnityEngine {
 				if (found != null && found.m_GameObject.IsLive) return found.m_GameObject;
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag) {
-			foreach (GameObject go in EngineHost.gameObjects.ToArray()) {
-				if (go.m_Tag == tag && go.IsLive) return go;
-			}
-			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag) {
-			List<GameObject> result = new List<GameObject>();
-			foreach (GameObject go in EngineHost.gameObjects.ToArray()) {
-				if (go.m_Tag == tag && go.IsLive) result.Add(go);
-			}
-			return result.ToArray();
 		}
 	}
 }

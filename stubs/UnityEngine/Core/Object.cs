@@ -23,8 +23,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public int GetInstanceID() { return m_InstanceID; }
-
 		public override int GetHashCode() { return m_InstanceID; }
 
 		public override bool Equals(object other) {
@@ -78,10 +76,6 @@ namespace UnityEngine {
 			return EngineHost.Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
 		}
 
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) {
-			return EngineHost.Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
 			return EngineHost.Clone(original, null, false, true, position, rotation);
 		}
@@ -96,10 +90,6 @@ namespace UnityEngine {
 
 		public static T Instantiate<T>(T original, Transform parent) where T : Object {
 			return (T)Instantiate((Object)original, parent);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
-			return (T)Instantiate((Object)original, parent, worldPositionStays);
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {

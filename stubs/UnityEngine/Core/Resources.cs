@@ -6,16 +6,10 @@ using System.Text;
 
 namespace UnityEngine {
 	public class Texture : Object {
-		internal int m_Width = 1;
-		internal int m_Height = 1;
-		public virtual int width { get { return m_Width; } set { m_Width = value; } }
-		public virtual int height { get { return m_Height; } set { m_Height = value; } }
 	}
 
 	public class Texture2D : Texture {
 		public Texture2D(int width, int height) {
-			m_Width = width;
-			m_Height = height;
 		}
 	}
 
@@ -26,10 +20,6 @@ namespace UnityEngine {
 	public class TextAsset : Object {
 		readonly byte[] m_Bytes;
 
-		public TextAsset() : this("") { }
-
-		public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
-
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
 		public string text {
@@ -39,8 +29,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public byte[] bytes { get { return m_Bytes; } }
-
 		public override string ToString() { return text; }
 	}
 
@@ -49,8 +37,6 @@ namespace UnityEngine {
 		static readonly string[] s_TextExtensions = { ".json", ".txt", ".bytes" };
 
 		internal static void ClearCache() { s_Loaded.Clear(); }
-
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 

@@ -5,8 +5,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement {
 	public enum LoadSceneMode {
-		Single = 0,
-		Additive = 1
+		Single = 0
 	}
 
 	public struct Scene {
@@ -21,12 +20,7 @@ namespace UnityEngine.SceneManagement {
 			}
 		}
 
-		public int handle { get { return m_Handle; } }
 		public string name { get { return Data != null ? Data.name : null; } }
-		public string path { get { return Data != null ? Data.name : ""; } }
-		public int buildIndex { get { return Data != null ? Data.buildIndex : -1; } }
-		public bool isLoaded { get { return Data != null && Data.loaded; } }
-		public bool IsValid() { return Data != null && Data.loaded; }
 
 		public GameObject[] GetRootGameObjects() {
 			List<GameObject> roots = new List<GameObject>();
@@ -35,8 +29,6 @@ namespace UnityEngine.SceneManagement {
 			}
 			return roots.ToArray();
 		}
-
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 
 		public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Handle == rhs.m_Handle; }
 		public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_Handle != rhs.m_Handle; }
@@ -48,7 +40,6 @@ namespace UnityEngine.SceneManagement {
 		internal sealed class SceneData {
 			public int handle;
 			public string name;
-			public int buildIndex;
 			public bool loaded;
 		}
 
@@ -70,24 +61,14 @@ namespace UnityEngine.SceneManagement {
 			s_Scenes.Clear();
 			s_Pending.Clear();
 			s_BuildingHandle = 0;
-			s_Scenes[DontDestroyOnLoadHandle] = new SceneData { handle = DontDestroyOnLoadHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
-			s_ActiveHandle = NewScene("Untitled", -1).handle;
+			s_Scenes[DontDestroyOnLoadHandle] = new SceneData { handle = DontDestroyOnLoadHandle, name = "DontDestroyOnLoad", loaded = true };
+			s_ActiveHandle = NewScene("Untitled").handle;
 		}
 
-		static SceneData NewScene(string name, int buildIndex) {
-			SceneData data = new SceneData { handle = ++s_NextHandle, name = name, buildIndex = buildIndex, loaded = true };
+		static SceneData NewScene(string name) {
+			SceneData data = new SceneData { handle = ++s_NextHandle, name = name, loaded = true };
 			s_Scenes[data.handle] = data;
 			return data;
-		}
-
-		public static int sceneCount {
-			get {
-				int count = 0;
-				foreach (SceneData data in s_Scenes.Values) {
-					if (data.loaded && data.handle != DontDestroyOnLoadHandle) count++;
-				}
-				return count;
-			}
 		}
 
 		public static Scene GetActiveScene() { return new Scene(s_ActiveHandle); }
@@ -95,14 +76,6 @@ namespace UnityEngine.SceneManagement {
 		// Always deferred: the load happens at the start of the next EngineHost.Step, whether or not a frame is running now.
 		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) {
 			s_Pending.Add(new KeyValuePair<string, LoadSceneMode>(sceneName, mode));
-		}
-
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) {
-			if (sceneBuildIndex < 0 || sceneBuildIndex >= EngineHost.sceneOrder.Count) {
-				Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded because it has not been added to the build settings.");
-				return;
-			}
-			LoadScene(EngineHost.sceneOrder[sceneBuildIndex], mode);
 		}
 
 		internal static void ProcessPendingLoads() {
@@ -124,10 +97,9 @@ namespace UnityEngine.SceneManagement {
 					if (sceneUnloaded != null) sceneUnloaded(new Scene(old.handle));
 				}
 			}
-			SceneData data = NewScene(sceneName, EngineHost.sceneOrder.IndexOf(sceneName));
+			SceneData data = NewScene(sceneName);
 			if (mode == LoadSceneMode.Single) {
 				s_ActiveHandle = data.handle;
-				Time.s_LevelLoadTime = Time.s_Time;
 			}
 			Action build;
 			if (!EngineHost.sceneBuilders.TryGetValue(sceneName, out build)) {

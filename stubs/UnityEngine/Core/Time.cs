@@ -4,25 +4,19 @@ namespace UnityEngine {
 		internal static double s_Time;
 		internal static double s_UnscaledTime;
 		internal static double s_FixedTime;
-		internal static double s_LevelLoadTime;
 		internal static bool s_InFixedStep;
 		static float s_DeltaTime;
-		static float s_UnscaledDeltaTime;
 
 		public static float time { get { return (float)s_Time; } }
 		public static float deltaTime { get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; } }
 		public static float unscaledTime { get { return (float)s_UnscaledTime; } }
-		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 		public static float realtimeSinceStartup { get { return (float)s_UnscaledTime; } }
-		public static float fixedTime { get { return (float)s_FixedTime; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
-		public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoadTime); } }
 
 		internal static void BeginFrame(float dt) {
 			frameCount++;
-			s_UnscaledDeltaTime = dt;
 			s_DeltaTime = dt * timeScale;
 			s_UnscaledTime += dt;
 			s_Time += (double)dt * timeScale;
@@ -32,10 +26,8 @@ namespace UnityEngine {
 			s_Time = 0;
 			s_UnscaledTime = 0;
 			s_FixedTime = 0;
-			s_LevelLoadTime = 0;
 			s_InFixedStep = false;
 			s_DeltaTime = 0f;
-			s_UnscaledDeltaTime = 0f;
 			fixedDeltaTime = 0.02f;
 			timeScale = 1f;
 			frameCount = 0;

@@ -1,15 +1,13 @@
 // Stand-in for Unity's Transform and RectTransform: a plain parent/child tree with local TRS and the world maths derived from it.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
 	public enum Space {
-		World = 0,
 		Self = 1
 	}
 
-	public class Transform : Component, IEnumerable {
+	public class Transform : Component {
 		internal Vector3 m_LocalPosition = Vector3.zero;
 		internal Quaternion m_LocalRotation = Quaternion.identity;
 		internal Vector3 m_LocalScale = Vector3.one;
@@ -39,7 +37,6 @@ namespace UnityEngine {
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
-		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
 
 		public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
 
@@ -86,54 +83,26 @@ namespace UnityEngine {
 
 		static Vector3 DivideScale(Vector3 v, Vector3 s) { return new Vector3(SafeDivide(v.x, s.x), SafeDivide(v.y, s.y), SafeDivide(v.z, s.z)); }
 
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation) {
-			this.position = position;
-			this.rotation = rotation;
-		}
-
 		public Vector3 TransformPoint(Vector3 position) {
 			Vector3 p = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, position);
 			return m_Parent != null ? m_Parent.TransformPoint(p) : p;
 		}
-
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
 		public Vector3 InverseTransformPoint(Vector3 position) {
 			Vector3 p = m_Parent != null ? m_Parent.InverseTransformPoint(position) : position;
 			return DivideScale(Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition), m_LocalScale);
 		}
 
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-
 		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
-		public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
 
 		public Vector3 TransformVector(Vector3 vector) {
 			Vector3 v = m_LocalRotation * Vector3.Scale(m_LocalScale, vector);
 			return m_Parent != null ? m_Parent.TransformVector(v) : v;
 		}
 
-		public Vector3 TransformVector(float x, float y, float z) { return TransformVector(new Vector3(x, y, z)); }
-
 		public Vector3 InverseTransformVector(Vector3 vector) {
 			Vector3 v = m_Parent != null ? m_Parent.InverseTransformVector(vector) : vector;
 			return DivideScale(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
-		}
-
-		public Vector3 InverseTransformVector(float x, float y, float z) { return InverseTransformVector(new Vector3(x, y, z)); }
-
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self) {
-			if (relativeTo == Space.World) position += translation;
-			else position += TransformDirection(translation);
-		}
-
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
-
-		public void Translate(Vector3 translation, Transform relativeTo) {
-			if (relativeTo != null) position += relativeTo.TransformDirection(translation);
-			else position += translation;
 		}
 
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) {
@@ -142,26 +111,10 @@ namespace UnityEngine {
 			else rotation = q * rotation;
 		}
 
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) { Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo); }
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) {
-			if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
-			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-
 		public void RotateAround(Vector3 point, Vector3 axis, float angle) {
 			Quaternion q = Quaternion.AngleAxis(angle, axis);
 			position = point + q * (position - point);
 			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target) { if (target != null) LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { if (target != null) LookAt(target.position, worldUp); }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
-			Vector3 direction = worldPosition - position;
-			if (direction.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(direction, worldUp);
 		}
 
 		// Direct children by name, "a/b" as a path; inactive children are found too.
@@ -194,23 +147,6 @@ namespace UnityEngine {
 				if (t == parent) return true;
 			}
 			return false;
-		}
-
-		public int GetSiblingIndex() { return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0; }
-
-		public void SetSiblingIndex(int index) {
-			if (m_Parent == null) return;
-			List<Transform> siblings = m_Parent.m_Children;
-			siblings.Remove(this);
-			siblings.Insert(Math.Max(0, Math.Min(index, siblings.Count)), this);
-		}
-
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		// Walks the live child list by index, as Unity does.
-		public IEnumerator GetEnumerator() {
-			for (int i = 0; i < m_Children.Count; i++) yield return m_Children[i];
 		}
 
 		internal virtual void CopyLayoutFrom(Transform source) {
@@ -246,7 +182,6 @@ namespace UnityEngine {
 	}
 
 	public class UnityException : Exception {
-		public UnityException() { }
 		public UnityException(string message) : base(message) { }
 	}
 }

@@ -6,20 +6,12 @@ namespace UnityEngine.Events {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
 	[Serializable]
 	public abstract class UnityEventBase {
 		internal readonly List<Delegate> m_Listeners = new List<Delegate>();
 
-		public void RemoveAllListeners() { m_Listeners.Clear(); }
-
 		internal void AddDelegate(Delegate call) { if (call != null) m_Listeners.Add(call); }
-
-		internal void RemoveDelegate(Delegate call) {
-			int index = m_Listeners.LastIndexOf(call);
-			if (index >= 0) m_Listeners.RemoveAt(index);
-		}
 
 		// An Instantiate copy keeps the listeners the original had (as persistent calls are copied) but no longer shares the list.
 		internal UnityEventBase CloneForInstantiate() {
@@ -32,7 +24,6 @@ namespace UnityEngine.Events {
 	[Serializable]
 	public class UnityEvent : UnityEventBase {
 		public void AddListener(UnityAction call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
 
 		public void Invoke() {
 			foreach (Delegate call in m_Listeners.ToArray()) ((UnityAction)call)();
@@ -42,7 +33,6 @@ namespace UnityEngine.Events {
 	[Serializable]
 	public abstract class UnityEvent<T0> : UnityEventBase {
 		public void AddListener(UnityAction<T0> call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveDelegate(call); }
 
 		public void Invoke(T0 arg0) {
 			foreach (Delegate call in m_Listeners.ToArray()) ((UnityAction<T0>)call)(arg0);
@@ -52,7 +42,6 @@ namespace UnityEngine.Events {
 	[Serializable]
 	public abstract class UnityEvent<T0, T1> : UnityEventBase {
 		public void AddListener(UnityAction<T0, T1> call) { AddDelegate(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { RemoveDelegate(call); }
 
 		public void Invoke(T0 arg0, T1 arg1) {
 			foreach (Delegate call in m_Listeners.ToArray()) ((UnityAction<T0, T1>)call)(arg0, arg1);

@@ -11,16 +11,6 @@ namespace UnityEngine {
 			m_Normal = inNormal.normalized;
 			m_Distance = -Vector3.Dot(m_Normal, inPoint);
 		}
-		public Plane(Vector3 inNormal, float d) {
-			m_Normal = inNormal.normalized;
-			m_Distance = d;
-		}
-
-		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-		public float distance { get { return m_Distance; } set { m_Distance = value; } }
-
-		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
-		public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
 
 		// Like Unity: enter is the distance along the ray (negative when the plane is behind it);
 		// false when the ray is parallel or the plane is behind.

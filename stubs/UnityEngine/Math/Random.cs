@@ -1,11 +1,9 @@
-// Stand-in for Unity's Random: a seeded System.Random behind Unity's static API.
+// Stand-in for Unity's Random: a System.Random behind Unity's static API.
 using System;
 
 namespace UnityEngine {
 	public static class Random {
-		private static System.Random rng = new System.Random();
-
-		public static void InitState(int seed) { rng = new System.Random(seed); }
+		private static readonly System.Random rng = new System.Random();
 
 		// 0..1, both ends included.
 		public static float value { get { return (float)(rng.Next(0, int.MaxValue) / (double)(int.MaxValue - 1)); } }
@@ -25,22 +23,6 @@ namespace UnityEngine {
 				while (true) {
 					Vector2 v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
 					if (v.sqrMagnitude <= 1f) return v;
-				}
-			}
-		}
-		public static Vector3 insideUnitSphere {
-			get {
-				while (true) {
-					Vector3 v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-					if (v.sqrMagnitude <= 1f) return v;
-				}
-			}
-		}
-		public static Vector3 onUnitSphere {
-			get {
-				while (true) {
-					Vector3 v = insideUnitSphere;
-					if (v.sqrMagnitude > 1e-6f) return v.normalized;
 				}
 			}
 		}

@@ -14,8 +14,6 @@ namespace UnityEngine {
 		// Set by the host; 1 s unless told otherwise.
 		public float length = 1f;
 
-		public AnimationEvent[] events { get { return m_Events.ToArray(); } }
-
 		public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
 	}
 
@@ -25,7 +23,6 @@ namespace UnityEngine {
 		public AnimationClip clip;
 		public float speed = 1f;
 		public float time;
-		public bool enabled;
 
 		public float length { get { return clip != null ? clip.length : 0f; } }
 	}
@@ -34,39 +31,19 @@ namespace UnityEngine {
 	public class Animation : Behaviour {
 		readonly List<AnimationState> m_States = new List<AnimationState>();
 
-		// The stand-in's own: the name of the state last played or cross-faded to (null after Stop).
+		// The stand-in's own: the name of the state last played or cross-faded to.
 		public string currentStateName { get; private set; }
 
 		public AnimationState this[string name] { get { return GetState(name); } }
 
-		public void AddClip(AnimationClip clip, string newName) {
-			GetState(newName).clip = clip;
-		}
-
 		public bool Play(string animation) {
-			AnimationState target = GetState(animation);
-			foreach (AnimationState state in m_States) {
-				state.enabled = state == target;
-			}
+			GetState(animation);
 			currentStateName = animation;
 			return true;
 		}
 
 		public void CrossFade(string animation, float fadeLength = 0.3f) {
 			Play(animation);
-		}
-
-		public bool IsPlaying(string name) {
-			AnimationState state = m_States.Find(s => s.name == name);
-			return state != null && state.enabled;
-		}
-
-		public void Stop() {
-			foreach (AnimationState state in m_States) {
-				state.enabled = false;
-				state.time = 0f;
-			}
-			currentStateName = null;
 		}
 
 		AnimationState GetState(string name) {
@@ -83,13 +60,11 @@ namespace UnityEngine {
 	}
 
 	public class Animator : Behaviour {
-		// The stand-in's own: the state last asked for by Play or CrossFade, and the normalized time it started at.
+		// The stand-in's own: the state last asked for by Play or CrossFade.
 		public string currentStateName { get; private set; }
-		public float currentNormalizedTime { get; private set; }
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) {
 			currentStateName = stateName;
-			currentNormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
 		}
 
 		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) {

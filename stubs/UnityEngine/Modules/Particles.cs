@@ -8,9 +8,6 @@ namespace UnityEngine {
 		// Particles emitted by Emit (nothing dies off here).
 		public int particleCount { get; private set; }
 
-		// The stand-in's own: the parameters of the last Emit(EmitParams, count) call.
-		public EmitParams lastEmitParams { get; private set; }
-
 		public EmissionModule emission { get { return new EmissionModule(this); } }
 
 		public void Play(bool withChildren = true) {
@@ -26,7 +23,6 @@ namespace UnityEngine {
 		}
 
 		public void Emit(EmitParams emitParams, int count) {
-			lastEmitParams = emitParams;
 			particleCount += count;
 		}
 

@@ -8,13 +8,7 @@ namespace UnityEngine {
 		None = 0,
 		FreezePositionX = 2,
 		FreezePositionY = 4,
-		FreezePositionZ = 8,
-		FreezeRotationX = 16,
-		FreezeRotationY = 32,
-		FreezeRotationZ = 64,
-		FreezePosition = 14,
-		FreezeRotation = 112,
-		FreezeAll = 126
+		FreezePositionZ = 8
 	}
 
 	public enum ForceMode {
@@ -133,7 +127,6 @@ namespace UnityEngine {
 
 		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 		public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : (collider != null ? collider.gameObject : null); } }
-		public Transform transform { get { return gameObject != null ? gameObject.transform : null; } }
 
 		public Collision(Collider other, Vector3 point, Vector3 normal, Vector3 relativeVelocity) {
 			this.collider = other;
@@ -144,22 +137,12 @@ namespace UnityEngine {
 
 	public struct RaycastHit {
 		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get; set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 	}
 
 	public struct LayerMask {
 		static readonly string[] s_Names = NewTable();
-
-		int m_Mask;
-
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask mask = new LayerMask(); mask.m_Mask = intVal; return mask; }
 
 		static string[] NewTable() {
 			string[] names = new string[32];
@@ -205,28 +188,15 @@ namespace UnityEngine {
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
 		public const int AllLayers = ~0;
 
-		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 		public static bool queriesHitTriggers = true;
-
-		static readonly List<KeyValuePair<Collider, Collider>> s_Ignored = new List<KeyValuePair<Collider, Collider>>();
 
 		static Physics() {
 			EngineHost.ResetHooks += () => {
-				s_Ignored.Clear();
-				gravity = new Vector3(0f, -9.81f, 0f);
 				queriesHitTriggers = true;
 			};
 		}
 
 		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) {
-			s_Ignored.RemoveAll(p => (p.Key == collider1 && p.Value == collider2) || (p.Key == collider2 && p.Value == collider1));
-			if (ignore) {
-				s_Ignored.Add(new KeyValuePair<Collider, Collider>(collider1, collider2));
-			}
-		}
-
-		public static bool GetIgnoreCollision(Collider collider1, Collider collider2) {
-			return s_Ignored.Exists(p => (p.Key == collider1 && p.Value == collider2) || (p.Key == collider2 && p.Value == collider1));
 		}
 
 		// Nearest hit among the bounds of all enabled colliders on active objects. Like Unity, a
@@ -240,9 +210,8 @@ namespace UnityEngine {
 			bool found = false;
 			foreach (Collider collider in Candidates(layerMask, queryTriggerInteraction)) {
 				float distance;
-				Vector3 normal;
-				if (RayBox(origin, dir, collider.bounds, out distance, out normal) && distance <= maxDistance && (!found || distance < hitInfo.distance)) {
-					hitInfo = new RaycastHit { point = origin + dir * distance, normal = normal, distance = distance, collider = collider };
+				if (RayBox(origin, dir, collider.bounds, out distance) && distance <= maxDistance && (!found || distance < hitInfo.distance)) {
+					hitInfo = new RaycastHit { point = origin + dir * distance, distance = distance, collider = collider };
 					found = true;
 				}
 			}
@@ -271,10 +240,9 @@ namespace UnityEngine {
 			return result;
 		}
 
-		// Slab test; the normal is that of the face the ray enters through.
-		static bool RayBox(Vector3 origin, Vector3 dir, Bounds box, out float distance, out Vector3 normal) {
+		// Slab test.
+		static bool RayBox(Vector3 origin, Vector3 dir, Bounds box, out float distance) {
 			distance = 0f;
-			normal = Vector3.zero;
 			Vector3 min = box.min;
 			Vector3 max = box.max;
 			if (origin.x >= min.x && origin.x <= max.x && origin.y >= min.y && origin.y <= max.y && origin.z >= min.z && origin.z <= max.z) {
@@ -298,7 +266,6 @@ namespace UnityEngine {
 				return false;
 			}
 			distance = tEnter;
-			normal[enterAxis] = dir[enterAxis] > 0f ? -1f : 1f;
 			return true;
 		}
 	}

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine {
 	public enum CameraClearFlags {
 		Skybox = 1,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
+		SolidColor = 2
 	}
 
 	public class Camera : Behaviour {
@@ -77,11 +75,6 @@ namespace UnityEngine {
 		bool m_OwnsMaterial;
 
 		public bool enabled = true;
-
-		public Material sharedMaterial {
-			get { return m_SharedMaterial; }
-			set { m_SharedMaterial = value; m_OwnsMaterial = false; }
-		}
 
 		// The first read gives this renderer its own copy, as Unity does; an assigned material is used as is.
 		public Material material {

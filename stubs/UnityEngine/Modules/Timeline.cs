@@ -1,12 +1,10 @@
-// Stand-in for the Playables and Timeline namespaces: three level files import them without using any type, so each only needs to exist.
+// Stand-in for the Playables and Timeline namespaces: three level files import them without using any type, so each only needs to exist (one internal placeholder type each).
 namespace UnityEngine.Playables {
-	public enum PlayState {
-		Paused = 0,
-		Playing = 1
+	internal static class NamespacePlaceholder {
 	}
 }
 
 namespace UnityEngine.Timeline {
-	public class TimelineAsset : Object {
+	internal static class NamespacePlaceholder {
 	}
 }

@@ -1,6 +1,4 @@
 // Stand-in for Unity UI (uGUI): graphics, texts, images, buttons and input fields hold their values; nothing is laid out or drawn.
-using UnityEngine.Events;
-
 namespace UnityEngine {
 	[RequireComponent(typeof(RectTransform))]
 	public class Canvas : Behaviour {
@@ -57,10 +55,6 @@ namespace UnityEngine.UI {
 	}
 
 	public class Button : Selectable {
-		public class ButtonClickedEvent : UnityEvent {
-		}
-
-		public ButtonClickedEvent onClick = new ButtonClickedEvent();
 	}
 
 	public class InputField : Selectable {

@@ -43,7 +43,6 @@ namespace UnityEngine.Networking {
 		public long responseCode { get; private set; }
 		public string error { get; private set; }
 		public bool isNetworkError { get; private set; }
-		public bool isHttpError { get; private set; }
 
 		UnityWebRequest(string url, string method, byte[] body) {
 			m_Url = url;
@@ -81,7 +80,6 @@ namespace UnityEngine.Networking {
 					responseCode = (long)response.StatusCode;
 					downloadHandler.data = body;
 					if (responseCode >= 400) {
-						isHttpError = true;
 						error = "HTTP/" + response.Version.Major + "." + response.Version.Minor + " " + responseCode + " " + response.ReasonPhrase;
 					}
 				}

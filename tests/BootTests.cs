@@ -94,13 +94,13 @@ public class BootTests : GameTest {
 		Assert.True(Logged("[Error] [Msf] A scene to load was not provided"));
 		Assert.False(Logged("Starting dedicated server"));
 
-		EngineHost.commandLineArgs = new[] { "-msfLoadScene", "Multiplayer Level - Bomb Delivery", "-msfMachineIp", "10.0.0.5", "-msfAssignedPort", "7777" };
+		EngineHost.commandLineArgs = new[] { "-msfLoadScene", "Multiplayer Level - Bomb Delivery", "-msfMachineIp", "127.0.0.5", "-msfAssignedPort", "7777" };
 		SceneManager.LoadScene("Game Pre Entry");
 		EngineHost.RunFor(0.1f);
 		Assert.True(Logged("Starting dedicated server Multiplayer Level - Bomb Delivery as Host name"));
 		MultiplayerManagement mm = MultiplayerManagement.GetInstance();
 		Assert.True(mm.isDedicatedServer);
-		Assert.Equal("10.0.0.5", mm.networkAddress);
+		Assert.Equal("127.0.0.5", mm.networkAddress);
 		Assert.Equal(7777, mm.networkPort);
 	}
 

@@ -136,7 +136,6 @@ public class MenuTests : GameTest {
 			item.avatarImageUI = BootScenes.Add<Image>("Image", item.transform);
 			item.selectionUI = BootScenes.Make("Selection", item.transform);
 		});
-		list.avatarListItemPrefab.SetActive(true);
 		root.SetActive(true);
 		EngineHost.Step();
 		AvatarListItem[] items = root.GetComponentsInChildren<AvatarListItem>();
@@ -156,7 +155,6 @@ public class MenuTests : GameTest {
 			body.hatTransform = BootScenes.Make("Hat", body.transform).transform;
 			body.cigarTransform = BootScenes.Make("Cigar", body.transform).transform;
 		}).GetComponent<HelicopterBody>();
-		gm.shipInfos[0].bodyPrefab.gameObject.SetActive(true);
 		gm.savedData.hatIDsUnlocked.AddLast(1);
 		gm.setupExitGoesToScene = "Game Entry";
 		EngineHost.RegisterScene("Game Entry", () => { });

@@ -140,7 +140,6 @@ internal static class Level {
 			item.playersUI = BootScenes.Add<Text>("Players", item.transform);
 			item.selectionUI = BootScenes.Make("Selection", item.transform);
 		});
-		list.sceneListItemPrefab.SetActive(true);
 		go.SetActive(true);
 		return list;
 	}
@@ -163,7 +162,6 @@ internal static class Level {
 			body.cigarTransform = BootScenes.Make("Cigar", body.transform).transform;
 			rigidbody.gameObject.AddComponent<HelicopterController>();
 		});
-		prefab.SetActive(true);
 		gameManagement.defaultHelicopterPrefab = prefab.GetComponent<HelicopterController>();
 	}
 
@@ -317,7 +315,6 @@ public class SceneManagementTests : GameTest {
 		BootGame();
 		Level.Build();
 		GameObject entryPrefab = BootScenes.Prefab<MiniMapEntry>("Green Marker", entry => { });
-		entryPrefab.SetActive(true);
 		GameObject entity = BootScenes.Make("Tank", null, false);
 		entity.AddComponent<EntityStats>().team = 1;
 		MiniMapEntity miniMapEntity = entity.AddComponent<MiniMapEntity>();

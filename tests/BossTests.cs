@@ -72,6 +72,7 @@ public class BossTests : NpcTest {
 		Assert.Same(hint, follow.objectToFollow);
 		Assert.True(EngineHost.RunUntil(() => crawler.behaviorMode == npc_AlienCrawlerController.BehaviorMode.GoToPosition2, 6f));
 		Assert.Same(player.gameObject, follow.objectToFollow);
+		Assert.False(crawler.titleCard.gameObject.activeSelf);
 		Assert.Equal("Walk", animation.currentStateName);
 		Assert.True(EngineHost.RunUntil(() => crawler.behaviorMode == npc_AlienCrawlerController.BehaviorMode.FireAtPosition2, 6f));
 		Assert.True(crawlerObject.transform.position.x > 10f);

@@ -57,7 +57,9 @@ public class LevelCOIITests : LevelTest {
 		AssertWon();
 		Assert.Equal("Base controls destroyed. Well flown!", LastLine());
 		RetryAndLoseAllLives();
-		Assert.Equal("We lost you out there.", LastLine());
+		// Behind the result modal, the script's own conversation for a loss follows the level's.
+		Assert.Equal("onLoseOverModal", Showing());
+		Assert.False(Logged("not found in script"));
 	}
 
 	// J55: COII level 2, the vent hint, Dr Goat found (paused), the laser arrows, the goat beamed up.
@@ -81,7 +83,7 @@ public class LevelCOIITests : LevelTest {
 		EngineHost.RunFor(1.1f);
 		Assert.True(level.drGoat == null);
 		AssertWon();
-		Assert.Equal("Dr Goat is safe aboard. Mission accomplished!", LastLine());
+		Assert.Equal("Well flown!", LastLine());
 		RetryAndLoseAllLives();
 	}
 

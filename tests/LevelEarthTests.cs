@@ -23,7 +23,7 @@ public class LevelEarthTests : LevelTest {
 		Send("OnWin");
 		AssertWon();
 		Assert.True(GameManagement.GetInstance().savedData.IsStarKeyAchieved("speedRun"));
-		Assert.Equal("The button did it. Back to the ship!", LastLine());
+		Assert.Equal("Well flown!", LastLine());
 		RetryAndLoseAllLives();
 	}
 

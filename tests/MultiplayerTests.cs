@@ -147,13 +147,13 @@ public class MultiplayerTests : GameTest {
 	}
 
 	// J03 server half + J25's server branch: a Linux player starts the level named on the command
-	// line as a dedicated server once the master server answers; at game over it moves on after
-	// 8 s; a player then joins with its name and ship.
+	// line as a dedicated server once the master server answers; after a bomb-delivery match (whose
+	// result Rpc runs on clients only) and at game over it moves on; a player then joins.
 	[Fact]
 	public void DedicatedServer_StartsNamedLevel_GoesToNextLevel_AndAPlayerJoins() {
 		GameManagement gm = BootGame();
 		Level.GiveDefaultHelicopter(gm);
-		Level.Register(BombDelivery);
+		Level.Register(BombDelivery, root => root.AddComponent<MultiplayerLevelNotRocketLeague>());
 		BootScenes.Register(true);
 		EngineHost.platform = RuntimePlatform.LinuxPlayer;
 		EngineHost.commandLineArgs = new[] { "-msfLoadScene", BombDelivery, "-msfAssignedPort", "7780" };
@@ -166,6 +166,14 @@ public class MultiplayerTests : GameTest {
 		Assert.Equal(7780, MultiplayerManagement.GetInstance().networkPort);
 
 		SceneManagement before = SceneManagement.GetInstance();
+		for (int i = 0; i < 3; i++) {
+			Object.FindObjectOfType<MultiplayerLevelNotRocketLeague>().OnBombDeliveredAgainstTeam(2);
+		}
+		EngineHost.RunFor(13.5f);
+		Assert.NotSame(before, SceneManagement.GetInstance());
+		Assert.False(Logged("You win!"));
+
+		before = SceneManagement.GetInstance();
 		GamePlayManagement.GetInstance().OnGameOver(1, false);
 		EngineHost.RunFor(7.5f);
 		Assert.Same(before, SceneManagement.GetInstance());

@@ -374,7 +374,7 @@ public class npc_AlienCrawlerController : NetworkBehaviour
             {
                 titleCard.alpha = Mathf.Max(titleCard.alpha - 0.05f, 0);
             }
-            else
+            else if (behaviorMode == BehaviorMode.PauseAfterAwaking)
             {
                 titleCard.gameObject.SetActive(true);
 

@@ -1,4 +1,4 @@
-// Stand-in for UNet's attributes: markers only ([Command]/[ClientRpc] methods run as plain methods; SyncVar hooks are polled by UNetRuntime).
+// Stand-in for UNet's attributes: markers only ([Command] methods run as plain methods, [ClientRpc] ones only where a client is active; SyncVar hooks are polled by UNetRuntime).
 using System;
 
 namespace UnityEngine.Networking {

@@ -33,6 +33,7 @@ namespace UnityEngine.Networking {
 				s_ListenPort = serverPort;
 			}
 			s_Active = true;
+			UNetRuntime.KeepClientRpcsToClients();
 			return true;
 		}
 

@@ -1,8 +1,9 @@
-// Stand-in driver for UNet in one process (not a Unity name): delivers queued messages, polls SyncVar hooks and LAN discovery each frame, and clears UNet state on EngineHost.Reset.
+// Stand-in driver for UNet in one process (not a Unity name): delivers queued messages, polls SyncVar hooks and LAN discovery each frame, keeps [ClientRpc] bodies to clients, and clears UNet state on EngineHost.Reset.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using HarmonyLib;
 using UnityEngine.Networking.Match;
 using UnityEngine.SceneManagement;
 
@@ -45,6 +46,40 @@ namespace UnityEngine.Networking {
 			NetworkManager.ResetStatics();
 			NetworkDiscovery.ResetStatics();
 			NetworkMatch.ResetStatics();
+		}
+
+		static bool s_RpcsPatched;
+
+		// As the weaver makes them, a [ClientRpc] body runs on clients: on a server with no local
+		// client (a dedicated server) calling one runs nothing. Patched once, when a server starts;
+		// with no network at all the body still runs as a plain call.
+		internal static void KeepClientRpcsToClients() {
+			if (s_RpcsPatched) {
+				return;
+			}
+			s_RpcsPatched = true;
+			Harmony harmony = new Harmony("UNet stand-in");
+			HarmonyMethod prefix = new HarmonyMethod(typeof(UNetRuntime).GetMethod("RunsOnThisClient", BindingFlags.Static | BindingFlags.NonPublic));
+			const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies()) {
+				if (Array.Find(assembly.GetReferencedAssemblies(), name => name.Name == "Stubs") == null) {
+					continue;
+				}
+				foreach (Type type in assembly.GetTypes()) {
+					if (!typeof(NetworkBehaviour).IsAssignableFrom(type) || type.ContainsGenericParameters) {
+						continue;
+					}
+					foreach (MethodInfo method in type.GetMethods(all)) {
+						if (Attribute.IsDefined(method, typeof(ClientRpcAttribute))) {
+							harmony.Patch(method, prefix);
+						}
+					}
+				}
+			}
+		}
+
+		static bool RunsOnThisClient() {
+			return NetworkClient.active || !NetworkServer.active;
 		}
 
 		internal static void Enqueue(NetworkConnection target, short msgType, byte[] data) {

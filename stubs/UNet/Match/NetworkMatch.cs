@@ -1,4 +1,4 @@
-// Stand-in for UNet's matchmaker (NetworkMatch, MatchInfo, MatchInfoSnapshot): an in-process match list; callbacks run on the next frame.
+// Stand-in for UNet's matchmaker (NetworkMatch, MatchInfo, MatchInfoSnapshot): an in-process match list, each match with the players of the server that made it; callbacks run on the next frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,6 +42,7 @@ namespace UnityEngine.Networking.Match {
 		class Hosted {
 			public MatchInfoSnapshot snapshot;
 			public MatchInfo info;
+			public NetworkManager server;
 		}
 
 		static readonly List<Hosted> s_Matches = new List<Hosted>();
@@ -57,12 +58,12 @@ namespace UnityEngine.Networking.Match {
 			MatchInfoSnapshot snapshot = new MatchInfoSnapshot();
 			snapshot.name = matchName;
 			snapshot.maxSize = (int)matchSize;
-			snapshot.currentSize = 1;
 			snapshot.isPrivate = !string.IsNullOrEmpty(matchPassword);
 			MatchInfoSnapshot.MatchInfoDirectConnectSnapshot direct = new MatchInfoSnapshot.MatchInfoDirectConnectSnapshot();
 			direct.publicAddress = hosted.info.address;
 			snapshot.directConnectInfos = new List<MatchInfoSnapshot.MatchInfoDirectConnectSnapshot> { direct };
 			hosted.snapshot = snapshot;
+			hosted.server = NetworkServer.active ? NetworkManager.singleton : null;
 			if (matchAdvertise) {
 				s_Matches.Add(hosted);
 			}
@@ -78,6 +79,7 @@ namespace UnityEngine.Networking.Match {
 				if (filterOutPrivateMatchesFromResults && hosted.snapshot.isPrivate) {
 					continue;
 				}
+				hosted.snapshot.currentSize = hosted.server != null && NetworkServer.active ? hosted.server.numPlayers : 0;
 				found.Add(hosted.snapshot);
 			}
 			int skip = Math.Max(0, startPageNumber) * Math.Max(1, resultPageSize);

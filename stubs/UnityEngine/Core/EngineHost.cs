@@ -31,7 +31,7 @@ namespace UnityEngine {
 			return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "heli-game");
 		}
 
-		// Destroys every object (no messages), clears scenes, time, logs, pending work and loaded resources; keeps scene builders and the host settings
+		// Destroys every object (no messages), clears scenes, scene builders, time, logs, pending work and loaded resources; keeps the host settings
 		// (persistentDataPath, platform, commandLineArgs) and event subscribers; then raises ResetHooks.
 		public static void Reset() {
 			foreach (GameObject go in gameObjects.ToArray()) {
@@ -45,6 +45,7 @@ namespace UnityEngine {
 			s_DestroyQueue.Clear();
 			deferLifecycle = 0;
 			SceneManager.ResetScenes();
+			sceneBuilders.Clear();
 			Time.ResetTime();
 			Resources.ClearCache();
 			lock (logs) logs.Clear();

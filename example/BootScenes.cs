@@ -15,6 +15,7 @@ public static class BootScenes {
 		BootScenes.forPublicDistribution = forPublicDistribution;
 		EngineHost.RegisterScene("Game Pre Entry", BuildPreEntry);
 		EngineHost.RegisterScene("Game Entry", BuildEntry);
+		EngineHost.RegisterScene("Campaign Level Selection", BuildCampaignLevelSelection);
 	}
 
 	public static GameObject Make(string name, Transform parent = null, bool active = true) {
@@ -216,6 +217,29 @@ public static class BootScenes {
 		hostListObject.SetActive(true);
 		entry.hostListController = hostList;
 		entryObject.SetActive(true);
+	}
+
+	public static void BuildCampaignLevelSelection() {
+		Make("Campaign Level Selection State").AddComponent<CampaignLevelSelectionState>();
+		GameObject root = Make("Campaign Level Selection", null, false);
+		CampaignLevelSelectionSceneController controller = root.AddComponent<CampaignLevelSelectionSceneController>();
+		controller.levelListScrollRect = Add<ScrollRect>("Level List", root.transform);
+		Make("Content", Make("Viewport", controller.levelListScrollRect.transform).transform).AddComponent<RectTransform>();
+		controller.planetHeaderPrefab = Prefab<HostListHeader>("Planet Header", header => header.titleUI = Add<Text>("Text", header.transform));
+		controller.levelListItemPrefab = Prefab<SceneListItem>("Level List Item", item => {
+			item.gameObject.AddComponent<RectTransform>();
+			item.locationNameUI = Add<Text>("Location", item.transform);
+			item.starsUI = Add<Text>("Stars", item.transform);
+			item.fastestTimeUI = Add<Text>("Fastest Time", item.transform);
+			item.lockedUI = Make("Locked", item.transform);
+			item.selectionUI = Make("Selection", item.transform);
+		});
+		CampaignSetupController setup = Make("Campaign Setup", root.transform, false).AddComponent<CampaignSetupController>();
+		setup.nameInputFieldUI = Add<InputField>("Name", setup.transform);
+		setup.casualButtonSelectedUI = Add<Image>("Casual Selected", setup.transform);
+		setup.normalButtonSelectedUI = Add<Image>("Normal Selected", setup.transform);
+		controller.campaignSetupController = setup;
+		root.SetActive(true);
 	}
 
 	public static GameObject Prefab<T>(string name, System.Action<T> fill) where T : Component {

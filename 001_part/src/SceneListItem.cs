@@ -2,12 +2,14 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One level in the multiplayer level list; taps are passed to its controller.
+/// One level in the multiplayer level list, or in the campaign level selection; taps are passed
+/// to its controller.
 /// </summary>
 public class SceneListItem : MonoBehaviour {
 
 	// Private
 	SceneListController sceneListController;
+	CampaignLevelSelectionSceneController campaignController;
 
 	// Public
 	public Image sceneImageUI;
@@ -19,9 +21,15 @@ public class SceneListItem : MonoBehaviour {
 	public Text gameTypeUI;
 	public Text playersUI;
 	public GameObject selectionUI;
+	// Campaign levels only
+	public Text starsUI;
+	public Text fastestTimeUI;
+	public GameObject lockedUI;
 
 	[HideInInspector]
 	public string sceneName;
+	[HideInInspector]
+	public bool isLocked;
 
 	public void Init(SceneListController sceneListController, string sceneName, string locationName, string gameType, int leftPlayers, int rightPlayers) {
 		// A missing thumbnail yields null and the image shows its default sprite.
@@ -38,7 +46,26 @@ public class SceneListItem : MonoBehaviour {
 		Deselect ();
 	}
 
+	/// <summary>
+	/// A campaign level: its location, its stars held out of its stars, its fastest time, and a lock
+	/// when it cannot be started.
+	/// </summary>
+	public void Init(CampaignLevelSelectionSceneController campaignController, string sceneName, string locationName, string stars, string fastestTime, bool unlocked) {
+		locationNameUI.text = locationName;
+		starsUI.text = stars;
+		fastestTimeUI.text = fastestTime;
+		lockedUI.SetActive(!unlocked);
+		this.isLocked = !unlocked;
+		this.sceneName = sceneName;
+		this.campaignController = campaignController;
+		Deselect ();
+	}
+
 	public void OnTapped() {
+		if (campaignController != null) {
+			campaignController.OnLevelTapped(this);
+			return;
+		}
 		sceneListController.OnSelect(this);
 	}
 

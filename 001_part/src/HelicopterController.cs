@@ -35,6 +35,15 @@ public class HelicopterController : NetworkBehaviour {
 	[HideInInspector]
 	public GameObject carriedEntity;
 
+	// The loadout's first rocket and bomb slots, kept on the server.
+	[HideInInspector]
+	public RocketInfo rocketInfo;
+	[HideInInspector]
+	public BombInfo bombInfo;
+	private float nextRocketTime;
+	private float nextBombTime;
+	private Vector2 aimDirection;
+
 	protected Rigidbody tRigidbody;
 
 	protected float currentYRotation;
@@ -128,9 +137,20 @@ public class HelicopterController : NetworkBehaviour {
 			if (ControlFreak2.CF2Input.GetButtonDown("Turn")) {
 				this.CmdSetTargetYRotation(this.IsFacingLeft() ? this.helicopterBody.facingRightAngle : this.helicopterBody.facingLeftAngle);
 			}
+			this.Aim(new Vector2(ControlFreak2.CF2Input.GetAxis("Horizontal2"), ControlFreak2.CF2Input.GetAxis("Vertical2")));
+			if (ControlFreak2.CF2Input.GetButtonDown("RocketButton")) {
+				this.CmdFireRocket();
+			}
+			if (ControlFreak2.CF2Input.GetButtonDown("BombButton")) {
+				this.CmdDropBomb();
+			}
+			if (ControlFreak2.CF2Input.GetButtonDown("ReleaseButton")) {
+				this.CmdReleaseTractorBeam();
+			}
 		}
 
 		this.UpdateBodyRotation();
+		this.UpdateTractorBeam();
 	}
 
 	/// <summary>
@@ -186,6 +206,84 @@ public class HelicopterController : NetworkBehaviour {
 	/// </summary>
 	public void TurnToFace(Transform target) {
 		this.CmdSetTargetYRotation(target.position.x < this.transform.position.x ? this.helicopterBody.facingLeftAngle : this.helicopterBody.facingRightAngle);
+	}
+
+	/////////////////
+	///////////////// WEAPONS
+	/////////////////
+
+	/// <summary>
+	/// The aim stick shoots the blaster in its direction while held; a blaster that shoots on
+	/// release shows its sighting laser while held and shoots where it last pointed when let go.
+	/// </summary>
+	void Aim(Vector2 aim) {
+		ShootingController shootingController = this.GetComponent<ShootingController>();
+		if (shootingController == null) {
+			return;
+		}
+		BlasterInfo blasterInfo = shootingController.GetCurrentBlasterInfo();
+		bool shootsOnRelease = blasterInfo != null && blasterInfo.shootsOnRelease;
+		if (aim.sqrMagnitude > 0f) {
+			this.aimDirection = aim.normalized;
+			if (shootsOnRelease) {
+				shootingController.ShowLaser(this.aimDirection);
+			} else {
+				shootingController.Shoot(this.aimDirection);
+			}
+		} else if (this.aimDirection.sqrMagnitude > 0f) {
+			if (shootsOnRelease) {
+				shootingController.Shoot(this.aimDirection);
+				shootingController.HideLaser();
+			}
+			this.aimDirection = Vector2.zero;
+		}
+	}
+
+	Vector3 LaunchPosition() {
+		Vector3 position = this.transform.position;
+		position.z = 0;
+		return position;
+	}
+
+	/// <summary>
+	/// The loadout's rocket, fired the way the helicopter faces, once per reloadTime.
+	/// </summary>
+	[Command]
+	void CmdFireRocket() {
+		if (this.rocketInfo == null || Time.time < this.nextRocketTime) {
+			return;
+		}
+		this.nextRocketTime = Time.time + this.rocketInfo.reloadTime;
+		Vector3 direction = this.IsFacingLeft() ? Vector3.left : Vector3.right;
+		GameObject rocketObject = Instantiate(this.rocketInfo.prefab, this.LaunchPosition(), Quaternion.LookRotation(direction));
+		Rocket rocket = rocketObject.GetComponent<Rocket>();
+		rocket.speed = this.rocketInfo.speed;
+		rocket.timeToLive = this.rocketInfo.timeToLive;
+		rocket.damage = this.rocketInfo.damage;
+		rocket.impact = this.rocketInfo.impact;
+		rocket.explosionRadius = this.rocketInfo.radius;
+		rocket.init(this.gameObject, direction, this.entityStats.team);
+		rocket.ignoreCollisionWith(this.gameObject, true);
+		NetworkServer.Spawn(rocketObject);
+	}
+
+	/// <summary>
+	/// The loadout's bomb, dropped with the helicopter's velocity, once per reloadTime.
+	/// </summary>
+	[Command]
+	void CmdDropBomb() {
+		if (this.bombInfo == null || Time.time < this.nextBombTime) {
+			return;
+		}
+		this.nextBombTime = Time.time + this.bombInfo.reloadTime;
+		GameObject bombObject = Instantiate(this.bombInfo.prefab, this.LaunchPosition(), this.bombInfo.prefab.transform.rotation);
+		Bomb bomb = bombObject.GetComponent<Bomb>();
+		bomb.maximumDamage = this.bombInfo.damage;
+		bomb.impact = this.bombInfo.impact;
+		bomb.explosionRadius = this.bombInfo.radius;
+		bomb.init(this.gameObject, this.tRigidbody.velocity, this.entityStats.team, this.bombInfo.bombBodyType);
+		bomb.ignoreCollisionWith(this.gameObject);
+		NetworkServer.Spawn(bombObject);
 	}
 
 	[Command]
@@ -254,18 +352,58 @@ public class HelicopterController : NetworkBehaviour {
 	}
 
 	/// <summary>
-	/// The beam takes hold of an entity; it is told through OnPickedUp (TractorBeamGrabbable marks
-	/// itself as beamed, the wallet is collected).
+	/// On the server, a grabbable that met the grabber's trigger since the last frame is taken hold
+	/// of when nothing is held; what is held hangs at the grabber.
+	/// </summary>
+	void UpdateTractorBeam() {
+		GameObject grabber = this.helicopterBody != null ? this.helicopterBody.tractorBeamGrabber : null;
+		if (!this.isServer || grabber == null) {
+			return;
+		}
+		ColliderDetection grabberDetection = grabber.GetComponent<ColliderDetection>();
+		if (grabberDetection != null) {
+			foreach (Collider other in grabberDetection.GetVisibleColliders()) {
+				if (this.carriedEntity == null && other.GetComponent<TractorBeamGrabbable>() != null) {
+					this.PickUpWithTractorBeam(other.gameObject);
+				}
+			}
+			grabberDetection.ClearColliders();
+		}
+		if (this.carriedEntity != null) {
+			this.carriedEntity.transform.position = grabber.transform.position;
+		}
+	}
+
+	/// <summary>
+	/// The beam takes hold of an entity and is drawn to it; the entity is told through OnPickedUp
+	/// (TractorBeamGrabbable marks itself as beamed, the wallet is collected), GotPickedUp (the
+	/// engineer) and EngagedByTractorBeam (the fat unicorn).
 	/// </summary>
 	public void PickUpWithTractorBeam(GameObject entity) {
 		this.carriedEntity = entity;
 		entity.SendMessage("OnPickedUp", SendMessageOptions.DontRequireReceiver);
+		entity.SendMessage("GotPickedUp", SendMessageOptions.DontRequireReceiver);
+		entity.SendMessage("EngagedByTractorBeam", this.gameObject, SendMessageOptions.DontRequireReceiver);
+		BeamRenderer beamRenderer = this.GetComponentInChildren<BeamRenderer>(true);
+		if (beamRenderer != null) {
+			beamRenderer.TurnOn(this.helicopterBody.tractorBeamGrabber.transform, entity.transform);
+		}
+	}
+
+	[Command]
+	void CmdReleaseTractorBeam() {
+		this.ReleaseTractorBeam();
 	}
 
 	/// <summary>
-	/// Drops what the beam holds; the entity is told through OnGotReleased (CanBePickedUp).
+	/// Drops what the beam holds and turns the beam off; the entity is told through OnGotReleased
+	/// (CanBePickedUp).
 	/// </summary>
 	public void ReleaseTractorBeam() {
+		BeamRenderer beamRenderer = this.GetComponentInChildren<BeamRenderer>(true);
+		if (beamRenderer != null) {
+			beamRenderer.TurnOff();
+		}
 		if (this.carriedEntity == null) {
 			return;
 		}

@@ -257,8 +257,22 @@ public class MultiplayerManagement : NetworkManager {
 		Spawn spawn = team.GetARandomSpawn();
 		HelicopterController player = spawn != null ? Instantiate(prefab, spawn.transform.position, Quaternion.identity) : Instantiate(prefab);
 		player.name = message.playerName;
-		player.init(true, conn.connectionId, team.teamID, team, message.helicopterBodyID, message.hatID, 0);
+		HelicopterBody body = player.helicopterBody != null ? player.helicopterBody : shipInfo.bodyPrefab;
+		player.init(true, conn.connectionId, team.teamID, team, message.helicopterBodyID, message.hatID, body.facingRightAngle);
+		// The first slot of each kind is the one flown; no place is named for more.
+		GameManagement gameManagement = GameManagement.GetInstance();
+		BlasterInfo blasterInfo = gameManagement.GetBlasterInfo(this.FirstSlot(message.blasterIDs));
+		ShootingController shootingController = player.GetComponent<ShootingController>();
+		if (shootingController != null && blasterInfo != null) {
+			shootingController.SetCurrentBlasterInfo(blasterInfo);
+		}
+		player.rocketInfo = gameManagement.GetRocketInfo(this.FirstSlot(message.rocketIDs));
+		player.bombInfo = gameManagement.GetBombInfo(this.FirstSlot(message.bombIDs));
 		NetworkServer.AddPlayerForConnection(conn, player.gameObject, playerControllerId);
+	}
+
+	int FirstSlot(int[] ids) {
+		return ids.Length > 0 ? ids[0] : -1;
 	}
 
 	/////////////////

@@ -128,17 +128,20 @@ public class CombatTests : LevelTest {
 		Assert.True(Logged("hp lost 25"));
 	}
 
+	// The player's blaster: it aims from the craft and fires the vulcan bolt.
+	internal static void Gun(GameObject player) {
+		ShootingController gun = player.AddComponent<ShootingController>();
+		gun.gunParent = player.transform;
+		gun.gunMuzzlePosition = BootScenes.Make("Muzzle", player.transform).transform;
+		gun.vulcanProjectile = LocalHost.Prefab("Vulcan Projectile", p => p.AddComponent<F3DProjectile>()).transform;
+	}
+
 	// J29: the local player's sniper shot is fired (energy spent, a tracer made), a second shot is
 	// refused for want of energy; its hit kills and pushes an enemy and counts a sniper kill; a
 	// negative-damage blaster heals a team mate.
 	[Fact]
 	public void Shooting_SpendsEnergy_DamagesEnemy_HealsTeamMate() {
-		Play<NetworkBehaviorExtensions>("Shooting Range", playerExtras: player => {
-			ShootingController gun = player.AddComponent<ShootingController>();
-			gun.gunParent = player.transform;
-			gun.gunMuzzlePosition = BootScenes.Make("Muzzle", player.transform).transform;
-			gun.vulcanProjectile = LocalHost.Prefab("Vulcan Projectile", p => p.AddComponent<F3DProjectile>()).transform;
-		});
+		Play<NetworkBehaviorExtensions>("Shooting Range", playerExtras: Gun);
 		HelicopterController player = SceneManagement.GetInstance().localPlayer;
 		ShootingController gun = player.GetComponent<ShootingController>();
 		player.entityStats.hasInfiniteBlasterEnergy = false;
@@ -168,20 +171,22 @@ public class CombatTests : LevelTest {
 		Assert.True(Logged("shots 1, sniper kills 1"));
 	}
 
+	// A bomb as its prefab holds it: the bodies, stats, and the explosion it shows.
+	internal static void FillBomb(GameObject go) {
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+		foreach (string body in new[] { "Normal Body", "Mini Body", "Floating Body", "Fast Drop Body" }) {
+			Transform bodyTransform = BootScenes.Make(body, go.transform).transform;
+			BootScenes.Make("Mesh", bodyTransform);
+			BootScenes.Add<ParticleSystem>("Trail", bodyTransform);
+		}
+		EntityStats stats = go.AddComponent<EntityStats>();
+		stats.hp = 1;
+		go.AddComponent<Bomb>().mediumExplosionParticles = LocalHost.Prefab("Medium Explosion", p => p.AddComponent<ParticleSystem>());
+	}
+
 	static Bomb MakeBomb(Vector3 at) {
-		GameObject explosion = LocalHost.Prefab("Medium Explosion", p => p.AddComponent<ParticleSystem>());
-		return LocalHost.Spawn("Bomb", at, go => {
-			go.AddComponent<Rigidbody>();
-			go.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
-			foreach (string body in new[] { "Normal Body", "Mini Body", "Floating Body", "Fast Drop Body" }) {
-				Transform bodyTransform = BootScenes.Make(body, go.transform).transform;
-				BootScenes.Make("Mesh", bodyTransform);
-				BootScenes.Add<ParticleSystem>("Trail", bodyTransform);
-			}
-			EntityStats stats = go.AddComponent<EntityStats>();
-			stats.hp = 1;
-			go.AddComponent<Bomb>().mediumExplosionParticles = explosion;
-		}).GetComponent<Bomb>();
+		return LocalHost.Spawn("Bomb", at, FillBomb).GetComponent<Bomb>();
 	}
 
 	// J30: the bomb's direct hit takes maximumDamage, others in the radius take a linear share and a

@@ -64,7 +64,7 @@ public abstract class LevelTest : GameTest {
 		return component;
 	}
 
-	/// <summary>A helicopter prefab: collider, rigidbody, stats, and a body with hat, cigar and grabber.</summary>
+	/// <summary>A helicopter prefab: collider, rigidbody, stats, and a body with hat, cigar, grabber trigger and beam.</summary>
 	protected static GameObject Heli(string name, Type type = null, Action<GameObject> extras = null) {
 		GameObject heli = BootScenes.Make(name, null, false);
 		heli.AddComponent<BoxCollider>();
@@ -74,6 +74,9 @@ public abstract class LevelTest : GameTest {
 		body.hatTransform = BootScenes.Make("Hat", body.transform).transform;
 		body.cigarTransform = BootScenes.Make("Cigar", body.transform).transform;
 		body.tractorBeamGrabber = BootScenes.Make("Grabber", body.transform);
+		body.tractorBeamGrabber.AddComponent<BoxCollider>().isTrigger = true;
+		body.tractorBeamGrabber.AddComponent<ColliderDetection>();
+		BootScenes.Add<LineRenderer>("Beam", body.transform).gameObject.AddComponent<BeamRenderer>();
 		((HelicopterController)heli.AddComponent(type ?? typeof(HelicopterController))).respawnDelay = 0.1f;
 		extras?.Invoke(heli);
 		EngineHost.MakePrefab(heli);

@@ -95,6 +95,45 @@ public class ControlsTests : LevelTest {
 		Assert.Equal(2, Object.FindObjectsOfType<Rocket>().Length);
 	}
 
+	// Each rocket spends its energy: 1000 holds three of 333, not a fourth.
+	[Fact]
+	public void RocketButton_SpendsBlasterEnergy_NoneWhenTooLittle() {
+		PlayWithGun().entityStats.hasInfiniteBlasterEnergy = false;
+		LoadoutRocket().timeToLive = 10;
+		for (int i = 0; i < 4; i++) {
+			Press("RocketButton");
+			EngineHost.RunFor(1f);
+		}
+		Assert.Equal(3, Object.FindObjectsOfType<Rocket>().Length);
+	}
+
+	// A rocket with causesDazeTime dazes what it hits; one with blowUpOnCollision off flies on
+	// through a collision and blows up when its time ends.
+	[Fact]
+	public void Rocket_DazesWhatItHits_OrSurvivesCollisionsWhenSetSo() {
+		HelicopterController player = PlayWithGun();
+		RocketInfo info = LoadoutRocket();
+		info.causesDazeTime = 5;
+		EntityStats enemy = LocalHost.Entity("Enemy", player.transform.position + Vector3.right * 30, 2, 100);
+		Collision hit = new Collision(enemy.GetComponent<Collider>(), enemy.transform.position, Vector3.left, Vector3.right);
+		Rocket HitEnemy() { // no physics solver: the rocket is put where it meets the enemy
+			Press("RocketButton");
+			Rocket rocket = Object.FindObjectOfType<Rocket>();
+			rocket.transform.position = enemy.transform.position;
+			rocket.SendMessage("OnCollisionEnter", hit);
+			EngineHost.Step();
+			return rocket;
+		}
+		Assert.True(HitEnemy() == null && enemy.IsDazed() && enemy.hp == 60);
+
+		info.blowUpOnCollision = false;
+		EngineHost.RunFor(6f);
+		Rocket survivor = HitEnemy();
+		Assert.True(survivor != null && enemy.hp == 60 && !enemy.IsDazed());
+		EngineHost.RunFor(4f);
+		Assert.True(survivor == null);
+	}
+
 	// J30: the bomb button drops the loadout's bomb with the helicopter's velocity; on contact it
 	// takes the bomb's damage off what it meets.
 	[Fact]

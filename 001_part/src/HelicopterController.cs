@@ -246,13 +246,15 @@ public class HelicopterController : NetworkBehaviour {
 	}
 
 	/// <summary>
-	/// The loadout's rocket, fired the way the helicopter faces, once per reloadTime.
+	/// The loadout's rocket, fired the way the helicopter faces, once per reloadTime, for its
+	/// energy.
 	/// </summary>
 	[Command]
 	void CmdFireRocket() {
-		if (this.rocketInfo == null || Time.time < this.nextRocketTime) {
+		if (this.rocketInfo == null || Time.time < this.nextRocketTime || !this.entityStats.HasEnoughBlasterEnergy(this.rocketInfo.rocketEnergyUsage)) {
 			return;
 		}
+		this.entityStats.ServerAdjustBlasterEnergy(-this.rocketInfo.rocketEnergyUsage);
 		this.nextRocketTime = Time.time + this.rocketInfo.reloadTime;
 		Vector3 direction = this.IsFacingLeft() ? Vector3.left : Vector3.right;
 		GameObject rocketObject = Instantiate(this.rocketInfo.prefab, this.LaunchPosition(), Quaternion.LookRotation(direction));
@@ -262,19 +264,33 @@ public class HelicopterController : NetworkBehaviour {
 		rocket.damage = this.rocketInfo.damage;
 		rocket.impact = this.rocketInfo.impact;
 		rocket.explosionRadius = this.rocketInfo.radius;
+		rocket.causesDazeTime = this.rocketInfo.causesDazeTime;
+		rocket.blowUpOnCollision = this.rocketInfo.blowUpOnCollision;
+		EntityStats rocketStats = rocketObject.GetComponent<EntityStats>();
+		if (rocketStats != null) {
+			rocketStats.maxHP = this.rocketInfo.hp;
+			rocketStats.hp = this.rocketInfo.hp;
+		}
 		rocket.init(this.gameObject, direction, this.entityStats.team);
-		rocket.ignoreCollisionWith(this.gameObject, true);
+		if (!this.rocketInfo.collidesWithCreator) {
+			rocket.ignoreCollisionWith(this.gameObject, true);
+		}
+		else if (this.rocketInfo.collidesWithCreatorOnlyAfterTime > 0) {
+			rocket.ignoreCollisionWithFor(this.gameObject, this.rocketInfo.collidesWithCreatorOnlyAfterTime);
+		}
 		NetworkServer.Spawn(rocketObject);
 	}
 
 	/// <summary>
-	/// The loadout's bomb, dropped with the helicopter's velocity, once per reloadTime.
+	/// The loadout's bomb, dropped with the helicopter's velocity, once per reloadTime, for its
+	/// energy.
 	/// </summary>
 	[Command]
 	void CmdDropBomb() {
-		if (this.bombInfo == null || Time.time < this.nextBombTime) {
+		if (this.bombInfo == null || Time.time < this.nextBombTime || !this.entityStats.HasEnoughBlasterEnergy(this.bombInfo.bombEnergyUsage)) {
 			return;
 		}
+		this.entityStats.ServerAdjustBlasterEnergy(-this.bombInfo.bombEnergyUsage);
 		this.nextBombTime = Time.time + this.bombInfo.reloadTime;
 		GameObject bombObject = Instantiate(this.bombInfo.prefab, this.LaunchPosition(), this.bombInfo.prefab.transform.rotation);
 		Bomb bomb = bombObject.GetComponent<Bomb>();

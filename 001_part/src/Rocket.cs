@@ -4,8 +4,8 @@ using UnityEngine.Networking;
 
 /// <summary>
 /// Server-authoritative rocket: flies straight from its launcher, explodes on its first server-side
-/// collision or when its time runs out, damaging and pushing what it hits directly and, with
-/// falloff, what is near. The object hit directly is told through NotifyOfDirectRocketHit.
+/// collision (unless blowUpOnCollision is off) or when its time runs out, damaging, pushing and
+/// dazing what it hits directly and, with falloff, damaging and pushing what is near. The object hit directly is told through NotifyOfDirectRocketHit.
 /// </summary>
 public class Rocket : NetworkBehaviour {
 
@@ -15,6 +15,8 @@ public class Rocket : NetworkBehaviour {
 	public float impact = 30f;
 	public float explosionRadius = 4f;
 	public GameObject explosionParticles;
+	public float causesDazeTime = 0f;
+	public bool blowUpOnCollision = true;
 
 	[SyncVar]
 	private GameObject shooter;
@@ -36,6 +38,19 @@ public class Rocket : NetworkBehaviour {
 
 	public void ignoreCollisionWith(GameObject other, bool ignore) {
 		Physics.IgnoreCollision(GetComponent<Collider>(), other.GetComponent<Collider>(), ignore);
+	}
+
+	// Ignores other only for the first time seconds.
+	public void ignoreCollisionWithFor(GameObject other, float time) {
+		this.ignoreCollisionWith(other, true);
+		StartCoroutine(this._CollideAgainAfter(other, time));
+	}
+
+	IEnumerator _CollideAgainAfter(GameObject other, float time) {
+		yield return new WaitForSeconds(time);
+		if (other != null) {
+			this.ignoreCollisionWith(other, false);
+		}
 	}
 
 	void Start() {
@@ -63,7 +78,7 @@ public class Rocket : NetworkBehaviour {
 	}
 
 	void OnCollisionEnter(Collision other) {
-		if (!isServer) {
+		if (!isServer || !this.blowUpOnCollision) {
 			return;
 		}
 		this.BlowUp(other.gameObject);
@@ -87,6 +102,9 @@ public class Rocket : NetworkBehaviour {
 		}
 		if (hitEntityStats != null) {
 			hitEntityStats.ServerApplyDamage(this.shooter, transform.position, this.damage);
+			if (this.causesDazeTime > 0) {
+				hitEntityStats.ServerSetDazedFor(this.causesDazeTime);
+			}
 			PushableWithWeaponary pushable = hitEntityStats.GetComponent<PushableWithWeaponary>();
 			if (pushable) {
 				pushable.ServerApplyImpact(hitEntityStats.transform.position, (hitEntityStats.transform.position - transform.position).normalized, 0f, this.impact);

@@ -109,7 +109,7 @@ public class BaseAndPuzzleTests : GameTest {
 			s.OnStartedBeingHackedLocal = new UnityEvent();
 			s.OnStoppedBeingHackedLocal = new UnityEvent();
 			s.OnStartedBeingHackedServer = new HackingUnityEvent();
-			s.OnStartedBeingHackedServer.AddListener((engineer, hacked) => events.Add("server started " + hacked.name));
+			s.OnStartedBeingHackedServer.AddListener((engineer, hacked) => events.Add("server started " + hacked.name + " by " + (engineer == null ? "nobody" : engineer.name)));
 			s.OnStoppedBeingHackedServer = new HackingUnityEvent();
 		}).GetComponent<EngineerStation>();
 		npc_engineer Engineer(int team) {
@@ -127,7 +127,7 @@ public class BaseAndPuzzleTests : GameTest {
 		Hack(Engineer(1), 0.5f);
 		Assert.Empty(events);
 		Hack(Engineer(2), 0.5f);
-		Assert.Equal(new[] { "started", "server started Station" }, events);
+		Assert.Equal(new[] { "started", "server started Station by Engineer 2" }, events);
 		Assert.Equal(new[] { "Less Common - Building - Engineering Station/Start Being Hacked" }, MasterAudio.played);
 		EngineHost.RunFor(0.4f);
 		Assert.Equal("stopped", events.Last());

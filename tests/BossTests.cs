@@ -76,6 +76,8 @@ public class BossTests : NpcTest {
 		Assert.Equal("Walk", animation.currentStateName);
 		Assert.True(EngineHost.RunUntil(() => crawler.behaviorMode == npc_AlienCrawlerController.BehaviorMode.FireAtPosition2, 6f));
 		Assert.True(crawlerObject.transform.position.x > 10f);
+		EngineHost.RunFor(0.5f);
+		Assert.InRange(head.transform.localEulerAngles.z, 0f, 1.6f); // turns towards 1.5 at the start of a firing phase
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<Rocket>().Count(r => !r.GetComponent<TractorBeamGrabbable>()) > 0, 2f));
 		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<TractorBeamGrabbable>().Length >= 3, 20f));
 		Assert.Contains(Object.FindObjectsOfType<TractorBeamGrabbable>(), g => g.transform.position.x < 0);
@@ -98,7 +100,7 @@ public class BossTests : NpcTest {
 	// J47: the cave boss sleeps, wakes (title, camera on its hint) and spins; lava rocks it touches
 	// explode and take a life each (the second exposes the heart); touching the player pushes it,
 	// sets it on fire and does 50; the heart's death places the finity stone rig, plays the stone
-	// cutscene after 1 s and OnDeathServer after 3 s.
+	// cutscene after 1 s, when the camera goes back to the player, and OnDeathServer after 3 s.
 	[Fact]
 	public void CaveBoss_WakesTakesLavaRocksHurtsThePlayerAndDiesIntoTheStoneCutscene() {
 		Scene("COIILevel4Script");
@@ -178,6 +180,7 @@ public class BossTests : NpcTest {
 		Assert.False(died);
 		EngineHost.RunFor(2f);
 		Assert.True(died);
+		Assert.Same(player.gameObject, SceneManagement.GetInstance().GetMainCameraSimpleFollow().objectToFollow);
 	}
 
 	// J48: Dr Gort grows, raises his control panels, summons baddies 15 units from the player

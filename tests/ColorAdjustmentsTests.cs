@@ -124,6 +124,6 @@ public class ColorAdjustmentsTests {
 		Assert.Equal((3f, 0.1f, 300f), (lv.inputGamma, lv.inputGammaR, lv.inputMax)); // only gammas are clamped
 		Assert.Equal(1f, new Adjust_ColorOverlay(new Adjust_ColorOverlay { blendIntensity = 1.5f }).blendIntensity);
 		var al = new Adjust_Alpha(new Adjust_Alpha { power = 2, strength = -1, offset = 3 });
-		Assert.Equal((1f, 0f, 3f), (al.power, al.strength, al.offset)); // offset is copied as is
+		Assert.Equal((2f, 0f, 1f), (al.power, al.strength, al.offset)); // power is copied as is
 	}
 }

@@ -171,6 +171,17 @@ public class CombatTests : LevelTest {
 		Assert.True(Logged("shots 1, sniper kills 1"));
 	}
 
+	// The blaster a remote client picks is the one a dedicated server charges and damages with.
+	[Fact]
+	public void DedicatedServer_TakesTheBlasterARemoteClientPicks() {
+		BootGame();
+		NetworkServer.Listen(7777);
+		ShootingController gun = LocalHost.Spawn("Player", Vector3.zero, go => { go.AddComponent<EntityStats>(); go.AddComponent<ShootingController>(); }).GetComponent<ShootingController>();
+		gun.CmdSetCurrentBlasterInfo(1);
+		EngineHost.Step();
+		Assert.Same(GameManagement.GetInstance().GetBlasterInfo(1), gun.GetCurrentBlasterInfo());
+	}
+
 	// A bomb as its prefab holds it: the bodies, stats, and the explosion it shows.
 	internal static void FillBomb(GameObject go) {
 		go.AddComponent<Rigidbody>();
@@ -185,12 +196,19 @@ public class CombatTests : LevelTest {
 		go.AddComponent<Bomb>().mediumExplosionParticles = LocalHost.Prefab("Medium Explosion", p => p.AddComponent<ParticleSystem>());
 	}
 
+	// A collider of its own that stands for the entity it is part of.
+	static void Part(GameObject entity, string name) {
+		EntityStatsProxy part = BootScenes.Add<EntityStatsProxy>(name, entity.transform);
+		part.entityStats = entity.GetComponent<EntityStats>();
+		part.gameObject.AddComponent<BoxCollider>();
+	}
+
 	static Bomb MakeBomb(Vector3 at) {
 		return LocalHost.Spawn("Bomb", at, FillBomb).GetComponent<Bomb>();
 	}
 
 	// J30: the bomb's direct hit takes maximumDamage, others in the radius take a linear share and a
-	// push, those outside none; the explosion shows and the bomb is gone after its trail fades. A
+	// push, once a unit however many colliders it has, those outside none; the explosion shows and the bomb is gone after its trail fades. A
 	// shot bomb explodes in place a quarter second later.
 	[Fact]
 	public void Bomb_DirectHitAndFalloff_AndExplodesWhenShot() {
@@ -198,12 +216,12 @@ public class CombatTests : LevelTest {
 		GameObject shooter = BootScenes.Make("Shooter");
 		Bomb bomb = MakeBomb(Vector3.zero);
 		bomb.init(shooter, Vector3.down * 5, 1);
-		EntityStats hit = LocalHost.Entity("Hit", new Vector3(0, -1, 0), 2, 200);
-		EntityStats near = LocalHost.Entity("Near", new Vector3(3, 0, 0), 2, 200);
+		EntityStats hit = LocalHost.Entity("Hit", new Vector3(0, -1, 0), 2, 200, go => Part(go, "Skid"));
+		EntityStats near = LocalHost.Entity("Near", new Vector3(3, 0, 0), 2, 200, go => Part(go, "Wing"));
 		EntityStats far = LocalHost.Entity("Far", new Vector3(10, 0, 0), 2, 200);
 		EngineHost.Step();
 
-		bomb.SendMessage("OnCollisionEnter", new Collision(hit.GetComponent<Collider>(), new Vector3(0, -0.5f, 0), Vector3.up, Vector3.down * 5));
+		bomb.SendMessage("OnCollisionEnter", new Collision(hit.transform.Find("Skid").GetComponent<Collider>(), new Vector3(0, -0.5f, 0), Vector3.up, Vector3.down * 5));
 		Assert.Equal(100, hit.hp);
 		Assert.Equal(150, near.hp, 3);
 		Assert.True(near.GetComponent<Rigidbody>().velocity.x > 0);

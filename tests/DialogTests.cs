@@ -65,6 +65,17 @@ public class DialogTests : GameTest {
 		dialog.OnEndDialog();
 		Assert.Equal(new[] { "OnFlyingFiguredOut", "ShowSpinButton", "OnFlyingFiguredOut", "ShowSpinButton" }, probe.calls);
 
+		// An empty line makes its call and gives way to the next line.
+		probe.calls.Clear();
+		string emptyLineScript = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Scene Scripts", "EmptyLineTestScript.json");
+		System.IO.File.WriteAllText(emptyLineScript, "{\"conversations\":[{\"conversationID\":\"c\",\"style\":\"Full\",\"dialogs\":[{\"dialog\":\"\",\"onStartInvoke\":\"ShowSpinButton\"},{\"dialog\":\"Spin now.\"}]}]}");
+		dialog.PlayFromBeginning("Scene Scripts/EmptyLineTestScript", "c");
+		System.IO.File.Delete(emptyLineScript);
+		EngineHost.RunFor(3f);
+		Assert.Equal("Spin now.", dialog.fullDialogUI.dialogText.GetComponent<Text>().text);
+		Assert.Equal(new[] { "ShowSpinButton" }, probe.calls);
+		dialog.OnEndDialog();
+
 		dialog.PlayFromBeginning(script, "noSuchConversation");
 		dialog.PlayFromBeginning("Scene Scripts/NoSuchScript", "initialConversation");
 		Assert.True(Logged("Conversation with ID 'noSuchConversation' not found"));

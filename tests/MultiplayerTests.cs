@@ -148,7 +148,8 @@ public class MultiplayerTests : GameTest {
 
 	// J03 server half + J25's server branch: a Linux player starts the level named on the command
 	// line as a dedicated server once the master server answers; after a bomb-delivery match (whose
-	// result Rpc runs on clients only) and at game over it moves on; a player then joins.
+	// result Rpc runs on clients only), at game over and when a goat is delivered it moves on; a
+	// player then joins.
 	[Fact]
 	public void DedicatedServer_StartsNamedLevel_GoesToNextLevel_AndAPlayerJoins() {
 		GameManagement gm = BootGame();
@@ -178,6 +179,11 @@ public class MultiplayerTests : GameTest {
 		EngineHost.RunFor(7.5f);
 		Assert.Same(before, SceneManagement.GetInstance());
 		EngineHost.RunFor(1f);
+		Assert.NotSame(before, SceneManagement.GetInstance());
+
+		before = SceneManagement.GetInstance();
+		GamePlayManagement.GetInstance().OnGoatDelivered();
+		EngineHost.RunFor(8.5f);
 		Assert.NotSame(before, SceneManagement.GetInstance());
 
 		gm.savedData.name = "Bob";

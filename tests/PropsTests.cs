@@ -185,9 +185,9 @@ public class PropsTests : LevelTest {
 		Assert.Single(Object.FindObjectsOfType<DontDestroyMeOnLoad>());
 	}
 
-	// J44: a spinning body plays its sound at most once per interval and a still one never; a sudden
-	// change of velocity plays the knock sound once per second; an animation event plays its
-	// variation.
+	// J44: a body spinning past its threshold plays its sound at most once per interval, a slower
+	// one never; a sudden change of velocity plays the knock sound once per second; an animation
+	// event plays its variation.
 	[Fact]
 	public void SoundsOnSpinAccelerationAndAnimationEvents() {
 		GameObject wheel = BootScenes.Make("Wheel", null, false);
@@ -206,6 +206,9 @@ public class PropsTests : LevelTest {
 		Assert.Empty(MasterAudio.played);
 
 		wheelBody.angularVelocity = new Vector3(0, 0, 5);
+		EngineHost.RunFor(1f);
+		Assert.Empty(MasterAudio.played);
+		wheelBody.angularVelocity = new Vector3(0, 0, 25);
 		EngineHost.RunFor(1f);
 		Assert.InRange(MasterAudio.played.Count(s => s == "Prop - Spin"), 2, 3);
 		crateBody.velocity = new Vector3(10, 0, 0);

@@ -88,7 +88,8 @@ public class SyncAndDetectionTests : LevelTest {
 	}
 
 	// J38: in single player with disableUnseenEntities, the listed components run only while the
-	// local player is within distance; a name that is not there is logged.
+	// local player is within distance, set only when that changes; a name that is not there is
+	// logged.
 	[Fact]
 	public void EnableOnlyWhenNear_EnablesComponentsNearTheLocalPlayer() {
 		Play<NetworkBehaviorExtensions>("Culling Range");
@@ -103,6 +104,10 @@ public class SyncAndDetectionTests : LevelTest {
 
 		EngineHost.RunFor(2f);
 		Assert.True(behaviour.enabled);
+		behaviour.enabled = false; // another script's choice, while the distance keeps its side
+		EngineHost.RunFor(1f);
+		Assert.False(behaviour.enabled);
+		behaviour.enabled = true;
 		prop.transform.position += new Vector3(100, 0, 0);
 		EngineHost.RunFor(1f);
 		Assert.False(behaviour.enabled);

@@ -165,7 +165,9 @@ public class Bomb : NetworkBehaviour {
 			return;
 		}
 		EntityStats otherEntityStats = other == null ? null : EntityStats.Get(other.gameObject);
+		HashSet<EntityStats> damaged = new HashSet<EntityStats>();
 		if (otherEntityStats != null) {
+			damaged.Add(otherEntityStats);
 			otherEntityStats.ServerApplyDamage(shooter, transform.position, maximumDamage);
 			if (lightStuffOnFirePeriod > 0){
 				otherEntityStats.ServerSetOnFire(lightStuffOnFirePeriod);
@@ -186,11 +188,9 @@ public class Bomb : NetworkBehaviour {
 
 		foreach(var x in affected) {
             EntityStats xEntityStats = global::EntityStats.Get(x.gameObject);
-			if (xEntityStats == null) {
-				continue;
-			}
-			// Skips the directly hit unit so it is not damaged a second time by the blast.
-			if (other != null && other.gameObject==xEntityStats.gameObject) {
+			// A unit is hit once, however many of its colliders are in the blast, and the directly
+			// hit unit is not damaged a second time by it.
+			if (xEntityStats == null || !damaged.Add(xEntityStats)) {
 				continue;
 			}
 

@@ -299,10 +299,13 @@ public class DialogManager : MonoBehaviour
 
 
 		Dialog dialog = conversation.dialogs [currentDialogIndex];
-		// An empty line jumps ahead, but the rest of this method still runs for the original index
-		// after that call returns.
+		// An empty line only makes its call, then jumps ahead to the next one.
 		if (dialog.dialog == string.Empty) {
+			if (dialog.onStartInvoke != null) {
+				GamePlayManagement.GetInstance ().SendMessage (dialog.onStartInvoke, SendMessageOptions.DontRequireReceiver);
+			}
 			ShowNextDialog ();
+			return;
 		}
 
 		Sprite leftCharacterAvatar = null;

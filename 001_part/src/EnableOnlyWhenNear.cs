@@ -57,7 +57,8 @@ public class EnableOnlyWhenNear : MonoBehaviour {
             if (hc == null || hc.gameObject == gameObject) return;
             bool newMode = (hc.transform.position - transform.position).sqrMagnitude < distance2;
             if (newMode == inEnabledMode && neverExecuted == false) return;
-            neverExecuted = true;
+            neverExecuted = false;
+            inEnabledMode = newMode;
 
             foreach (var c in componentsAffectedCached) {
                 if (c == null) continue;

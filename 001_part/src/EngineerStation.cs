@@ -22,6 +22,7 @@ public class EngineerStation : NetworkBehaviour {
 
     private bool beingHacked = false;
     private bool wasBeingHacked = false;
+    private GameObject hackingGameObject;
     public int[] teamsWhoCanHackMe;
     private float timeSinceLastHack = 0f;
 
@@ -47,6 +48,7 @@ public class EngineerStation : NetworkBehaviour {
         if (canHackMe == false) return;
 
         beingHacked = true;
+        hackingGameObject = hackingEngineer.gameObject;
         // Each call refreshes the timestamp; hacking counts as stopped once calls cease for
         // timeTilHackingStops seconds.
         timeSinceLastHack = Time.time;
@@ -105,10 +107,10 @@ public class EngineerStation : NetworkBehaviour {
         // Only one state change is handled per frame, so an expired hack is dropped one frame and
         // reported as stopped the next.
         if (wasBeingHacked == false && beingHacked) {
-            this.ServerOnLocallyStartedBeingHacked(gameObject);
+            this.ServerOnLocallyStartedBeingHacked(hackingGameObject);
             wasBeingHacked = true;
         } else if (wasBeingHacked && beingHacked == false) {
-            this.ServerOnLocallyStoppedBeingHacked(gameObject);
+            this.ServerOnLocallyStoppedBeingHacked(hackingGameObject);
             wasBeingHacked = false;
         } else if (beingHacked && Time.time - timeSinceLastHack > timeTilHackingStops) {
             beingHacked = false;

@@ -45,6 +45,11 @@ public class GamePlayManagement : NetworkBehaviour {
         SceneManagement sceneManagement = SceneManagement.GetInstance();
         sceneManagement.SetGameOver();
 
+        MultiplayerManagement.GetInstance().NotifyOfGameOver();
+        if (!MultiplayerManagement.GetInstance().IsSinglePlayerMode() && isServer && !isClient) {
+            StartCoroutine(_GoToNextLevelSoon());
+        }
+
         RpcOnGameOver(1);
 	}
 

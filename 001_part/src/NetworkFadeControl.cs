@@ -40,6 +40,10 @@ public class NetworkFadeControl : NetworkBehaviour {
 		if (!isServer) {
 			currentFadeTo = newFadeTo;
 		}
+		// A client re-enables its own renderer for a fade-in, as the server does in SetFadeState.
+		if (newFadeTo != 0.0f) {
+			meshRenderer.enabled = true;
+		}
 
 		isPlaying = true;
 	}

@@ -26,7 +26,7 @@ public class NetworkRendererControl : NetworkBehaviour {
         CmdSetRendererState(enabled);
     }
 
-    [Command]
+    [Server]
     void CmdSetRendererState(bool enabled) {
         if (renderer) {
             renderer.enabled = enabled;

@@ -28,7 +28,7 @@ public class PlaySoundOnAngularVelocity : MonoBehaviour
         }
         lastTimePlayed = Time.time;
         
-        var angularVelForMag = rigidbody.angularVelocity.sqrMagnitude / Time.deltaTime / Time.deltaTime;
+        var angularVelForMag = rigidbody.angularVelocity.sqrMagnitude;
         // Squared values are compared, so the threshold is squared too.
         if (angularVelForMag > angularVelocityMagnitude * angularVelocityMagnitude)
         {

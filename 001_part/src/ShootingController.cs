@@ -53,6 +53,7 @@ public class ShootingController : NetworkBehaviour
     [Command]
     public void CmdSetCurrentBlasterInfo(int blasterInfoID)
     {
+        currentBlasterInfo = GameManagement.GetInstance().GetBlasterInfo(blasterInfoID);
         ServerSetCurrentBlasterInfo(blasterInfoID);
     }
 

@@ -226,7 +226,7 @@ public class npc_AlienCrawlerController : NetworkBehaviour
             bodyAnimation.Play("Walk");
 
             lastTimeFired = Time.time;
-            // Resets the offset at the start of each firing phase.
+            // Starts each firing phase from the angle the head has.
             headAngle = headBone.transform.localRotation.eulerAngles.z;
         }
         else if (newBehaviorMode == BehaviorMode.GoToPosition1)
@@ -523,9 +523,9 @@ public class npc_AlienCrawlerController : NetworkBehaviour
             )
         {
             Vector3 t = headBone.transform.localEulerAngles;
-            // Runs in LateUpdate so the offset is layered on the pose the animation has already
+            // Runs in LateUpdate so the head angle replaces the pose the animation has already
             // written this frame. Set in Update, it would be overwritten.
-            t.z += headAngle;
+            t.z = headAngle;
             headBone.transform.localEulerAngles = t;
 
             // Eases the offset at headTurnSpeed degrees per second. At 10, the 2 s aim window from

@@ -431,9 +431,12 @@ public class npc_CaveBossController : NetworkBehaviour {
             }
         }
         if (behaviorMode == BehaviorMode.Dying) {
-            // The camera is pinned to the boss every frame while it dies; after 3 seconds the
-            // death event fires once, as the mode moves on.
-            mainCameraSimpleFollow.FollowObject(cameraTargetHint);
+            // The camera is pinned to the boss every frame until the stone cutscene returns it to
+            // the player at 1 second; after 3 seconds the death event fires once, as the mode
+            // moves on.
+            if (Time.time < timeThisBehaviorModeStarted + 1.0f) {
+                mainCameraSimpleFollow.FollowObject(cameraTargetHint);
+            }
             if (Time.time > timeThisBehaviorModeStarted + 3.0f) {
                 OnDeathServer.Invoke();
                 ChangeBehaviorMode(BehaviorMode.Dying2);

@@ -657,9 +657,9 @@ namespace VacuumShaders.VertexColorAdjustments
 		{
 			isEnabled					= _right.isEnabled;
 			invert						= _right.invert;
-			// Power is clamped to -1..1 and a negative strength becomes 0. Offset is copied as is.
-			power						= Mathf.Clamp( _right.power, -1f, 1f );
-			offset						= _right.offset;
+			// Offset is clamped to its -1..1 range and a negative strength becomes 0.
+			power						= _right.power;
+			offset						= Mathf.Clamp( _right.offset, -1f, 1f );
 			strength					= _right.strength;
 			
 			if( strength < 0.0f ) 		strength = 0.0f;

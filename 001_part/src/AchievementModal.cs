@@ -9,6 +9,7 @@ public class AchievementModal : MonoBehaviour
 
 	public delegate void OnButtonTapped();
 	public OnButtonTapped onButtonTapped;
+	private Coroutine hideSoon;
 
 	public void Show(string body, AchievementModal.OnButtonTapped onButtonTappedDelegate, float hideAfterTime = -1.0f, string buttonText = null, bool includeBackground = false) {
 		bodyTextUI.text = body;
@@ -22,11 +23,15 @@ public class AchievementModal : MonoBehaviour
 		backgroundImage.gameObject.SetActive(includeBackground);
 		gameObject.SetActive(true);
 		onButtonTapped = onButtonTappedDelegate;
+		// A hide still pending from an earlier Show does not close this one.
+		if (hideSoon != null) {
+			StopCoroutine(hideSoon);
+		}
 
 		// Zero or negative, including the default -1, means no auto-hide: it stays open until
 		// tapped or Hide is called.
 		if (hideAfterTime > 0) {
-			StartCoroutine(_HideSoon(hideAfterTime));
+			hideSoon = StartCoroutine(_HideSoon(hideAfterTime));
 		}
 	}
 	

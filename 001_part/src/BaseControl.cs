@@ -137,9 +137,9 @@ public class BaseControl : NetworkBehaviour {
 
         NPCDestroyer.teamToNotDestroy = team;
         nukeTruckDetector.teamToIgnore = team;
-        // Resets base lives to the configured maximum, overriding any inspector value of the
-        // synced field.
-        baseLives = baseMaxLives;
+        // The server resets base lives to the configured maximum, overriding any inspector value
+        // of the synced field; a client that joins later keeps the synced value.
+        if (isServer) baseLives = baseMaxLives;
     }
 	
 	// Update is called once per frame
@@ -336,8 +336,7 @@ public class BaseControl : NetworkBehaviour {
         if (explosion != null)
             explosion.Play();
 
-        // explosion is dereferenced here regardless of the null check above.
-        MasterAudio.PlaySound3DAtTransformAndForget("Less Common - Prop - Giant Bomb", explosion.transform);        
+        MasterAudio.PlaySound3DAtTransformAndForget("Less Common - Prop - Giant Bomb", explosion != null ? explosion.transform : transform);        
 
         foreach (GameObject g in spawnedObjects)
         {
@@ -361,8 +360,8 @@ public class BaseControl : NetworkBehaviour {
         // Clamped at zero so repeated bombing cannot go negative.
         baseLives = Mathf.Max(baseLives - 1, 0);
 
-        // No more lives.... destroy
-        if (baseLives == 0)
+        // No more lives.... destroy, once
+        if (baseLives == 0 && !isDead)
         {
             // The base blows up at once when bombed, compared with a 2 s delay and then 1 s of
             // smoke for a nuke truck.

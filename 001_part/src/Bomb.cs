@@ -236,7 +236,7 @@ public class Bomb : NetworkBehaviour {
 		}
 		yield return new WaitForSeconds (timeLetTrailFinish);
 		if (trailRenderer) {
-			trailRenderer.SetActive (false);
+			Destroy (trailRenderer);
 		}
 		if (isServer) {
 			// Only the server destroys the networked object; clients simply wait for the despawn.

@@ -124,12 +124,15 @@ public class DialogManager : MonoBehaviour
 	/// has no dialogs.
 	/// </summary>
 	public string GetConversation(SceneInfo sceneInfo, string scriptConversationID) {
+		// The conversation being shown, if any, stays the one that advancing and ending work on.
+		Conversation shownConversation = conversation;
 		InitializeFromResourceFile ("Scene Scripts/" + sceneInfo.scriptResourceName, scriptConversationID);
-		// If the resource file is missing, conversation keeps whatever was set before this call.
-		if (conversation == null || conversation.dialogs.Length == 0) {
+		Conversation askedConversation = conversation;
+		conversation = shownConversation;
+		if (askedConversation == null || askedConversation.dialogs.Length == 0) {
 			return string.Empty;
 		}
-		return conversation.dialogs [0].dialog;
+		return askedConversation.dialogs [0].dialog;
 	}
 
 	//This is so you can use conversations across scenes, as above. There is a version that takes
@@ -255,11 +258,11 @@ public class DialogManager : MonoBehaviour
 			quickDialogUI.nextImage.Hide();
 
 			// The second argument is true on every dialog but the last one.
-			quickDialogUI.dialogTextTyper.TypeOut (dialog.dialog, currentDialogIndex < conversation.dialogs.Length - 1);
+			quickDialogUI.dialogTextTyper.TypeOut (ConvertAndTranslateDialog(dialog.dialog), currentDialogIndex < conversation.dialogs.Length - 1);
 
 		} else {
 			quickDialogUI.dialogTextTyper.Stop ();
-			quickDialogUI.dialogText.text = dialog.dialog;
+			quickDialogUI.dialogText.text = ConvertAndTranslateDialog(dialog.dialog);
 
 			//Next symbol
 
@@ -462,8 +465,9 @@ public class DialogManager : MonoBehaviour
 			if (resourceFile == null) {
 				Debug.LogError ("Could not find conversations resource file: " + scriptResourceFilename);
 				// Clearing the name makes the next call try to load again rather than trust the
-				// old script.
+				// old script, and no conversation is left to play.
 				lastLoadedScriptResourceFilename = null;
+				conversation = null;
 				return;
 			}
 

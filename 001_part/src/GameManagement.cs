@@ -86,11 +86,13 @@ public class GameManagement : MonoBehaviour {
 	}
 
 	private void Awake() {
-		// A second copy still runs the rest of Awake, including loading saved data, but is not
-		// kept as the instance.
+		// A second copy, from a scene loaded again, is destroyed and goes no further.
 		if (instance == null) {
 			instance = this;
 			DontDestroyOnLoad(this.gameObject);
+		} else if (instance != this) {
+			Destroy(this.gameObject);
+			return;
 		}
 		Debug.Log("Explodey version " + this.version + " (" + this.buildNumber + ")");
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
@@ -443,6 +445,9 @@ public class GameManagement : MonoBehaviour {
 	/// </summary>
 	public SceneInfo GetNextSceneInfo() {
 		SceneInfo currentSceneInfo = GameManagement.GetInstance().GetCurrentSceneInfo();
+		if (currentSceneInfo == null) {
+			return null;
+		}
 		string sceneNameToUnlock = null;
 		foreach (KeyValuePair<string, string> entry in GameManagement.GetInstance().sceneToSceneCompletionRequired) {
 			string sceneToUnlock = entry.Key;

@@ -146,9 +146,9 @@ public class SavedData
 		BinaryFormatter binaryF = new BinaryFormatter(); // serialized version
 		// FileMode.Create truncates any existing file. A failure partway through the write leaves
 		// a damaged save that Load cannot decrypt.
-		Stream stream = new FileStream(Application.persistentDataPath + "/" + filename, FileMode.Create);
-		binaryF.Serialize(stream, encrypted_json); // save
-		stream.Close();
+		using (Stream stream = new FileStream(Application.persistentDataPath + "/" + filename, FileMode.Create)) {
+			binaryF.Serialize(stream, encrypted_json); // save
+		}
 	}
 
 	public void SetBlasterID(int shipID, int index, int blasterID)
@@ -463,19 +463,18 @@ public class SavedData
 			// StringOnlyBinder throws on any type it is asked to bind, so the stream must hold
 			// only the one string that Save writes.
 			binaryF.Binder = new StringOnlyBinder();
-			Stream stream = File.Open(path, FileMode.Open);
-			
-			string encrypted_json = (string)binaryF.Deserialize(stream);
+			string encrypted_json;
+			using (Stream stream = File.Open(path, FileMode.Open)) {
+				encrypted_json = (string)binaryF.Deserialize(stream);
+			}
 			string json = StringCipher.Decrypt(encrypted_json, serializedDataPW);
 			
 			// Deserialization skips the constructor, so only field initializers apply. Finish then
 			// restores any null collections.
 			SavedData savedData = JsonConvert.DeserializeObject(json, typeof(SavedData)) as SavedData;
-			stream.Close();
 
 			// A file that is missing, empty or undecryptable is not handled here. An exception
-			// from Deserialize, Decrypt or JSON parsing propagates out, and in that case the
-			// stream is not closed.
+			// from Deserialize, Decrypt or JSON parsing propagates out, with the file closed.
 			savedData.Finish();
 
 			return savedData;

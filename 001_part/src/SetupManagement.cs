@@ -835,8 +835,8 @@ public class SetupManagement : MonoBehaviour
 		{
 			for (int i = 0; i < 20; i++)
 			{
-				// Avatars step by array position and always move forward, whatever nextOrPrev is.
-				selectedAvatarInfoIndex = (selectedAvatarInfoIndex + 1) % GameManagement.GetInstance().avatarInfos.Length;
+				// Avatars step by array position, forward or back as nextOrPrev says.
+				selectedAvatarInfoIndex = (selectedAvatarInfoIndex + (nextOrPrev ? 1 : GameManagement.GetInstance().avatarInfos.Length - 1)) % GameManagement.GetInstance().avatarInfos.Length;
 
 				AvatarInfo avatarInfo = GameManagement.GetInstance().avatarInfos[selectedAvatarInfoIndex];
 				if (avatarInfo.avatarResourceName == string.Empty || avatarInfo.avatarResourceName == null) continue;
@@ -903,14 +903,13 @@ public class SetupManagement : MonoBehaviour
 		nameText.text = "Blaster: " + blasterInfo.name;
 		descriptionText.text = blasterInfo.description;
 
-		// These only switch panels on. A panel left visible from an earlier item stays visible
-		// even when this label is empty.
-		if (blasterInfo.titleLabel0 != string.Empty) panel1Slider.gameObject.SetActive(true);
-		if (blasterInfo.titleLabel1 != string.Empty) panel2Slider.gameObject.SetActive(true);
-		if (blasterInfo.titleLabel2 != string.Empty) panel3Slider.gameObject.SetActive(true);
-		if (blasterInfo.titleLabel0 != string.Empty) panel1Text.gameObject.SetActive(true);
-		if (blasterInfo.titleLabel1 != string.Empty) panel2Text.gameObject.SetActive(true);
-		if (blasterInfo.titleLabel2 != string.Empty) panel3Text.gameObject.SetActive(true);
+		// A panel shows only when this item has its label.
+		panel1Slider.gameObject.SetActive(blasterInfo.titleLabel0 != string.Empty);
+		panel2Slider.gameObject.SetActive(blasterInfo.titleLabel1 != string.Empty);
+		panel3Slider.gameObject.SetActive(blasterInfo.titleLabel2 != string.Empty);
+		panel1Text.gameObject.SetActive(blasterInfo.titleLabel0 != string.Empty);
+		panel2Text.gameObject.SetActive(blasterInfo.titleLabel1 != string.Empty);
+		panel3Text.gameObject.SetActive(blasterInfo.titleLabel2 != string.Empty);
 		panel1Text.text = blasterInfo.titleLabel0;
 		panel2Text.text = blasterInfo.titleLabel1;
 		panel3Text.text = blasterInfo.titleLabel2;
@@ -1037,12 +1036,12 @@ public class SetupManagement : MonoBehaviour
 		nameText.text = "Bomb: " + bombInfo.name;
 		descriptionText.text = bombInfo.description;
 
-		if (bombInfo.titleLabel0 != string.Empty) panel1Slider.gameObject.SetActive(true);
-		if (bombInfo.titleLabel1 != string.Empty) panel2Slider.gameObject.SetActive(true);
-		if (bombInfo.titleLabel2 != string.Empty) panel3Slider.gameObject.SetActive(true);
-		if (bombInfo.titleLabel0 != string.Empty) panel1Text.gameObject.SetActive(true);
-		if (bombInfo.titleLabel1 != string.Empty) panel2Text.gameObject.SetActive(true);
-		if (bombInfo.titleLabel2 != string.Empty) panel3Text.gameObject.SetActive(true);
+		panel1Slider.gameObject.SetActive(bombInfo.titleLabel0 != string.Empty);
+		panel2Slider.gameObject.SetActive(bombInfo.titleLabel1 != string.Empty);
+		panel3Slider.gameObject.SetActive(bombInfo.titleLabel2 != string.Empty);
+		panel1Text.gameObject.SetActive(bombInfo.titleLabel0 != string.Empty);
+		panel2Text.gameObject.SetActive(bombInfo.titleLabel1 != string.Empty);
+		panel3Text.gameObject.SetActive(bombInfo.titleLabel2 != string.Empty);
 		panel1Text.text = bombInfo.titleLabel0;
 		panel2Text.text = bombInfo.titleLabel1;
 		panel3Text.text = bombInfo.titleLabel2;

@@ -488,7 +488,7 @@ public float ShowLaser(Vector2 direction)
 
         if (pushableWithWeapon)
         {
-            float pushImpact = (float)originEntityStats.bulletImpact;
+            float pushImpact = originEntityStats != null ? (float)originEntityStats.bulletImpact : 0f;
             if (currentBlasterInfo != null)
             {
                 pushImpact = currentBlasterInfo.impact;

@@ -301,6 +301,8 @@ public class npc_AlienCrawlerController : NetworkBehaviour
     private IEnumerator _StartRocketSpawnsMovingAgain()
     {
         yield return new WaitForSeconds(bigRocketLauncherPause);
+        // Launchers stopped for the death sequence stay stopped.
+        if (behaviorMode == BehaviorMode.Dying) yield break;
 
         rightRocketMover.SetIsPlaying(true);
         leftRocketMover.SetIsPlaying(true);

@@ -36,21 +36,9 @@ public class GamePlayManagement : NetworkBehaviour {
     public void OnGoatDelivered() {
         Debug.Log("OnGoatDelivered");
 
-        // Shares the gameOver latch with OnGameOver, so whichever ends the round first wins and
-        // later calls do nothing.
-        if (gameOver) {
-            return;
-        }
-        gameOver = true;
-        SceneManagement sceneManagement = SceneManagement.GetInstance();
-        sceneManagement.SetGameOver();
-
-        MultiplayerManagement.GetInstance().NotifyOfGameOver();
-        if (!MultiplayerManagement.GetInstance().IsSinglePlayerMode() && isServer && !isClient) {
-            StartCoroutine(_GoToNextLevelSoon());
-        }
-
-        RpcOnGameOver(1);
+        // Ends the round as OnGameOver does, with team 1 as the winner and under the same latch,
+        // so whichever ends the round first wins and later calls do nothing.
+        OnGameOver(1);
 	}
 
     [Server]

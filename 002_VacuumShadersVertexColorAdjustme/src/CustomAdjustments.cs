@@ -120,8 +120,8 @@ namespace VacuumShaders.VertexColorAdjustments
 			Color clampedcolor 		= new Color( Mathf.Min( unclampedColor.r, 1f ), Mathf.Min( unclampedColor.g, 1f ), Mathf.Min( unclampedColor.b, 1f ), 1f );
 			// Gamma is used as 1/gamma, so values above 1 brighten midtones. The copy constructor
 			// keeps gamma within 0.1..3, so this never divides by zero for copied settings.
-			Color clampedExponent 	= new Color( 1f / _inputGamma.r, 1f / _inputGamma.g, 1f / _inputGamma.b, 1f );
-			Color pow 				= new Color( Mathf.Pow( clampedcolor.r, clampedExponent.r ), Mathf.Pow( clampedcolor.g, clampedExponent.g ), Mathf.Pow( clampedcolor.b, clampedExponent.b ), 1f );
+			Color inverseGamma 		= new Color( 1f / _inputGamma.r, 1f / _inputGamma.g, 1f / _inputGamma.b, 1f );
+			Color pow 				= new Color( Mathf.Pow( clampedcolor.r, inverseGamma.r ), Mathf.Pow( clampedcolor.g, inverseGamma.g ), Mathf.Pow( clampedcolor.b, inverseGamma.b ), 1f );
 			// Mathf.Lerp clamps its t to 0..1. The source alpha is kept.
 			return new Color( Mathf.Lerp( _outputMin.r, _outputMax.r, pow.r ), Mathf.Lerp( _outputMin.g, _outputMax.g, pow.g ), Mathf.Lerp( _outputMin.b, _outputMax.b, pow.b ), _srcColor.a );
 		}
@@ -230,7 +230,7 @@ namespace VacuumShaders.VertexColorAdjustments
 				default:
 					// An unknown mode returns the background untouched, skipping the intensity
 					// blend.
-					return fColor = _backgroundColor;
+					return _backgroundColor;
 			}
 			
 			// The result always takes the background alpha, so the final blend never changes

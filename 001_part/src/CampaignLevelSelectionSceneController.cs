@@ -45,7 +45,7 @@ public class CampaignLevelSelectionSceneController : MonoBehaviour {
 
 		// Planets in the order they first appear, each with its levels in levelInPlanet order.
 		foreach (IGrouping<string, SceneInfo> planet in gameManagement.singleplayerSceneInfos.Where(si => si.isPlayable).GroupBy(si => si.planetName)) {
-			GameObject header = (GameObject)Instantiate(this.planetHeaderPrefab);
+			GameObject header = Instantiate(this.planetHeaderPrefab);
 			header.GetComponent<HostListHeader>().Init(planet.Key);
 			this.AddToList(header);
 			bool firstOfPlanet = true;
@@ -54,7 +54,7 @@ public class CampaignLevelSelectionSceneController : MonoBehaviour {
 				// completion chain.
 				bool unlocked = gameManagement.IsSceneUnlocked(si.sceneName) || (firstOfPlanet && gameManagement.savedData.allPlanetsUnlocked);
 				int starsHeld = si.stars.Count(star => gameManagement.savedData.IsStarKeyAchieved(si.sceneName, star.key));
-				GameObject itemObject = (GameObject)Instantiate(this.levelListItemPrefab);
+				GameObject itemObject = Instantiate(this.levelListItemPrefab);
 				SceneListItem item = itemObject.GetComponent<SceneListItem>();
 				item.Init(this, si.sceneName, DialogManager.GetInstance().GetConversation(si, "locationName"), starsHeld + " of " + si.stars.Length, gameManagement.savedData.GetSceneFastestTimeString(si.sceneName), unlocked);
 				this.AddToList(itemObject);

@@ -187,7 +187,7 @@ public class Bomb : NetworkBehaviour {
 		var affected = Physics.OverlapSphere(transform.position, explosionRadius ,-1,QueryTriggerInteraction.Ignore);
 
 		foreach(var x in affected) {
-            EntityStats xEntityStats = global::EntityStats.Get(x.gameObject);
+            EntityStats xEntityStats = EntityStats.Get(x.gameObject);
 			// A unit is hit once, however many of its colliders are in the blast, and the directly
 			// hit unit is not damaged a second time by it.
 			if (xEntityStats == null || !damaged.Add(xEntityStats)) {

@@ -54,17 +54,17 @@ public class COIITutorial : NetworkBehaviour {
     /// </summary>
     bool showSpinButton;
     bool showBlastersEngaged;
-    bool engineerHeld;
+    bool waitingForEngineerPickup;
     bool keyRoomEntered;
     bool hasShownPickupEngineerHint;
     bool hasShownReleaseEngineerHint;
     /// <summary>
     /// Time.time stamps. The 15 second hints in Update count from these.
     /// </summary>
-    float timeWhenEngineerHeld;
-    float timeWhenEngineerReleased;
+    float timeWhenEngineerRoomEntered;
+    float timeWhenEngineerPickedUp;
     float timeWhenKeyHoleRoomStarted;
-    bool engineerReleased;
+    bool waitingForEngineerRelease;
 
     /// <summary>
     /// Hides the hint arrows before the first frame, so none flashes on screen. Only the gameplay
@@ -170,13 +170,13 @@ public class COIITutorial : NetworkBehaviour {
     }
 
     /// <summary>
-    /// Despite the name, engineerHeld means "waiting for the player to pick up the engineer".
-    /// Update clears it the first time the local player is carrying something.
+    /// Update clears waitingForEngineerPickup the first time the local player is carrying
+    /// something.
     /// </summary>
     public void OnEngineerRoomEntered () {
         DialogManager.GetInstance().PlayFromBeginning ("Scene Scripts/COIITutorialScript", "engineerRoomEntered");
-        engineerHeld = true;
-        timeWhenEngineerHeld = Time.time;
+        waitingForEngineerPickup = true;
+        timeWhenEngineerRoomEntered = Time.time;
         AnalyticsEvent.TutorialStep (6);
     }
 
@@ -327,10 +327,10 @@ public class COIITutorial : NetworkBehaviour {
         }
 
         // Pickup is detected by polling, not by an event. It fires at most once, because
-        // engineerHeld is cleared here.
-        if (engineerHeld && SceneManagement.GetInstance().localPlayer.IsCarryingEntity()) {
-            engineerHeld = false;
-            engineerReleased = true;
+        // waitingForEngineerPickup is cleared here.
+        if (waitingForEngineerPickup && SceneManagement.GetInstance().localPlayer.IsCarryingEntity()) {
+            waitingForEngineerPickup = false;
+            waitingForEngineerRelease = true;
             releaseEngineerThrob.TurnOn();
 
             engineerArrow.gameObject.SetActive (false);
@@ -347,25 +347,25 @@ public class COIITutorial : NetworkBehaviour {
             engineerStationArrow3.GoToNext ();
             
 
-            timeWhenEngineerReleased = Time.time;
+            timeWhenEngineerPickedUp = Time.time;
         }
 
         // Fires once if the engineer has not been picked up 15 s after entering the room. The hint
         // is suppressed once the key room is reached.
-        if (engineerHeld && !keyRoomEntered && !hasShownPickupEngineerHint && Time.time - timeWhenEngineerHeld > 15f) {
+        if (waitingForEngineerPickup && !keyRoomEntered && !hasShownPickupEngineerHint && Time.time - timeWhenEngineerRoomEntered > 15f) {
             hasShownPickupEngineerHint = true;
             DialogManager.GetInstance ().PlayFromBeginning ("pickupEngineerHint");
         }
 
         // The same 15 s rule applies while the engineer is still carried and not yet dropped off.
-        if (engineerReleased && !keyRoomEntered && !hasShownReleaseEngineerHint && Time.time - timeWhenEngineerReleased > 15f) {
+        if (waitingForEngineerRelease && !keyRoomEntered && !hasShownReleaseEngineerHint && Time.time - timeWhenEngineerPickedUp > 15f) {
             hasShownReleaseEngineerHint = true;
             DialogManager.GetInstance ().PlayFromBeginning ("releaseEngineerHint");
         }
 
         // Dropping the engineer anywhere hides the release hint and ends its timer check.
-        if (engineerReleased && !SceneManagement.GetInstance().localPlayer.IsCarryingEntity()) {
-            engineerReleased = false;
+        if (waitingForEngineerRelease && !SceneManagement.GetInstance().localPlayer.IsCarryingEntity()) {
+            waitingForEngineerRelease = false;
 
             releaseEngineerArrow.gameObject.SetActive (false);
             releaseEngineerThrob.TurnOff();
@@ -407,8 +407,7 @@ public class COIITutorial : NetworkBehaviour {
     /// No state is synced, so there is never anything dirty to send.
     /// </summary>
     public override bool OnSerialize (NetworkWriter writer, bool forceAll) {
-        bool flag = default(bool);
-        return flag;
+        return false;
     }
 
     public override void OnDeserialize (NetworkReader reader, bool initialState) {

@@ -15,8 +15,6 @@ public class CampaignSetupController : MonoBehaviour {
 	private bool nameChanged=false;
 
 	void Start(){
-		// SetName's return value is written back, so the field shows the name as the game stored
-		// it.
 		nameInputFieldUI.text = GameManagement.GetInstance ().GetName ();
 		UpdateDifficultySelection ();
 	}
@@ -57,6 +55,8 @@ public class CampaignSetupController : MonoBehaviour {
 
 	//Triggered by UI
 	public void OnNameChanged(){
+		// SetName's return value is written back, so the field shows the name as the game stored
+		// it.
 		nameInputFieldUI.text = GameManagement.GetInstance ().SetName (nameInputFieldUI.text);
 		nameChanged = true;
 	}

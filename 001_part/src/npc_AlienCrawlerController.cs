@@ -176,7 +176,7 @@ public class npc_AlienCrawlerController : NetworkBehaviour
         // the boss.
         pos.z = 0;
         GameObject rocketObject =
-            (GameObject) Instantiate(rocketPrefab, pos, rocketStartTransform1.rotation);
+            Instantiate(rocketPrefab, pos, rocketStartTransform1.rotation);
 
         Rocket rocket = rocketObject.GetComponent<Rocket>();
         rocket.init(gameObject, rocketStartTransform1.forward, entityStats.team);

@@ -735,18 +735,17 @@ public class VulcantLevel4Management : NetworkBehaviour
         // For example, an x scale of 2 becomes about 13.46.
         float finalScale = evilDrGragSwimming.transform.localScale.x * 6.73f;
         Vector3 finalScaleVector = new Vector3(finalScale, finalScale, finalScale);
-        float scaleUpSpeed = 0.2f;
+        float scaleUpDuration = 0.2f;
 
         MasterAudio.PlaySound("Vulcant 4 SFX", 1f, null, 0f, "Dr Gort Super Scales");
 
-        // Scales up for scaleUpSpeed seconds (0.2 s), which is a duration and not a speed. Because
-        // a frame can overshoot the time limit, the final scale may fall short of
-        // finalScaleVector.
-        while (Time.time - startTime < scaleUpSpeed)
+        // Scales up for scaleUpDuration seconds (0.2 s). Because a frame can overshoot the time
+        // limit, the final scale may fall short of finalScaleVector.
+        while (Time.time - startTime < scaleUpDuration)
         {
             evilDrGragSwimming.transform.localScale = Vector3.MoveTowards(
                 evilDrGragSwimming.transform.localScale, finalScaleVector,
-                finalScale * Time.deltaTime / scaleUpSpeed);
+                finalScale * Time.deltaTime / scaleUpDuration);
             yield return new WaitForEndOfFrame();
 
             // The explosion appears in the last 0.05 s of the 0.2 s growth.

@@ -186,9 +186,9 @@ public class npc_CaveBossController : NetworkBehaviour {
         }
         if (behaviorMode == BehaviorMode.Dying) {
             // The reward rig is placed at the heart but flattened to z = 0, the gameplay plane.
-            Vector3 direction = heart.transform.position;
-            direction.z = 0.0f;
-            finityStoneRig.transform.position = direction;
+            Vector3 rigPosition = heart.transform.position;
+            rigPosition.z = 0.0f;
+            finityStoneRig.transform.position = rigPosition;
 
             GameObject explosion = Instantiate(explosionPrefab, heart.transform.position, Quaternion.identity);
             NetworkServer.Spawn(explosion);
@@ -264,11 +264,11 @@ public class npc_CaveBossController : NetworkBehaviour {
                 PushableWithWeaponary pwa = c.gameObject.GetComponent<PushableWithWeaponary>();
                 // The push is horizontal only; when the player is straight above or below the
                 // boss, the vector is zero and no impulse is applied.
-                Vector3 fallbackImpactForce = player.transform.position - transform.position;
-                fallbackImpactForce.y = 0;
-                fallbackImpactForce.z = 0;
-                if (pwa && fallbackImpactForce != Vector3.zero) {
-                    pwa.CmdApplyImpact(transform.position, fallbackImpactForce.normalized, 0.0f, 100.0f);
+                Vector3 pushDirection = player.transform.position - transform.position;
+                pushDirection.y = 0;
+                pushDirection.z = 0;
+                if (pwa && pushDirection != Vector3.zero) {
+                    pwa.CmdApplyImpact(transform.position, pushDirection.normalized, 0.0f, 100.0f);
                 }
                 wind.Stop();
                 wind2.Stop();
@@ -288,11 +288,11 @@ public class npc_CaveBossController : NetworkBehaviour {
                 StartCoroutine(_ReenableCollision());
 
                 PushableWithWeaponary pwa = player.GetComponent<PushableWithWeaponary>();
-                Vector3 fallbackImpactForce = player.transform.position - transform.position;
-                fallbackImpactForce.y = 0;
-                fallbackImpactForce.z = 0;                
-                if (pwa && fallbackImpactForce != Vector3.zero) {
-                    pwa.CmdApplyImpact(transform.position, fallbackImpactForce.normalized, 0.0f, 100.0f);
+                Vector3 pushDirection = player.transform.position - transform.position;
+                pushDirection.y = 0;
+                pushDirection.z = 0;                
+                if (pwa && pushDirection != Vector3.zero) {
+                    pwa.CmdApplyImpact(transform.position, pushDirection.normalized, 0.0f, 100.0f);
                 }
                 entityStats.CmdSetOnFire(2.0f);
                 entityStats.CmdApplyDamage(this.gameObject, default(Vector3), 50);

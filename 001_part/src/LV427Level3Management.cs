@@ -125,16 +125,16 @@ public class LV427Level3Management : NetworkBehaviour
 
     void UpdateTime()
     {
-        // Despite its name, this is the time remaining, shown as minutes and two-digit seconds,
-        // for example 75.4 as "1:15"; negative time shows ":00".
-        float elapsed = timeToEscape - (Time.time - timeStarted);
+        // The time remaining, shown as minutes and two-digit seconds, for example 75.4 as "1:15";
+        // negative time shows ":00".
+        float remaining = timeToEscape - (Time.time - timeStarted);
         int minutes = 0;
-        while (elapsed >= 60)
+        while (remaining >= 60)
         {
-            elapsed -= 60;
+            remaining -= 60;
             ++minutes;
         }
-        StandardHeliControlHUDController.GetInstance().timeText.text = string.Empty + minutes + ":" + ((elapsed >= 0) ? ((int)elapsed).ToString("00") : ((int)0).ToString("00"));
+        StandardHeliControlHUDController.GetInstance().timeText.text = string.Empty + minutes + ":" + ((remaining >= 0) ? ((int)remaining).ToString("00") : 0.ToString("00"));
     }
 
     [Server]

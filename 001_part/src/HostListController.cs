@@ -88,7 +88,7 @@ public class HostListController : MonoBehaviour
 	}
 
 	void AddHeader(string titleText) {
-		GameObject hostListHeader = GameObject.Instantiate (hostListHeaderPrefab) as GameObject;
+		GameObject hostListHeader = GameObject.Instantiate (hostListHeaderPrefab);
 		HostListHeader item = hostListHeader.GetComponent<HostListHeader>();
 		item.Init (titleText);
 		hostListHeader.transform.SetParent (contentPanel.transform, false);
@@ -96,7 +96,7 @@ public class HostListController : MonoBehaviour
 	}
 
 	void AddLANHost(LANHost host) {
-		GameObject hostListItem = GameObject.Instantiate (hostListItemPrefab) as GameObject;
+		GameObject hostListItem = GameObject.Instantiate (hostListItemPrefab);
 		HostListItem item = hostListItem.GetComponent<HostListItem>();
 		SceneInfo sceneInfo = GameManagement.GetInstance ().SceneNameToSceneInfo (host.sceneName);
 		item.Init (HostListItem.HostType.LAN, host.hostName, host.sceneName, host.sceneVersion, host.hostAddress, host.hostPort, host.numPlayers, host.maxPlayers);
@@ -106,7 +106,7 @@ public class HostListController : MonoBehaviour
 	}
 
 	void AddInternetHost(InternetHost host) {
-		GameObject hostListItem = GameObject.Instantiate (hostListItemPrefab) as GameObject;
+		GameObject hostListItem = GameObject.Instantiate (hostListItemPrefab);
 		HostListItem item = hostListItem.GetComponent<HostListItem>();
 		SceneInfo sceneInfo = GameManagement.GetInstance ().SceneNameToSceneInfo (host.sceneName);
 		item.Init (HostListItem.HostType.Internet, host.hostName, host.sceneName, host.sceneVersion, host.hostAddress, host.hostPort, host.numPlayers, host.maxPlayers, host.matchInfoSnapshot);
@@ -136,9 +136,9 @@ public class HostListController : MonoBehaviour
 		// Hosts are collected first and removed after, because changing the list while enumerating
 		// it throws.
 		LinkedList<LANHost> hostsToPurge = new LinkedList<LANHost>();
-		foreach (LANHost matchInternetHost in localHosts) {
-			if (Time.time - matchInternetHost.lastTimeUpdated > hostTimeoutTime) {
-				hostsToPurge.AddLast (matchInternetHost);
+		foreach (LANHost localHost in localHosts) {
+			if (Time.time - localHost.lastTimeUpdated > hostTimeoutTime) {
+				hostsToPurge.AddLast (localHost);
 			}
 		}
 
@@ -255,8 +255,8 @@ public class HostListController : MonoBehaviour
 			}
 
 			AddHeader (internetMatchesText);
-			foreach (InternetHost hostListItem in internetHosts) {
-				AddInternetHost (hostListItem);
+			foreach (InternetHost internetHost in internetHosts) {
+				AddInternetHost (internetHost);
 			}
 		} else {
 			textSearching.SetActive (true);

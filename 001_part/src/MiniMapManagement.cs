@@ -14,8 +14,7 @@ public class MiniMapManagement : MonoBehaviour {
 		// entity halfway between them (xrel 0.5) lands halfway between the left and right minimap
 		// markers. Values outside 0 to 1 fall outside the minimap.
 		float xrel = (entityTransform.position.x - upperWorldLeftSideMarker.position.x) / (upperWorldRightSideMarker.position.x - upperWorldLeftSideMarker.position.x);
-		float posx = (((RectTransform) rightMiniMapMarker.transform).position.x - ((RectTransform) leftMiniMapMarker).position.x) * xrel + ((RectTransform) leftMiniMapMarker).position.x;
-		return posx;
+		return (rightMiniMapMarker.transform.position.x - leftMiniMapMarker.position.x) * xrel + leftMiniMapMarker.position.x;
 	}
 
 	public bool IsInHUDRange(Transform entityTransform) {
@@ -49,7 +48,7 @@ public class MiniMapManagement : MonoBehaviour {
 			return null;
 		}
 
-		GameObject newMiniMapEntry = (GameObject) Instantiate (miniMapEntryPrefab.gameObject);
+		GameObject newMiniMapEntry = Instantiate (miniMapEntryPrefab.gameObject);
 		// The entry is parented with worldPositionStays false so it keeps its prefab layout inside
 		// the minimap.
 		newMiniMapEntry.transform.SetParent(this.transform, false);

@@ -24,7 +24,7 @@ public class EngineerStation : NetworkBehaviour {
     private bool wasBeingHacked = false;
     private GameObject hackingGameObject;
     public int[] teamsWhoCanHackMe;
-    private float timeSinceLastHack = 0f;
+    private float lastHackTime = 0f;
 
     public bool canBeHacked = true;
 
@@ -51,7 +51,7 @@ public class EngineerStation : NetworkBehaviour {
         hackingGameObject = hackingEngineer.gameObject;
         // Each call refreshes the timestamp; hacking counts as stopped once calls cease for
         // timeTilHackingStops seconds.
-        timeSinceLastHack = Time.time;
+        lastHackTime = Time.time;
 
     }
 
@@ -112,7 +112,7 @@ public class EngineerStation : NetworkBehaviour {
         } else if (wasBeingHacked && beingHacked == false) {
             this.ServerOnLocallyStoppedBeingHacked(hackingGameObject);
             wasBeingHacked = false;
-        } else if (beingHacked && Time.time - timeSinceLastHack > timeTilHackingStops) {
+        } else if (beingHacked && Time.time - lastHackTime > timeTilHackingStops) {
             beingHacked = false;
         }
     }

@@ -467,8 +467,7 @@ public class GameManagement : MonoBehaviour {
 	/// Saves a fresh record first, then replaces the in-memory copy with a separate fresh instance.
 	/// </summary>
 	public void ClearSavedData() {
-		int fastestTime = 0;
-		this.savedData.Save(new SavedData(fastestTime));
-		this.savedData = new SavedData(fastestTime);
+		this.savedData.Save(new SavedData(0));
+		this.savedData = new SavedData(0);
 	}
 }

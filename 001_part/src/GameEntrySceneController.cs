@@ -150,10 +150,10 @@ public class GameEntrySceneController : MonoBehaviour {
         Plane leftPlane = planes[0];
         Plane rightPlane = planes[1];
 
-        Vector3 v2 = mainCamera.transform.TransformVector(Vector3.right);
+        Vector3 cameraRight = mainCamera.transform.TransformVector(Vector3.right);
         Vector3 p = character.transform.position;
-        Ray ray = new Ray(p, v2);
-        Ray ray2 = new Ray(p, -v2);
+        Ray ray = new Ray(p, cameraRight);
+        Ray ray2 = new Ray(p, -cameraRight);
         float rayDistance = 0;
         float rayDistance2 = 0;
 
@@ -163,8 +163,8 @@ public class GameEntrySceneController : MonoBehaviour {
         // With weight 0.75 the character sits a quarter of the way from the left-plane hit toward
         // the right-plane hit. If a raycast misses, its distance may be 0 and the character's own
         // position is used for that side.
-        Vector3 neonNewPosition = ray.GetPoint(rayDistance) * weight + ray2.GetPoint(rayDistance2) * (1.0f - weight);
-        character.transform.position = neonNewPosition;
+        Vector3 newPosition = ray.GetPoint(rayDistance) * weight + ray2.GetPoint(rayDistance2) * (1.0f - weight);
+        character.transform.position = newPosition;
         character.SetActive(true);
 	}
 	

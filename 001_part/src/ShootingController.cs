@@ -305,25 +305,25 @@ public float ShowLaser(Vector2 direction)
         this._HideLaser(this.sightingLaser);
     }
 
-    void _HideLaser(LineRenderer type)
+    void _HideLaser(LineRenderer laser)
     {
-        if (type == null)
+        if (laser == null)
         {
             return;
         }
-        type.gameObject.SetActive(false);
+        laser.gameObject.SetActive(false);
     }
 
-    void _RenderLaser(Vector3 startPosition, Vector3 endPosition, LineRenderer type)
+    void _RenderLaser(Vector3 startPosition, Vector3 endPosition, LineRenderer laser)
     {
-        if (type == null)
+        if (laser == null)
         {
             return;
         }
 
-        type.SetPosition(0, gunMuzzlePosition.position);
-        type.SetPosition(1, endPosition);
-        type.gameObject.SetActive(true);
+        laser.SetPosition(0, gunMuzzlePosition.position);
+        laser.SetPosition(1, endPosition);
+        laser.gameObject.SetActive(true);
     }
 
     Vector3 _DrawLaser(Vector3 direction, float maxDistance)
@@ -433,7 +433,7 @@ public float ShowLaser(Vector2 direction)
     {
         if (otherEntityStats != null && originEntityStats != null)
         {
-            float damage = (float)originEntityStats.bulletStrength;
+            float damage = originEntityStats.bulletStrength;
             if (currentBlasterInfo != null)
             {
                 damage = currentBlasterInfo.damage;
@@ -488,7 +488,7 @@ public float ShowLaser(Vector2 direction)
 
         if (pushableWithWeapon)
         {
-            float pushImpact = originEntityStats != null ? (float)originEntityStats.bulletImpact : 0f;
+            float pushImpact = originEntityStats != null ? originEntityStats.bulletImpact : 0f;
             if (currentBlasterInfo != null)
             {
                 pushImpact = currentBlasterInfo.impact;

@@ -324,9 +324,8 @@ public class SetupManagement : MonoBehaviour
 	/// Alpha 0 on both the button image and its "Icon" child plus interactable false hides the slot
 	/// while keeping its layout. Expects a child named "Icon".
 	/// </summary>
-	void HideSubSelection(Button subSelection)
+	void HideSubSelection(Button button)
 	{
-		Button button = subSelection;
 		button.interactable = false;
 		Color visibility = button.GetComponent<Image>().color;
 		visibility.a = 0;
@@ -334,9 +333,8 @@ public class SetupManagement : MonoBehaviour
 		button.transform.Find("Icon").GetComponent<Image>().color = visibility;
 	}
 
-	void ShowSubSelection(Button subSelection)
+	void ShowSubSelection(Button button)
 	{
-		Button button = subSelection;
 		button.interactable = true;
 		Color visibility = button.GetComponent<Image>().color;
 		visibility.a = 1;
@@ -634,7 +632,7 @@ public class SetupManagement : MonoBehaviour
 		ClearAllPreviews();
 
 		ShipInfo shipInfo = GameManagement.GetInstance().shipInfos[selectedShipInfoIndex];
-		HelicopterBody heliBody = GameObject.Instantiate(shipInfo.bodyPrefab, shipPreviewTransform) as HelicopterBody;
+		HelicopterBody heliBody = GameObject.Instantiate(shipInfo.bodyPrefab, shipPreviewTransform);
 		heliBody.transform.localPosition = Vector3.zero;
 		heliBody.transform.localRotation = Quaternion.identity;
 

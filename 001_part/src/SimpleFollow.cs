@@ -55,13 +55,13 @@ public class SimpleFollow : MonoBehaviour {
 			transform.position = objectToFollow.transform.position + offset;
 		}
 		else {
-			Vector3 oneFrame = objectToFollow.transform.position + offset;
+			Vector3 targetPosition = objectToFollow.transform.position + offset;
 			// Targets farther than instantSnapDistance are jumped to instead of moved towards.
-			if ((oneFrame-transform.position).sqrMagnitude > instantSnapDistance2) {
+			if ((targetPosition-transform.position).sqrMagnitude > instantSnapDistance2) {
 				transform.position = objectToFollow.transform.position + offset;
 			}
 			else {
-				transform.position = Vector3.MoveTowards (transform.position, oneFrame, Time.deltaTime * speed);
+				transform.position = Vector3.MoveTowards (transform.position, targetPosition, Time.deltaTime * speed);
 			}
 		}
 	}

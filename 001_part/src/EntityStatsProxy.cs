@@ -4,8 +4,4 @@ using UnityEngine.Networking;
 public class EntityStatsProxy : MonoBehaviour
 {
 	public EntityStats entityStats;
-
-	public EntityStatsProxy()
-	{
-	}
 }

@@ -4,10 +4,6 @@ using UnityEngine.UI;
 public class ExitMissionModalManagement : MonoBehaviour
 {
 
-    public ExitMissionModalManagement()
-    {
-    }
-
     public void OnExitMission()
     {
         SceneManagement.GetInstance().ExitMission(null);

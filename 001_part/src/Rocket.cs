@@ -112,7 +112,7 @@ public class Rocket : NetworkBehaviour {
 		}
 
 		// Linear falloff over the radius for everything else nearby; triggers are left alone.
-		var affected = Physics.OverlapSphere(transform.position, this.explosionRadius, -1, QueryTriggerInteraction.Ignore);
+		var affected = Physics.OverlapSphere(transform.position, this.explosionRadius, Physics.AllLayers, QueryTriggerInteraction.Ignore);
 		foreach (var x in affected) {
 			EntityStats xEntityStats = EntityStats.Get(x.gameObject);
 			if (xEntityStats == null || xEntityStats == hitEntityStats) {

@@ -83,7 +83,7 @@ public class SceneListController : MonoBehaviour {
 		}
 
 		if (!updated) {
-			GameObject item = (GameObject)Instantiate (sceneListItemPrefab);
+			GameObject item = Instantiate (sceneListItemPrefab);
 			SceneListItem si = item.GetComponent<SceneListItem> ();
 			si.Init (this, sceneName, sceneText, gameType, leftPlayers, rightPlayers);
 			item.transform.SetParent(contentPanel.transform, false);

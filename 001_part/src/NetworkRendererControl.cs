@@ -23,11 +23,11 @@ public class NetworkRendererControl : NetworkBehaviour {
             return;
         }
 
-        CmdSetRendererState(enabled);
+        ServerSetRendererState(enabled);
     }
 
     [Server]
-    void CmdSetRendererState(bool enabled) {
+    void ServerSetRendererState(bool enabled) {
         if (renderer) {
             renderer.enabled = enabled;
         }

@@ -26,8 +26,8 @@ public class PlaySoundOnLinearAcceleration : MonoBehaviour
     {
         // Squared acceleration: a 1 m/s change over 0.02 s gives 2500, which just fails to exceed
         // the default 50 squared.
-        var velForMag = (rigidbody.velocity - lastVelocity).sqrMagnitude / Time.fixedDeltaTime / Time.fixedDeltaTime;
-        if (velForMag > accelerationMagnitude * accelerationMagnitude && Time.time > lastTimePlayed + timeBetweenSoundPlay)
+        var sqrAcceleration = (rigidbody.velocity - lastVelocity).sqrMagnitude / Time.fixedDeltaTime / Time.fixedDeltaTime;
+        if (sqrAcceleration > accelerationMagnitude * accelerationMagnitude && Time.time > lastTimePlayed + timeBetweenSoundPlay)
         {
             DarkTonic.MasterAudio.MasterAudio.PlaySound3DAtTransformAndForget(soundGroup, transform, variationName: soundVariation == string.Empty ? null : soundVariation);
 

@@ -143,8 +143,8 @@ public class RainbowLevel2Controller : NetworkBehaviour
         }
         {
             // ** FIRST PRIORITY: IF LOW ON HEALTH GO TO THE HEALING THING AND DON'T SHOOT AT ANYTHING
-            EntityStats hsrc = EntityStats.Get(npch.gameObject);
-            if (hsrc.hp < runToHealBelowHP || (enemyWantsToHeal && hsrc.hp < healUntilAboveHP))
+            EntityStats stats = EntityStats.Get(npch.gameObject);
+            if (stats.hp < runToHealBelowHP || (enemyWantsToHeal && stats.hp < healUntilAboveHP))
             {
                 enemyWantsToHeal = true;
 
